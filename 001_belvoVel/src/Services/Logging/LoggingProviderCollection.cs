@@ -1,0 +1,9 @@
+using System.Configuration.Provider;
+
+namespace belvoVel.Services.Logging
+{
+    public class LoggingProviderCollection : ProviderCollection
+    {
+
+    }
+}

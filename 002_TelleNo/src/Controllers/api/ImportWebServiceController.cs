@@ -1,0 +1,46 @@
+using eWeb.Public.Service.Import;
+using ExpressDespatchInterface;
+using TelleNo.Code;
+using TelleNo.Services.Import;
+using TelleNo.Services.Order;
+using Newtonsoft.Json.Linq;
+using System;
+using System.Net.Http;
+using System.Web.Configuration;
+using System.Web.Http;
+
+namespace TelleNo.Controllers.api {
+    public class ImportWebServiceController : ApiController {
+
+        [HttpPost]
+        public void Import(JObject json) {
+            try {
+                dynamic config = Newtonsoft.Json.JsonConvert.DeserializeObject(json.ToString());
+                string importProvider = config.ProviderName;
+                bool overwrite = false;
+                if (config.Overwrite != null) {
+                    Boolean.TryParse(config.Overwrite.ToString(), out overwrite);
+                }
+
+                ImportService.Provider(importProvider).Import(overwrite);
+            } catch (Exception) {
+            }
+        }
+
+        [HttpPost]
+        public void ImportToDestination(JObject json) {
+            try {
+                dynamic config = Newtonsoft.Json.JsonConvert.DeserializeObject(json.ToString());
+                string importProvider = config.ProviderName;
+                int destination = config.Destination;
+                bool overwrite = false;
+                if (config.Overwrite != null) {
+                    Boolean.TryParse(config.Overwrite.ToString(), out overwrite);
+                }
+
+                ImportService.Provider(importProvider).Import(destination, overwrite);
+            } catch (Exception) {
+            }
+        }
+    }
+}

@@ -1,0 +1,49 @@
+using System;
+using System.Net.Http;
+using System.Web.Http;
+using TelleNo.BusinessLogic;
+using TelleNo.BusinessLogic.Exceptions;
+using TelleNo.BusinessLogic.Promotions.Management;
+using Newtonsoft.Json;
+using TelleNo.Business.Infrastructure;
+using TelleNo.Business.Models.Shared;
+using TelleNo.BusinessLogic.Promotions.Actions;
+using TelleNo.BusinessLogic.Promotions.Conditions;
+using TelleNo.BusinessLogic.Promotions.Rewards;
+using TelleNo.DataAccessLayer;
+using TelleNo.DataAccessLayer.Data;
+
+namespace TelleNo.Controllers.api
+{
+    public class PromotionWebServiceController : ApiController
+    {
+        /// <summary>
+        /// Required fields are read via ToString then parsed, so a missing or null required member
+        /// throws, and non-numeric text throws FormatException. Nothing here catches either. Dates
+        /// use Convert.ToDateTime, which follows the current thread culture, so "03/04/2015" can be
+        /// March or April depending on server settings.
+        /// </summary>
+        private FreeProduct CreateFreeProduct(dynamic obj)
+        {
+            // Only the four creation and modification fields are optional; a null member leaves
+            // that property null instead of throwing.
+            var freeProduct = new FreeProduct
+            {
+                PromotionRewardID = int.Parse(obj.PromotionRewardID.ToString()),
+                ProductID = int.Parse(obj.ProductID.ToString()),
+                Quantity = int.Parse(obj.Quantity.ToString()),
+                Name = obj.Name.ToString(),
+                Description = obj.Description.ToString(),
+                Starts = Convert.ToDateTime(obj.Starts.ToString()),
+                Ends = Convert.ToDateTime(obj.Ends.ToString()),
+                PromotionId = int.Parse(obj.PromotionId.ToString()),
+                CreatedBy = obj.CreatedBy == null ? null : obj.CreatedBy.ToString(),
+                CreatedOn = obj.CreatedOn == null ? null : Convert.ToDateTime(obj.CreatedOn.ToString()),
+                ModifiedBy = obj.ModifiedBy == null ? null : obj.ModifiedBy.ToString(),
+                ModifiedOn = obj.ModifiedOn == null ? null : Convert.ToDateTime(obj.ModifiedOn.ToString())
+            };
+
+            return freeProduct;
+        }
+    }
+}

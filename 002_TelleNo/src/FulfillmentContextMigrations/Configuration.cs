@@ -1,0 +1,19 @@
+using System.Data.Entity;
+using System.Data.Entity.Migrations;
+using TelleNo.Services.Fulfillment.BandedFulfillmentProvider;
+
+namespace TelleNo.FulfillmentContextMigrations
+{
+    internal sealed class Configuration : DbMigrationsConfiguration<dbContext>
+    {
+        public Configuration()
+        {
+            AutomaticMigrationsEnabled = true;
+            MigrationsDirectory = @"FulfillmentContextMigrations";
+        }
+
+        protected override void Seed(dbContext context)
+        {
+        }
+    }
+}

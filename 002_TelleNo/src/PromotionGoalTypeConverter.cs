@@ -1,0 +1,28 @@
+using System;
+using System.ComponentModel;
+using TelleNo.Models;
+
+namespace TelleNo
+{
+    /// <summary>
+    /// Lets a goal given as a string attribute be turned into a PromotionGoal; any other source
+    /// type is passed to the base converter.
+    /// </summary>
+    public class PromotionGoalTypeConverter : TypeConverter
+    {
+        public override object ConvertFrom(ITypeDescriptorContext context, System.Globalization.CultureInfo culture, object value)
+        {
+            if (value is string) 
+                return (PromotionGoal)value;
+            return base.ConvertFrom(context, culture, value);
+        }
+
+        public override bool CanConvertFrom(ITypeDescriptorContext context, Type sourceType)
+        {
+            if (sourceType == typeof(string)) 
+                return true;
+            
+            return base.CanConvertFrom(context, sourceType);
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using System.Activities;
+
+namespace TelleNo
+{
+    public partial class Basket : Activity
+    {
+    }
+}
