@@ -1,6 +1,6 @@
 using System.Data.Entity;
 using System.Data.Entity.Migrations;
-using TelleNo.Services.Fulfillment.BandedFulfillmentProvider;
+using static TelleNo.Services.Fulfillment.BandedFulfillmentProvider;
 
 namespace TelleNo.FulfillmentContextMigrations
 {

@@ -24,7 +24,7 @@ namespace TelleNo.Controllers.api
 
             // Reached whether or not a workflow was just begun, so calling StartCheckout again
             // returns the current step of the existing workflow instead of restarting it.
-            var currentPosition = WorkFlowService.GetWorkflowPosition("Checkout", currentOrder.CheckoutStatus.Value);
+            var currentPosition = (string)WorkFlowService.GetWorkflowPosition("Checkout", currentOrder.CheckoutStatus.Value);
             return currentPosition;
         }
 
@@ -41,14 +41,14 @@ namespace TelleNo.Controllers.api
                 switch (operation.ToUpper())
                 {
                     case "NEXT":
-                        return WorkFlowService.ContinueWorkflow("Checkout", currentOrder.CheckoutStatus.Value, "NEXT");
+                        return (string)WorkFlowService.ContinueWorkflow("Checkout", currentOrder.CheckoutStatus.Value, "NEXT");
                     case "BACK":
-                        return WorkFlowService.ContinueWorkflow("Checkout", currentOrder.CheckoutStatus.Value, "BACK");
+                        return (string)WorkFlowService.ContinueWorkflow("Checkout", currentOrder.CheckoutStatus.Value, "BACK");
                     case "GOTO":
                         // For GOTO, the location value itself is passed as the step name in place
                         // of NEXT or BACK.
                         string toLocation = (string)data.location;
-                        return WorkFlowService.ContinueWorkflow("Checkout", currentOrder.CheckoutStatus.Value, toLocation);
+                        return (string)WorkFlowService.ContinueWorkflow("Checkout", currentOrder.CheckoutStatus.Value, toLocation);
                 }
 
                 return "Operation not supported";

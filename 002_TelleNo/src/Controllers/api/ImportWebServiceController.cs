@@ -1,8 +1,4 @@
-using eWeb.Public.Service.Import;
-using ExpressDespatchInterface;
-using TelleNo.Code;
 using TelleNo.Services.Import;
-using TelleNo.Services.Order;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Net.Http;

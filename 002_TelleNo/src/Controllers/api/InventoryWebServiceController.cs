@@ -1,4 +1,3 @@
-using belvoVel.Common;
 using TelleNo.Services.Inventory;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -1,15 +1,9 @@
 using TelleNo.BusinessLogic.Promotions.Goals;
-using TelleNo.BusinessLogic.ValuableItems;
-using TelleNo.Models.Promotion;
-using TelleNo.Utility.Helpers;
 using System;
 using System.Web.Mvc;
-using Data=TelleNo.Models.DataAccess.Promotion;
-using UtilityHelper=TelleNo.Utility.Helpers.SendMailHelper;
 using Newtonsoft.Json.Linq;
 using System.Web.Http;
 using System.Net.Http;
-using TelleNo.Models.Extension.Promotion;
 
 namespace TelleNo.Controllers.api
 {

@@ -2,20 +2,12 @@ using System;
 using System.Net.Http;
 using System.Web.Http;
 using TelleNo.BusinessLogic;
-using TelleNo.BusinessLogic.Exceptions;
-using TelleNo.BusinessLogic.Promotions.Management;
 using Newtonsoft.Json;
-using TelleNo.Business.Infrastructure;
-using TelleNo.Business.Models.Shared;
-using TelleNo.BusinessLogic.Promotions.Actions;
-using TelleNo.BusinessLogic.Promotions.Conditions;
 using TelleNo.BusinessLogic.Promotions.Rewards;
-using TelleNo.DataAccessLayer;
-using TelleNo.DataAccessLayer.Data;
 
 namespace TelleNo.Controllers.api
 {
-    public class PromotionWebServiceController : ApiController
+    public partial class PromotionWebServiceController : ApiController
     {
         /// <summary>
         /// Required fields are read via ToString then parsed, so a missing or null required member

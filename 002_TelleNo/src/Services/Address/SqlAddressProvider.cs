@@ -5,15 +5,14 @@ using System.Configuration;
 using System.Data.Entity;
 using System.Linq;
 using System.Web;
-using TelleNo.Configuration.Services;
 using TelleNo.Models;
 using TelleNo.Services.Address;
-using TelleNo.Services.Contact;
 using belvoVel.Services;
 using belvoVel.Services.Security;
 
 namespace TelleNo.Services.Address
 {
+    using Customer = TelleNo.Models.Customer;
     internal class SqlAddressProvider : AddressProvider
     {
         private bool isActive;

@@ -15,7 +15,7 @@ namespace TelleNo.Services.DropShipment
         private static DropShipmentProvider _provider = null;
         private static DropShipmentProviderCollection _providers = null;
         private static object _lock = new object();
-        private static TelleNo.Config.DropShipmentSection sec; 
+        private static DropShipmentSection sec; 
 
         /// <summary>
         /// Get the default drop shipment provider

@@ -11,6 +11,7 @@ namespace TelleNo.Services.Fulfillment
     using TelleNo.Models;
 
     using belvoVel.Services;
+    using ProviderUtils = TelleNo.Services.ProviderUtils;
 
     /// <summary>
     /// Shipping rates are stored in the database as weight bands and order-value bands. One context

@@ -4,6 +4,7 @@ using System.Configuration;
 using System.Configuration.Provider;
 using TelleNo.Config;
 using System.Web;
+using System.Web.Configuration;
 using belvoVel.Models;
 
 namespace TelleNo.Services.Inventory

@@ -10,6 +10,8 @@ using belvoVel.Models;
 
 namespace TelleNo.Services.Orders
 {
+    using Address = TelleNo.Models.Address;
+    using Transaction = TelleNo.Models.Transaction;
     /// <summary>
     /// Provides an abstract base class for all Order providers.
     /// </summary>

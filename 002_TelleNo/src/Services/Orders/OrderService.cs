@@ -11,6 +11,8 @@ using belvoVel.Models;
 
 namespace TelleNo.Services.Orders
 {
+    using Address = TelleNo.Models.Address;
+    using Transaction = TelleNo.Models.Transaction;
     
     /// <summary>
     /// Provides management functionalities to handle Orders.

@@ -5,6 +5,7 @@ using TelleNo.Services.Orders;
 
 namespace TelleNo.Services.Orders
 {
+    using Transaction = TelleNo.Models.Transaction;
     /// <summary>
     /// Exposes order data to page stylesheets. Each reader serializes a model into a fresh
     /// XmlDocument and returns a navigator over it, so callers get their own tree that is not
@@ -246,7 +247,7 @@ namespace TelleNo.Services.Orders
         {
             var guid = new Guid(orderGuid);
 
-            OrderService.DeleteOrder(orderGuid);
+            OrderService.DeleteOrder(guid);
         }
 
         /// <summary>

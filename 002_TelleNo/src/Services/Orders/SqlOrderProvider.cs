@@ -9,16 +9,14 @@ using belvoVel.Services;
 using TelleNo.Services.Currency;
 using belvoVel.Services.Security;
 using TelleNo.Services.Orders;
-using TelleNo.Services.Product;
 using TelleNo.Services.Fulfillment;
 using belvoVel;
-using SagePay.IntegrationKit.DotNet;
 using belvoVel.Services.WorkFlows;
-using TelleNo.Services.Coupons;
-using TelleNo.Services.Orders.UPS.Api;
 
 namespace TelleNo.Services.Orders
 {
+    using Address = TelleNo.Models.Address;
+    using Transaction = TelleNo.Models.Transaction;
     internal class SqlOrderProvider : OrderProvider
     {
         public override bool IsActive { get; set; }

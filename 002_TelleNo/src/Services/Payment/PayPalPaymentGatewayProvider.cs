@@ -11,7 +11,7 @@ using System.Collections.Specialized;
 using TelleNo.Services.Orders;
 using belvoVel.Services.Logging;
 using TelleNo.Models;
-using TelleNo.Models.EcommerceEnums;
+using static TelleNo.Models.EcommerceEnums;
 using TelleNo.Config;
 using TelleNo.Services.Transaction;
 

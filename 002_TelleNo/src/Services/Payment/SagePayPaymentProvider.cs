@@ -1,5 +1,4 @@
 using TelleNo.Config;
-using TelleNo.DataLayer;
 using TelleNo.Models;
 using System;
 using System.Collections.Specialized;

@@ -11,12 +11,12 @@ using Newtonsoft.Json;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Web;
-using belvoVel.Services.Data.Providers;
 using belvoVel.Services;
 using belvoVel.Services.Logging;
 
 namespace TelleNo.Services.Postcode
 {
+    using Address = TelleNo.Models.Address;
     class Postcodes4uPostcodeProvider : PostcodeProvider
     {
         private string _key = "";

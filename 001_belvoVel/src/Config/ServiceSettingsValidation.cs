@@ -1,13 +1,13 @@
 using System;
 using System.Configuration;
 
-namespace TelleNo.Config
+namespace belvoVel.Config
 {
     /// <summary>
     /// Checks every provider entry: a missing type attribute or a type name that cannot be loaded
     /// stops configuration from loading.
     /// </summary>
-    public class AdminUISettingsValidation : ConfigurationValidatorBase
+    public class ServiceSettingsValidation : ConfigurationValidatorBase
     {
         public override bool CanValidate(Type type)
         {
