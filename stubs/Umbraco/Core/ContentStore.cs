@@ -75,6 +75,11 @@ namespace Umbraco.Core
 
         public static ContentStore Current { get { return _current.Value; } }
 
+        public static void EnsureLoaded()
+        {
+            GC.KeepAlive(_current.Value);
+        }
+
         // Every read or write of the lists below holds this lock.
         public readonly object Sync = new object();
 

@@ -8,6 +8,7 @@ using belvoVel.Services.Logging;
 using Umbraco.Core;
 using Umbraco.Web;
 using Umbraco.Web.Security;
+using Umbraco.Web.Models;
 using belvoVel.Services;
 using belvoVel.Config;
 

@@ -8,7 +8,6 @@ using belvoVel.Config;
 using belvoVel.Services;
 using belvoVel.Services.Logging;
 using belvoVel.Services.Messaging;
-using TelleNo.Services.Messaging;
 using TelleNo.Umbraco.Content;
 using Umbraco.Core;
 using Umbraco.Core.Models;
