@@ -10,10 +10,9 @@ namespace TelleNo.Config
     public class GoalsElementCollection : ConfigurationElementCollection
     {
         /// <summary>
-        /// Never assigned, so Properties returns null and the collection declares no attributes of
-        /// its own.
+        /// Empty: the collection declares no attributes of its own.
         /// </summary>
-        static ConfigurationPropertyCollection _properties;
+        static ConfigurationPropertyCollection _properties = new ConfigurationPropertyCollection();
 
         protected override ConfigurationElement CreateNewElement()
         {

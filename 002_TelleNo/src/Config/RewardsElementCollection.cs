@@ -9,9 +9,9 @@ namespace TelleNo.Config
     public class RewardsElementCollection : ConfigurationElementCollection
     {
         /// <summary>
-        /// Never assigned; Properties returns null.
+        /// Empty: the collection declares no attributes of its own.
         /// </summary>
-        static ConfigurationPropertyCollection _properties;
+        static ConfigurationPropertyCollection _properties = new ConfigurationPropertyCollection();
 
 
         protected override ConfigurationElement CreateNewElement()
