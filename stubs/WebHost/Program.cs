@@ -1,158 +1,193 @@
 // Stands in for IIS. Debian's xsp4 does not start on Mono 6.8, so this small console program hosts the
-// example site instead: it makes an ASP.NET application domain over the site folder
-// (ApplicationHost.CreateApplicationHost) and, inside that domain, feeds the requests of an HttpListener
-// on localhost to HttpRuntime.ProcessRequest (see ListenerWorkerRequest.cs).
+// example site instead: an HttpListener on localhost takes the requests, and each one is handed to
+// ASP.NET (HttpRuntime.ProcessRequest) inside an application domain made over the site folder by
+// ApplicationHost.CreateApplicationHost (see SiteHost.cs and WorkerRequest.cs).
 //
 //   mono WebHost.exe --port 8080 --root <site folder> [--host localhost --host 127.0.0.1 ...]
 //
-// It prints "listening on http://<host>:<port>/" for each host once it serves, and runs until killed.
-// ASP.NET loads the host class from <site>/bin, so WebHost.exe copies itself there when missing or
-// different. When ASP.NET unloads the application (Web.config or bin changed), a new one is made.
+// Without --host it answers for http://localhost:<port>/ and http://127.0.0.1:<port>/ (both on the
+// loopback address). It prints "listening on http://<host>:<port>/" for each once it serves, and runs
+// until it is killed (it does not read stdin). ASP.NET loads SiteHost from <site>/bin, so WebHost.exe
+// copies itself there when it is missing or different. When ASP.NET unloads the application (Web.config
+// or bin changed) the next request makes a new one, as IIS would. The listener stays in the first
+// domain on purpose: Mono 6.8 sometimes crashes unloading a domain that holds a listening socket.
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Threading;
-using System.Web;
 using System.Web.Hosting;
 
 namespace TelleNo.Stubs.WebHost
 {
     public static class Program
     {
+        static string root;
+        static SiteHost site;
+        static bool started;
+        static readonly object siteLock = new object();
+
         public static int Main(string[] args)
         {
             int port = 8080;
-            string root = null;
-            var hosts = new List<string>();
+            var hosts = new System.Collections.Generic.List<string>();
             for (int i = 0; i < args.Length; i++)
             {
                 string value = i + 1 < args.Length ? args[i + 1] : null;
                 switch (args[i])
                 {
-                    case "--port": port = int.Parse(value); i++; break;
-                    case "--root": root = value; i++; break;
-                    case "--host": hosts.Add(value); i++; break;
+                    case "--port" when int.TryParse(value, out port): i++; break;
+                    case "--root" when value != null: root = value; i++; break;
+                    case "--host" when value != null: hosts.Add(value); i++; break;
                     default:
                         Console.Error.WriteLine("usage: mono WebHost.exe --port 8080 --root <site folder> [--host localhost ...]");
                         return 2;
                 }
             }
-            if (root == null || !Directory.Exists(root))
+            if (root == null || !File.Exists(Path.Combine(root, "Web.config")))
             {
-                Console.Error.WriteLine("WebHost: --root must name the site folder (the one holding Web.config and bin/)");
+                Console.Error.WriteLine("WebHost: --root must name the site folder (the one holding Web.config)");
                 return 2;
             }
             root = Path.GetFullPath(root).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
             if (hosts.Count == 0)
                 hosts.AddRange(new[] { "localhost", "127.0.0.1" });
-            string[] prefixes = hosts.Select(h => "http://" + h + ":" + port + "/").ToArray();
 
-            CopySelfToBin(root);
+            CopySelfToBin();
             ThreadPool.GetMinThreads(out int workers, out int io);
             ThreadPool.SetMinThreads(Math.Max(workers, 16), Math.Max(io, 16));
 
-            for (bool first = true; ; first = false)
+            var listener = new HttpListener { IgnoreWriteExceptions = true };
+            foreach (string host in hosts)
+                listener.Prefixes.Add("http://" + host + ":" + port + "/");
+            try { listener.Start(); }
+            catch (Exception ex)
             {
-                var host = (ListenerHost)ApplicationHost.CreateApplicationHost(typeof(ListenerHost), "/", root);
-                host.Start(root, prefixes);
-                foreach (string prefix in prefixes)
-                    Console.WriteLine((first ? "listening on " : "application restarted, listening on ") + prefix);
-                Console.Out.Flush();
-                while (IsAlive(host))
-                    Thread.Sleep(500);
+                Console.Error.WriteLine("WebHost: cannot listen on port " + port + ": " + ex.Message);
+                return 1;
+            }
+            CurrentSite();
+            foreach (string prefix in listener.Prefixes)
+                Console.WriteLine("listening on " + prefix);
+            Console.Out.Flush();
+
+            while (true)
+            {
+                HttpListenerContext context;
+                try { context = listener.GetContext(); }
+                catch (Exception ex)
+                {
+                    Console.Error.WriteLine("WebHost: accept failed: " + ex.Message);
+                    continue;
+                }
+                ThreadPool.QueueUserWorkItem(Serve, context);
             }
         }
 
-        static bool IsAlive(ListenerHost host)
+        static void Serve(object state)
         {
-            try { return host.IsListening(); }
-            catch (Exception) { return false; } // the application domain was unloaded
+            var context = (HttpListenerContext)state;
+            var request = context.Request;
+            ResponseData answer = null;
+            try
+            {
+                RequestData data = RequestData.From(request);
+                for (int attempt = 0; answer == null && attempt < 3; attempt++)
+                {
+                    SiteHost host = CurrentSite();
+                    try { answer = host.Process(data); }
+                    catch (AppDomainUnloadedException) { Forget(host); } // unloaded before it started: make a new one
+                }
+            }
+            catch (Exception ex)
+            {
+                if (ex is ThreadAbortException)
+                    Thread.ResetAbort(); // the application was unloaded in the middle of this request
+                Console.Error.WriteLine("WebHost: " + request.HttpMethod + " " + request.RawUrl + ": " + ex);
+            }
+            if (answer == null)
+                answer = ResponseData.Text(503, "Service Unavailable", "The application is restarting.");
+            Send(context, answer);
         }
 
-        // ASP.NET creates the host object in the site's domain, which only loads assemblies from <site>/bin.
-        static void CopySelfToBin(string root)
+        static void Send(HttpListenerContext context, ResponseData answer)
+        {
+            var response = context.Response;
+            try
+            {
+                response.StatusCode = answer.Status;
+                if (!string.IsNullOrEmpty(answer.StatusDescription))
+                    response.StatusDescription = answer.StatusDescription;
+                string declaredLength = null;
+                bool keepAlive = answer.KeepAlive;
+                foreach (string[] header in answer.Headers)
+                {
+                    switch (header[0].ToLowerInvariant())
+                    {
+                        case "content-length": declaredLength = header[1]; break; // sent from the body below
+                        case "transfer-encoding":
+                        case "keep-alive": break;
+                        case "content-type": response.ContentType = header[1]; break;
+                        case "connection": keepAlive &= !header[1].Equals("close", StringComparison.OrdinalIgnoreCase); break;
+                        default: response.Headers.Add(header[0], header[1]); break; // Set-Cookie may come many times
+                    }
+                }
+                response.KeepAlive = keepAlive;
+                if (context.Request.HttpMethod == "HEAD")
+                {
+                    response.ContentLength64 = long.TryParse(declaredLength, out long length) ? length : answer.Body.Length;
+                }
+                else
+                {
+                    response.ContentLength64 = answer.Body.Length;
+                    response.OutputStream.Write(answer.Body, 0, answer.Body.Length);
+                }
+                response.Close();
+            }
+            catch (Exception ex)
+            {
+                Console.Error.WriteLine("WebHost: sending the answer to " + context.Request.RawUrl + " failed: " + ex.Message);
+                try { response.Abort(); } catch (Exception) { }
+            }
+        }
+
+        static SiteHost CurrentSite()
+        {
+            lock (siteLock)
+            {
+                if (site == null)
+                {
+                    site = (SiteHost)ApplicationHost.CreateApplicationHost(typeof(SiteHost), "/", root);
+                    site.Init(root);
+                    if (started)
+                        Console.WriteLine("application restarted");
+                    started = true;
+                }
+                return site;
+            }
+        }
+
+        static void Forget(SiteHost host)
+        {
+            lock (siteLock)
+            {
+                if (site == host)
+                    site = null;
+            }
+        }
+
+        // ASP.NET creates SiteHost in the site's domain, which only loads assemblies from <site>/bin.
+        static void CopySelfToBin()
         {
             string self = typeof(Program).Assembly.Location;
             string bin = Path.Combine(root, "bin");
             string target = Path.Combine(bin, Path.GetFileName(self));
-            if (string.Equals(Path.GetFullPath(self), Path.GetFullPath(target), StringComparison.Ordinal))
+            if (Path.GetFullPath(self) == Path.GetFullPath(target))
                 return;
             Directory.CreateDirectory(bin);
             if (File.Exists(target) && File.ReadAllBytes(target).SequenceEqual(File.ReadAllBytes(self)))
                 return;
             File.Copy(self, target, true);
-        }
-    }
-
-    /// <summary>Lives in the ASP.NET application domain: runs the listener there and hands each request to ASP.NET.</summary>
-    public sealed class ListenerHost : MarshalByRefObject, IRegisteredObject
-    {
-        HttpListener listener;
-        string root;
-
-        public override object InitializeLifetimeService() => null; // never let the remoting lease expire
-
-        public void Start(string siteRoot, string[] prefixes)
-        {
-            root = siteRoot;
-            for (int attempt = 0; ; attempt++)
-            {
-                listener = new HttpListener { IgnoreWriteExceptions = true };
-                foreach (string prefix in prefixes)
-                    listener.Prefixes.Add(prefix);
-                try { listener.Start(); break; }
-                catch (Exception) when (attempt < 40) { Thread.Sleep(250); } // the previous domain may still hold the port
-            }
-            HostingEnvironment.RegisterObject(this);
-            AppDomain.CurrentDomain.DomainUnload += (s, e) => Close();
-            new Thread(AcceptLoop) { IsBackground = true, Name = "WebHost accept" }.Start();
-        }
-
-        public bool IsListening() => listener.IsListening;
-
-        void AcceptLoop()
-        {
-            while (listener.IsListening)
-            {
-                HttpListenerContext context;
-                try { context = listener.GetContext(); }
-                catch (Exception) { continue; }
-                ThreadPool.QueueUserWorkItem(Serve, context);
-            }
-        }
-
-        void Serve(object state)
-        {
-            var context = (HttpListenerContext)state;
-            ListenerWorkerRequest request = null;
-            try
-            {
-                request = new ListenerWorkerRequest(context, root);
-                HttpRuntime.ProcessRequest(request);
-            }
-            catch (Exception ex)
-            {
-                Console.Error.WriteLine("WebHost: " + context.Request.HttpMethod + " " + context.Request.RawUrl + ": " + ex);
-                if (request == null || !request.Ended)
-                {
-                    try { context.Response.StatusCode = 500; context.Response.Close(); }
-                    catch (Exception) { }
-                }
-            }
-        }
-
-        public void Stop(bool immediate)
-        {
-            Close();
-            HostingEnvironment.UnregisterObject(this);
-        }
-
-        void Close()
-        {
-            try { listener.Close(); }
-            catch (Exception) { }
         }
     }
 }
