@@ -1,0 +1,187 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SqlClient;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Security.Cryptography;
+using System.Text;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace TelleNo.Tests
+{
+    [Collection("site")]
+    public class PaymentTests
+    {
+        const string Api = "api/paymentgatewaywebservice/";
+        static readonly HttpClient Http = new HttpClient { Timeout = TimeSpan.FromMinutes(3) };
+
+        [Fact]
+        public void GatewayDetailsArePayPalsWithAbsoluteUrlsAndSagePaysNotSupported()
+        {
+            var visitor = Site.NewVisitor();
+            var details = visitor.Get(Api + "GetDetails?providerName=PayPalPaymentGatewayProvider");
+            Assert.Equal("http://localhost:8092/cgi-bin/webscr", (string)details["Url"]);
+            Assert.Equal("shop@localhost", (string)details["Business"]);
+            Assert.Equal(Site.Url + "api/paymentgatewaywebservice/ValidatePayPalPayment", (string)details["NotifyUrl"]);
+
+            var sagePay = visitor.Send(HttpMethod.Get, Api + "GetDetails?providerName=SagePayPaymentGatewayProvider");
+            Assert.Equal(500, (int)sagePay.StatusCode);
+            Assert.Contains("NotSupportedException", sagePay.Content.ReadAsStringAsync().Result);
+        }
+
+        [Fact]
+        public void PayPalIpnPaysTheOrderOnlyWhenVerifiedCompletedAndTheAmountMatches()
+        {
+            string email;
+            var visitor = Shopper(out email);
+            var order = Basket(visitor);
+            var ipn = new Dictionary<string, string> { { "custom", (string)order["OrderGUID"] }, { "payment_status", "Completed" } };
+
+            // The stand-in answers INVALID: recorded, not paid.
+            Ipn(ipn, "INV-" + order["OrderID"], (string)order["OrderTotal"]);
+            // VERIFIED by the test's own call, but the amount differs: not paid.
+            Verify("AMT-" + order["OrderID"]);
+            Ipn(ipn, "AMT-" + order["OrderID"], "1.00");
+            Assert.Equal(1, (int)Order(visitor, order)["OrderStatusID"]);
+
+            Verify("OK-" + order["OrderID"]);
+            Ipn(ipn, "OK-" + order["OrderID"], (string)order["OrderTotal"]);
+            var paid = Order(visitor, order);
+            Assert.Equal(3, (int)paid["OrderStatusID"]);
+            var notes = paid["Transactions"].ToDictionary(t => (string)t["GatewayIdentifier"], t => (string)t["Notes"]);
+            Assert.Equal("IPN Verification INVALID", notes["INV-" + order["OrderID"]]);
+            Assert.Equal("IPN Verification VERIFIED", notes["OK-" + order["OrderID"]]);
+            Assert.Contains(Mails(email), m => m.Contains("Pat Payer") && m.Contains((string)order["OrderNumber"]));
+        }
+
+        [Fact]
+        public void SagePayRegistrationStoresTheTransactionAndAnswersTheNextUrlOrTheFailureUrl()
+        {
+            var visitor = Shopper();
+            var order = Basket(visitor);
+            string next = (string)visitor.Post(Api + "RegisterTransactionWithSagePay");
+            Assert.StartsWith("http://localhost:8093/pay/", next);
+            var stored = Order(visitor, order)["Transactions"].Single();
+            Assert.Equal(next.Split('/').Last(), (string)stored["GatewayIdentifier"]);
+            Assert.Contains("&securitykey=" + Registration(next)["SecurityKey"], (string)stored["Notes"]);
+
+            // An empty basket's zero amount is refused by the gateway.
+            var empty = Site.NewVisitor().Get("api/orderwebservice/GetCurrentCustomerOrder");
+            GiveAddresses((int)empty["OrderID"]);
+            Assert.Equal("/paymentfailed", (string)visitor.Post(Api + "RegisterTransactionWithSagePayTest", "\"" + empty["OrderGUID"] + "\""));
+        }
+
+        [Fact]
+        public void SagePayNotificationPaysOnAGoodSignatureAndContinuesTheCheckout()
+        {
+            string email;
+            var visitor = Shopper(out email);
+            var order = Basket(visitor);
+            visitor.Post("api/checkoutwebservice/StartCheckout");
+            visitor.Post("api/checkoutwebservice/CheckoutStep", new { operation = "NEXT" });
+            Assert.Equal("payment", (string)visitor.Post("api/checkoutwebservice/CheckoutStep", new { operation = "NEXT" }));
+            var registration = Registration((string)visitor.Post(Api + "RegisterTransactionWithSagePayTest", "\"" + order["OrderGUID"] + "\""));
+
+            Assert.StartsWith("Status=INVALID\nRedirectURL=www.shop.example&StatusDetail=Security Key does not match", Notify(registration, "OK", "WRONGKEY"));
+            Assert.Equal("Status=INVALID\nRedirectURL=http://localhost:8080/paymentcancelled", Notify(registration, "ABORT", registration["SecurityKey"]));
+            Assert.Equal(1, (int)Order(visitor, order)["OrderStatusID"]);
+
+            Assert.Equal("Status=OK\nRedirectURL=http://localhost:8080/checkout/confirmation?orderguid=" + order["OrderGUID"],
+                Notify(registration, "OK", registration["SecurityKey"]));
+            var paid = Order(visitor, order);
+            Assert.Equal(3, (int)paid["OrderStatusID"]);
+            Assert.Equal("Sage Pay Verification Completed", (string)paid["Transactions"].Single()["Notes"]);
+            Assert.Contains(Mails(email), m => m.Contains((string)order["OrderNumber"]));
+        }
+
+        static Visitor Shopper() { string email; return Shopper(out email); }
+
+        /// <summary>A newly registered, signed-in customer, so that orders carry an e-mail address.</summary>
+        static Visitor Shopper(out string email)
+        {
+            var visitor = Site.NewVisitor();
+            email = "pay-" + Guid.NewGuid().ToString("N") + "@example.com";
+            visitor.Post("api/customerwebservice/AddCustomer", new { firstname = "Pat", lastname = "Payer", username = email, password = "Password1!", email, telephone = "0113 496 0000" });
+            Assert.True((bool)visitor.Post("api/securitywebservice/Login", new { loginUsername = email, loginPassword = "Password1!" }));
+            return visitor;
+        }
+
+        /// <summary>Two mugs, the shipping option and (no web service sets them) billing and shipping addresses.</summary>
+        static JToken Basket(Visitor visitor)
+        {
+            visitor.Post("api/orderwebservice/AddOrderLine", new { jsonArguments = "{\"sku\":\"MUG01\",\"quantity\":2,\"attributes\":{},\"executeWorkflow\":\"basket\"}" });
+            var option = visitor.Post("api/fulfillmentwebservice/GetShippingOptions", new { countryCode = "GB" }).First();
+            visitor.Post("api/orderwebservice/SetFulfillmentOption", new { shippingOption = option, executeWorkflow = "basket" });
+            var order = visitor.Get("api/orderwebservice/GetCurrentCustomerOrder");
+            GiveAddresses((int)order["OrderID"]);
+            return order;
+        }
+
+        static void GiveAddresses(int orderId)
+        {
+            using (var db = new SqlConnection("Data Source=127.0.0.1,14330;Initial Catalog=TelleNo;User ID=sa;Password=x;Encrypt=False"))
+            {
+                db.Open();
+                var insert = new SqlCommand("INSERT INTO elvavelAddress (IsBillingDefault, IsShippingDefault, FirstName, LastName, Phone, Address1, City, CountyState, Country, ZipCode, CreatedOn) " +
+                    "VALUES (0, 0, 'Pat', 'Payer', '0113 496 0000', '1 High St', 'Leeds', 'West Yorkshire', 'GB', 'LS1 1AA', SYSDATETIME()); SELECT CAST(SCOPE_IDENTITY() AS int)", db);
+                var update = new SqlCommand("UPDATE elvavelOrder SET BillingAddressID = @address, ShippingAddressID = @address WHERE OrderID = @order", db);
+                update.Parameters.AddWithValue("@address", (int)insert.ExecuteScalar());
+                update.Parameters.AddWithValue("@order", orderId);
+                Assert.Equal(1, update.ExecuteNonQuery());
+            }
+        }
+
+        static JToken Order(Visitor visitor, JToken order)
+        {
+            return visitor.Get("api/orderwebservice/GetOrderById?orderId=" + order["OrderID"]);
+        }
+
+        static string Post(string url, IDictionary<string, string> form)
+        {
+            var response = Http.PostAsync(url, new FormUrlEncodedContent(form)).Result;
+            string text = response.Content.ReadAsStringAsync().Result;
+            Assert.True(response.IsSuccessStatusCode, url + " answered " + (int)response.StatusCode + ": " + text);
+            return text;
+        }
+
+        static void Verify(string txnId)
+        {
+            Assert.Equal("OK", Post("http://localhost:8092/_stand-in/verify?txn_id=" + txnId, new Dictionary<string, string>()));
+        }
+
+        static void Ipn(IDictionary<string, string> ipn, string txnId, string gross)
+        {
+            ipn["txn_id"] = txnId;
+            ipn["mc_gross"] = gross;
+            Post(Site.Url + Api + "ValidatePayPalPayment", ipn);
+        }
+
+        /// <summary>What the SagePay stand-in issued for the registration whose NextURL is given.</summary>
+        static Dictionary<string, string> Registration(string nextUrl)
+        {
+            return Http.GetStringAsync("http://localhost:8093/_stand-in/transaction?VPSTxId=" + nextUrl.Split('/').Last()).Result
+                .Split(new[] { '\n' }, StringSplitOptions.RemoveEmptyEntries).Select(l => l.Split(new[] { '=' }, 2)).ToDictionary(p => p[0], p => p[1]);
+        }
+
+        /// <summary>Sends SagePay's notification for a registration, signed with the given key.</summary>
+        static string Notify(Dictionary<string, string> registration, string status, string securityKey)
+        {
+            var form = new Dictionary<string, string>
+            {
+                { "VPSProtocol", "3.00" }, { "TxType", "PAYMENT" }, { "VendorTxCode", registration["VendorTxCode"] }, { "VPSTxId", registration["VPSTxId"] },
+                { "Status", status }, { "TxAuthNo", "4711" }, { "CardType", "VISA" }, { "Last4Digits", "0006" }
+            };
+            string signed = form["VPSTxId"] + form["VendorTxCode"] + status + form["TxAuthNo"] + "telleno" + securityKey + form["CardType"] + form["Last4Digits"];
+            using (var md5 = MD5.Create())
+                form["VPSSignature"] = BitConverter.ToString(md5.ComputeHash(Encoding.ASCII.GetBytes(signed))).Replace("-", "");
+            return Post(Site.Url + Api + "HandleSagePayNotification", form);
+        }
+
+        static IEnumerable<string> Mails(string email)
+        {
+            return Directory.GetFiles(Path.Combine(Site.Root, "site/App_Data/run/mail")).Select(File.ReadAllText).Where(m => m.Contains("To: " + email));
+        }
+    }
+}
