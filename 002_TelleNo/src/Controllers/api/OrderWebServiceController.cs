@@ -37,7 +37,7 @@ namespace TelleNo.Controllers.api
             {
                 var order = OrderService.GetCurrentCustomerOrder();
 
-                OrderService.AddOrderLine(order, product, quantity, order.TaxAmount, order.TaxRate, order.OrderTotal);
+                OrderService.AddOrderLine(order, product, quantity, product.Price * quantity * order.TaxRate, order.TaxRate, product.Price * quantity);
 
                 if (!string.IsNullOrEmpty(workflow))
                     ExecuteWorkflow(workflow);

@@ -604,11 +604,9 @@ namespace TelleNo.Services.Orders
 
             if (existingOrderLine != null)
             {
-                // This branch saves without removing discounts or applying shipping again.
-                existingOrderLine.Quantity = existingOrderLine.Quantity + quantity;
-
-                Db.Entry(existingOrderLine).State = System.Data.Entity.EntityState.Modified;
-                Db.SaveChanges();
+                // The added quantity is repriced as a quantity change, which also removes discounts
+                // and applies shipping again.
+                UpdateOrderLineQuantity(existingOrderLine.OrderLineID, existingOrderLine.Quantity + quantity);
 
                 return order;
             }
@@ -682,6 +680,8 @@ namespace TelleNo.Services.Orders
             Db.SaveChanges();
 
             FulfillmentService.ApplyShipping(order);
+            // Saves the zero shipping charge ApplyShipping sets on the order when no lines are left.
+            Db.SaveChanges();
         }
 
         public override void UpdateOrderLineQuantity(int orderLineId, int quantity)

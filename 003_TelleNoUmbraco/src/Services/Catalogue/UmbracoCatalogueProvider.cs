@@ -636,8 +636,8 @@ namespace TelleNo.Umbraco.Services.Catalogue
             var parentNode = GetNode(elvavelCommerceRoot, "sku", parentSku);
 
             // Searches only below the parent product. With no matching variant, the parent itself
-            // is returned further down.
-            var childNode = GetNode(parentNode, properties);
+            // is returned further down; an unknown stock code gives null.
+            var childNode = parentNode == null ? null : GetNode(parentNode, properties);
 
             if (childNode != null)
             {
