@@ -799,7 +799,7 @@ namespace TelleNo.Services.Orders
             {
                 // The old lines move over as a whole, along with the coupon code, when the new
                 // basket is empty.
-                newOrder.OrderLines = oldOrder.OrderLines;
+                newOrder.OrderLines = oldOrder.OrderLines.ToList();
                 newOrder.CouponCode = oldOrder.CouponCode;
                 // Clearing the old collection keeps the moved lines from being deleted along with
                 // the old order below.
@@ -813,15 +813,20 @@ namespace TelleNo.Services.Orders
             }
             else
             {
-                foreach (OrderLine orderline in oldOrder.OrderLines)
+                foreach (OrderLine orderline in oldOrder.OrderLines.ToList())
                 {
-                    // Only SKUs already in the new basket have their quantities added; the old
-                    // lines are deleted with the old order.
+                    // SKUs already in the new basket have their quantities added and their old
+                    // lines are deleted with the old order; other lines move over.
                     var existingOrderLine = newOrder.OrderLines.Where(l => l.Sku == orderline.Sku).FirstOrDefault();
 
                     if (existingOrderLine != null)
                     {
                         existingOrderLine.Quantity = existingOrderLine.Quantity + orderline.Quantity;
+                    }
+                    else
+                    {
+                        oldOrder.OrderLines.Remove(orderline);
+                        newOrder.OrderLines.Add(orderline);
                     }
 
                 }
@@ -832,11 +837,12 @@ namespace TelleNo.Services.Orders
                 WorkFlowService.Execute("basket", args);
             }
 
-            // DeleteOrder looks the order up again by ID and saves, so the old basket is gone
-            // before the new one is written.
+            // The new basket's currency is attached first, so the save in DeleteOrder does not
+            // insert a copy of it. DeleteOrder looks the order up again by ID and saves, so the
+            // old basket is gone before the new one is written.
+            Db.Entry(newOrder.Currency).State = System.Data.Entity.EntityState.Unchanged;
             DeleteOrder(oldOrder);
 
-            Db.Entry(newOrder.Currency).State = System.Data.Entity.EntityState.Unchanged;
             Db.Entry(newOrder).State = System.Data.Entity.EntityState.Modified;
             Db.SaveChanges();
 

@@ -108,9 +108,11 @@ namespace TelleNo.Umbraco.Services.Customer
             
 
             // The reset guid goes into the attributes under the key "resetGuid", not the member
-            // alias "resetguid".
+            // alias "resetguid", and only when the member has asked for one, so an empty token
+            // never matches.
             DataTypeAttributes dt = new DataTypeAttributes();
-            dt.Add("resetGuid", _resetguid);
+            if (_resetguid != "")
+            { dt.Add("resetGuid", _resetguid); }
 
             cust.Telephone = _telephone;
             cust.FirstName = _firstname;
