@@ -61,7 +61,7 @@ namespace TelleNo.Services.Import
 
         /// <summary>
         /// Products whose SKU is missing are created; existing ones are changed only when
-        /// overwiteExisting is true; every row is passed to AddProduct either way.
+        /// overwiteExisting is true and are otherwise left as they are.
         /// </summary>
         public override void Import(bool overwiteExisting = false)
         {
@@ -119,10 +119,12 @@ namespace TelleNo.Services.Import
                             product.Weight = decimal.Parse(reader["weight"].ToString());
                             product.Width = decimal.Parse(reader["width"].ToString());
                         }
+                        else
+                        {
+                            continue;
+                        }
 
-                        // An existing product left unchanged is still passed to AddProduct; what
-                        // that does with a product that already exists depends on
-                        // CatalogueService.
+                        // AddProduct overwrites a product that already exists (its ProductID is set).
                         Services.Catalogue.CatalogueService.AddProduct(product);
                     }
                 }

@@ -387,11 +387,12 @@ namespace TelleNo.Umbraco.Services.Catalogue
         public override int AddProduct(Models.Product product)
         {
             //Get our elvavelCatalogue node as that will be the parent node
-            var catalogue = _umbracoHelper.TypedContent(elvavelCataloguesData.elvavelCatalogueContentTypeAlias);
+            var catalogue = _umbracoHelper.TypedSearch(elvavelCataloguesData.elvavelCatalogueContentTypeAlias, true).FirstOrDefault();
 
-            //Create the product
-            var productNode = _contentService.CreateContent(product.Name, catalogue.Id, elvavelCataloguesData.elvavelProductContentTypeAlias);
-            //set the Values
+            //Create the product, or overwrite it when it is already in the catalogue (its ProductID is set)
+            var productNode = product.ProductID != 0 ? _contentService.GetById(product.ProductID) : _contentService.CreateContent(product.Name, catalogue.Id, elvavelCataloguesData.elvavelProductContentTypeAlias);
+            //set the Values; the flag makes the node one of the catalogue's products
+            productNode.SetValue(elvavelCataloguesData.elvavelIsProduct, true);
             productNode.SetValue("name", product.Name);
             productNode.SetValue("sku", product.Sku);
             // Currency is stored by its ISO code, not as the currency object.
@@ -406,6 +407,8 @@ namespace TelleNo.Umbraco.Services.Catalogue
 
             //save and publish the content
             _contentService.SaveAndPublishWithStatus(productNode);
+            // The cached product list is made again with this product on the next read.
+            HttpRuntime.Cache.Remove("AllProducts");
 
             // The id is set by the save above, so it must be read after saving.
             return productNode.Id;
@@ -637,7 +640,7 @@ namespace TelleNo.Umbraco.Services.Catalogue
 
             // Searches only below the parent product. With no matching variant, the parent itself
             // is returned further down.
-            var childNode = GetNode(parentNode, properties);
+            var childNode = parentNode != null ? GetNode(parentNode, properties) : null;
 
             if (childNode != null)
             {

@@ -1,0 +1,100 @@
+using System.Data.SqlClient;
+using System.Linq;
+using System.Net.Http;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace TelleNo.Tests
+{
+    /// <summary>
+    /// Postcode lookup, shipping options, stock and the catalogue import over HTTP.
+    /// </summary>
+    [Collection("site")]
+    public class CatalogueJobsTests
+    {
+        static void AddLine(Visitor visitor, string sku, int quantity)
+        {
+            visitor.Post("api/orderwebservice/AddOrderLine", new { jsonArguments = new { sku, quantity, attributes = new { }, executeWorkflow = "basket" } });
+        }
+
+        static decimal Rate(Visitor visitor, string countryCode)
+        {
+            return (decimal)Assert.Single(visitor.Post("api/fulfillmentwebservice/GetShippingOptions", new { countryCode }))["Rate"];
+        }
+
+        [Fact]
+        public void PostcodeLookupListsTheAddressesAndReadsOneById()
+        {
+            var visitor = Site.NewVisitor();
+            var list = visitor.Post("api/postcodewebservice/GetAddressListFromPostcode", new { postcode = "zz2 4bq" });
+            Assert.Equal(2, list.Count());
+            Assert.Equal("Brookford", (string)list[0]["Address2"]);
+
+            var address = visitor.Post("api/postcodewebservice/GetAddressById", new { addressId = (string)list[1]["AddressID"] });
+            Assert.Equal((string)list[1]["Address1"], (string)address["Address1"]);
+            Assert.Equal("ZZ2 4BQ", (string)address["ZipCode"]);
+            Assert.Empty(visitor.Post("api/postcodewebservice/GetAddressListFromPostcode", new { postcode = "ZZ5 5ZZ" }));
+        }
+
+        [Fact]
+        public void ShippingOptionsFollowTheBasketsWeightAndZone()
+        {
+            var visitor = Site.NewVisitor();
+            Assert.Equal(500, (int)visitor.Send(HttpMethod.Post, "api/fulfillmentwebservice/GetShippingOptions", new { countryCode = "GB" }).StatusCode);
+
+            AddLine(visitor, "MUG01", 2);
+            Assert.Equal(3.95m, Rate(visitor, "GB"));
+            Assert.Equal(5.95m, Rate(visitor, "FR"));
+            Assert.Equal(11.95m, Rate(visitor, "US"));
+            AddLine(visitor, "MUG01", 3); // 2 kg: the upper band
+            Assert.Equal(6.95m, Rate(visitor, "GB"));
+        }
+
+        [Fact]
+        public void StockAnswersFromTheCatalogue()
+        {
+            var visitor = Site.NewVisitor();
+            Assert.True((bool)visitor.Post("api/inventorywebservice/IsInStock?productID=1130&attributes=%7B%7D"));
+            Assert.False((bool)visitor.Post("api/inventorywebservice/IsInStock?productID=9999&attributes=%7B%7D"));
+
+            Assert.Equal("\"In stock\"", (string)visitor.Post("api/inventorywebservice/GetInventoryStatusBySku", new { sku = "TS01", attributes = new { size = "L" } }));
+            Assert.Equal("\"Out of stock\"", (string)visitor.Post("api/inventorywebservice/GetInventoryStatusBySku", new { sku = "NOSUCH", attributes = new { } }));
+
+            var variants = visitor.Get("api/inventorywebservice/GetInventoryDataByParentSku?parentSku=TS01");
+            Assert.Equal(new[] { "S", "L" }, variants.Select(v => (string)v["Attributes"]["size"]));
+        }
+
+        [Fact]
+        public void ImportAddsCskProductsOnceAndOverwritesThemOnlyWhenAsked()
+        {
+            var visitor = Site.NewVisitor();
+            JToken[] imported = null;
+            System.Action<bool> import = overwrite =>
+            {
+                visitor.Post("api/importwebservice/Import", new { ProviderName = "cskProvider", Overwrite = overwrite });
+                imported = visitor.Get("api/catalogue/GetAllProducts").Where(p => ((string)p["Sku"]).StartsWith("CSK-")).ToArray();
+            };
+
+            import(false);
+            Assert.Equal(new[] { "CSK-1001", "CSK-1002", "CSK-1003" }, imported.Select(p => (string)p["Sku"]).OrderBy(s => s));
+            using (var connection = new SqlConnection("Data Source=127.0.0.1,14330;Initial Catalog=CSK;User ID=sa;Password=x;Encrypt=False"))
+            {
+                connection.Open();
+                new SqlCommand("UPDATE CSK_Store_Product SET ourPrice = 7.25 WHERE sku = 'CSK-1002'; " +
+                    "INSERT INTO CSK_Store_Product (sku, productName, Descriptors, ourPrice, retailPrice, weight, height, length, width, createdOn) " +
+                    "VALUES ('CSK-1004', 'Jute Mat', 'Door mat', 15, 18, 1, 2, 60, 40, '2012-03-03')", connection).ExecuteNonQuery();
+            }
+
+            // Existing products are left as they are, new ones after them still come in.
+            import(false);
+            Assert.Equal(4, imported.Length);
+            Assert.Equal(8.95m, (decimal)imported.Single(p => (string)p["Sku"] == "CSK-1002")["Price"]);
+            import(true);
+            Assert.Equal(4, imported.Length);
+            Assert.Equal(7.25m, (decimal)imported.Single(p => (string)p["Sku"] == "CSK-1002")["Price"]);
+
+            // The provider does not import to a destination; the controller answers without content.
+            Assert.Equal(204, (int)visitor.Send(HttpMethod.Post, "api/importwebservice/ImportToDestination", new { ProviderName = "cskProvider", Destination = 1101 }).StatusCode);
+        }
+    }
+}
