@@ -63,10 +63,10 @@ namespace TelleNo.Umbraco.App_EventHandler.Events
         {
             for (int i = 0; i < currentContentNode.Properties.Count(); i++)
             {
-                // Unlike the product path, an empty string passes this check and deserialises to
-                // null.
+                // As on the product path, only a non-empty selector value is parsed.
                 if (currentContentNode.Properties[i].Alias == elvavelCataloguesData.elvavelCategorySelector &&
-                    (currentContentNode.Properties[i].Value != null))
+                    currentContentNode.Properties[i].Value != null &&
+                    !String.IsNullOrEmpty(currentContentNode.Properties[i].Value.ToString()))
                 {
                     var rel = ApplicationContext.Current.Services.RelationService;
 

@@ -1,5 +1,6 @@
 using TelleNo.Umbraco.Content;
 using System.Linq;
+using System.Web;
 using Umbraco.Core;
 using Umbraco.Core.Events;
 using Umbraco.Core.Models;
@@ -38,12 +39,11 @@ namespace TelleNo.Umbraco.App_EventHandler.Events
         {
             var srv = ApplicationContext.Current.Services.RelationService;
             var type = (RelationType)srv.GetRelationTypeByAlias(elvavelCataloguesData.elvavelCommerceRelationTypeAlias);
-            // Removes at most one relation: the first of this type whose parent is the trashed
-            // product.
-            IRelation relation = srv.GetAllRelationsByRelationType(type).FirstOrDefault(c => c.ParentId == content.Entity.Id);
-
-            if (relation != null)
+            // Removes every relation of this type whose parent is the trashed product.
+            foreach (IRelation relation in srv.GetAllRelationsByRelationType(type).Where(c => c.ParentId == content.Entity.Id).ToList())
                 srv.Delete(relation);
+
+            HttpRuntime.Cache.Insert("elvavelProductCategoryUmbracoRelations", srv.GetAllRelationsByRelationType(type).ToList());
         }
 
         private void DeleteCategoryProductRelation(MoveEventInfo<IContent> content)
@@ -61,6 +61,8 @@ namespace TelleNo.Umbraco.App_EventHandler.Events
                     srv.Delete(relation);
                 }
             }
+
+            HttpRuntime.Cache.Insert("elvavelProductCategoryUmbracoRelations", srv.GetAllRelationsByRelationType(type).ToList());
         }
     }
 }
