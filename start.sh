@@ -3,12 +3,14 @@
 #   ./start.sh              build, then start the stand-ins and the site (in the background)
 #   ./start.sh --no-build   start without building (the build already put everything in place)
 #   ./start.sh stop         stop everything this script started
-# Logs, the stand-in database, received e-mails and certificates live in site/App_Data/run.
+# Logs, the stand-in database and received e-mails live in site/App_Data/run; the Papertrail stand-in's
+# certificates in /var/lib/telleno-stand-in/certs, shared by every checkout on this machine (make-cert.sh).
 set -euo pipefail
 cd "$(dirname "$0")"
 top=$(pwd)
 run=$top/site/App_Data/run
 pids=$run/pids
+certs=/var/lib/telleno-stand-in/certs
 export MONO_IOMAP=all
 
 SITE_PORT=${SITE_PORT:-8080}
@@ -45,13 +47,13 @@ if [ "${1:-}" != "--no-build" ]; then dotnet build TelleNo.sln -nologo -v q; fi
 stop
 mkdir -p "$pids" "$run/logs"
 rm -rf "$run/db"
-bash stubs/Papertrail/make-cert.sh "$run/certs" >"$run/logs/make-cert.log" 2>&1
+bash stubs/Papertrail/make-cert.sh "$certs" >"$run/logs/make-cert.log" 2>&1
 
 net48() { echo "stubs/$1/bin/Debug/net48/$1.exe"; }
 launch sqlserver dotnet stubs/SqlServer/bin/Debug/net10.0/SqlServer.dll --port $SQL_PORT --data "$run/db" \
     --init TelleNo=002_TelleNo/sql/TelleNo.sql --init CSK=002_TelleNo/sql/csk.sql
 launch smtp mono "$(net48 Smtp)" --port $SMTP_PORT --data "$run/mail"
-launch papertrail mono "$(net48 Papertrail)" --port $PAPERTRAIL_PORT --cert "$run/certs/server.pfx" --out "$run/papertrail/lines.log"
+launch papertrail mono "$(net48 Papertrail)" --port $PAPERTRAIL_PORT --cert "$certs/server.pfx" --out "$run/papertrail/lines.log"
 launch postcodes4u mono "$(net48 Postcodes4u)" --port $POSTCODE_PORT
 launch gateways mono "$(net48 PaymentGateways)" --paypal $PAYPAL_PORT --sagepay $SAGEPAY_PORT
 for p in "$SQL_PORT sqlserver" "$SMTP_PORT smtp" "$PAPERTRAIL_PORT papertrail" "$POSTCODE_PORT postcodes4u" "$PAYPAL_PORT gateways" "$SAGEPAY_PORT gateways"; do

@@ -4,20 +4,24 @@
 # certificate that validates, so the stand-in needs one the machine trusts: a local CA made here signs a
 # server certificate for CN=localhost (SAN DNS:localhost, IP:127.0.0.1).
 #
-#   bash stubs/Papertrail/make-cert.sh [<folder>]     (default: site/App_Data/run/certs, ignored by git)
+#   bash stubs/Papertrail/make-cert.sh [<folder>]     (default: /var/lib/telleno-stand-in/certs)
 #
+# The default folder is one fixed place on this machine, outside any checkout, so every checkout (other
+# worktrees, CI clones) uses the same CA and server certificate and none replaces the trust another relies on.
 # In <folder>, made once and kept while present: ca.key, ca.crt (the local CA), server.key, server.crt,
 # server.pfx (PKCS#12 of the server certificate and key, empty password; what the stand-in loads).
 # Every run (as root) makes the CA trusted: it is copied to /usr/local/share/ca-certificates/ and
 # update-ca-certificates rebuilds the system bundle; cert-sync then copies that bundle into Mono's
 # certificate stores (/usr/share/.mono/certs and new-certs), which Mono's SslStream validates against.
+# Runs at the same time (several checkouts starting at once) wait for each other on <folder>/.lock.
 # Needs the Debian packages openssl, ca-certificates and ca-certificates-mono (cert-sync).
 set -euo pipefail
 
-root="$(cd "$(dirname "${BASH_SOURCE[0]}")/../.." && pwd)"
-dir="${1:-$root/site/App_Data/run/certs}"
+dir="${1:-/var/lib/telleno-stand-in/certs}"
 mkdir -p "$dir"
 cd "$dir"
+exec 9>.lock
+flock 9
 
 if [ ! -s ca.crt ] || [ ! -s ca.key ]; then
     rm -f server.key server.crt server.pfx
@@ -49,9 +53,12 @@ if [ "$(id -u)" != 0 ]; then
     echo "make-cert.sh: run as root to make $dir/ca.crt trusted on this machine" >&2
     exit 1
 fi
-trusted=/usr/local/share/ca-certificates/telleno-standin-ca.crt
-if ! cmp -s ca.crt "$trusted"; then
+trusted=/usr/local/share/ca-certificates/telleno-stand-in-shared-ca.crt
+# Earlier, each checkout trusted its own CA under this name, each replacing the one before: no longer trusted.
+legacy=/usr/local/share/ca-certificates/telleno-standin-ca.crt
+if ! cmp -s ca.crt "$trusted" || [ -e "$legacy" ]; then
     cp ca.crt "$trusted"
+    rm -f "$legacy"
     update-ca-certificates >/dev/null
 fi
 # The whole bundle, never a single file: cert-sync also removes from Mono's stores what the file lacks.
