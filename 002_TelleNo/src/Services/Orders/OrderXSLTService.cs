@@ -1,7 +1,12 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Xml;
 using System.Xml.XPath;
 using TelleNo.Models;
 using TelleNo.Services.Orders;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Converters;
 
 namespace TelleNo.Services.Orders
 {
@@ -23,7 +28,7 @@ namespace TelleNo.Services.Orders
             var xmlWriter = navigator.AppendChild();
             // The root name set here is the element that stylesheets match on. Renaming it breaks
             // every template that selects the Order root.
-            var serializer = new System.Xml.Serialization.XmlSerializer(typeof (Order), new System.Xml.Serialization.XmlRootAttribute("Order"));
+            var serializer = new OrderSerializer("Order");
             serializer.Serialize(xmlWriter, OrderService.GetOrder(orderId));
             // Closing the writer commits the serialized nodes into the document. If the navigator
             // is returned before this, it sees an incomplete or empty tree.
@@ -43,7 +48,7 @@ namespace TelleNo.Services.Orders
             var navigator = xmldoc.CreateNavigator();
 
             var xmlWriter = navigator.AppendChild();
-            var serializer = new System.Xml.Serialization.XmlSerializer(typeof (Order), new System.Xml.Serialization.XmlRootAttribute("Order"));
+            var serializer = new OrderSerializer("Order");
             serializer.Serialize(xmlWriter, OrderService.GetOrder(guid));
             xmlWriter.Close();
 
@@ -58,7 +63,7 @@ namespace TelleNo.Services.Orders
             var xmlWriter = navigator.AppendChild();
             // Lists serialize under an OrderCollection root, with one child element per order. An
             // empty list still yields the root element with no children.
-            var serializer = new System.Xml.Serialization.XmlSerializer(typeof (System.Collections.Generic.List<Order>), new System.Xml.Serialization.XmlRootAttribute("OrderCollection"));
+            var serializer = new OrderSerializer("OrderCollection", "Order");
             serializer.Serialize(xmlWriter, OrderService.GetAllOrders());
             xmlWriter.Close();
 
@@ -75,7 +80,7 @@ namespace TelleNo.Services.Orders
             var navigator = xmldoc.CreateNavigator();
 
             var xmlWriter = navigator.AppendChild();
-            var serializer = new System.Xml.Serialization.XmlSerializer(typeof (System.Collections.Generic.List<Order>), new System.Xml.Serialization.XmlRootAttribute("OrderCollection"));
+            var serializer = new OrderSerializer("OrderCollection", "Order");
             serializer.Serialize(xmlWriter, OrderService.GetAllOrders(orderStatus));
             xmlWriter.Close();
 
@@ -91,7 +96,7 @@ namespace TelleNo.Services.Orders
             var navigator = xmldoc.CreateNavigator();
 
             var xmlWriter = navigator.AppendChild();
-            var serializer = new System.Xml.Serialization.XmlSerializer(typeof (System.Collections.Generic.List<Order>), new System.Xml.Serialization.XmlRootAttribute("OrderCollection"));
+            var serializer = new OrderSerializer("OrderCollection", "Order");
             serializer.Serialize(xmlWriter, OrderService.GetCustomerOrders());
             xmlWriter.Close();
 
@@ -106,7 +111,7 @@ namespace TelleNo.Services.Orders
             var navigator = xmldoc.CreateNavigator();
 
             var xmlWriter = navigator.AppendChild();
-            var serializer = new System.Xml.Serialization.XmlSerializer(typeof (System.Collections.Generic.List<Order>), new System.Xml.Serialization.XmlRootAttribute("OrderCollection"));
+            var serializer = new OrderSerializer("OrderCollection", "Order");
             serializer.Serialize(xmlWriter, OrderService.GetCustomerOrders(guid));
             xmlWriter.Close();
 
@@ -119,7 +124,7 @@ namespace TelleNo.Services.Orders
             var navigator = xmldoc.CreateNavigator();
 
             var xmlWriter = navigator.AppendChild();
-            var serializer = new System.Xml.Serialization.XmlSerializer(typeof (System.Collections.Generic.List<Order>), new System.Xml.Serialization.XmlRootAttribute("OrderCollection"));
+            var serializer = new OrderSerializer("OrderCollection", "Order");
             serializer.Serialize(xmlWriter, OrderService.GetCustomerOrders(userName));
             xmlWriter.Close();
 
@@ -133,7 +138,7 @@ namespace TelleNo.Services.Orders
             var navigator = xmldoc.CreateNavigator();
 
             var xmlWriter = navigator.AppendChild();
-            var serializer = new System.Xml.Serialization.XmlSerializer(typeof (System.Collections.Generic.List<Order>), new System.Xml.Serialization.XmlRootAttribute("OrderCollection"));
+            var serializer = new OrderSerializer("OrderCollection", "Order");
             serializer.Serialize(xmlWriter, OrderService.GetCustomerOrders(guid, orderStatus));
             xmlWriter.Close();
 
@@ -146,7 +151,7 @@ namespace TelleNo.Services.Orders
             var navigator = xmldoc.CreateNavigator();
 
             var xmlWriter = navigator.AppendChild();
-            var serializer = new System.Xml.Serialization.XmlSerializer(typeof (System.Collections.Generic.List<Order>), new System.Xml.Serialization.XmlRootAttribute("OrderCollection"));
+            var serializer = new OrderSerializer("OrderCollection", "Order");
             serializer.Serialize(xmlWriter, OrderService.GetCustomerOrders(userName, orderStatus));
             xmlWriter.Close();
 
@@ -163,7 +168,7 @@ namespace TelleNo.Services.Orders
             var navigator = xmldoc.CreateNavigator();
 
             var xmlWriter = navigator.AppendChild();
-            var serializer = new System.Xml.Serialization.XmlSerializer(typeof (Order), new System.Xml.Serialization.XmlRootAttribute("Order"));
+            var serializer = new OrderSerializer("Order");
             serializer.Serialize(xmlWriter, OrderService.GetCurrentCustomerOrder());
             xmlWriter.Close();
 
@@ -177,7 +182,7 @@ namespace TelleNo.Services.Orders
             var navigator = xmldoc.CreateNavigator();
 
             var xmlWriter = navigator.AppendChild();
-            var serializer = new System.Xml.Serialization.XmlSerializer(typeof (Order), new System.Xml.Serialization.XmlRootAttribute("Order"));
+            var serializer = new OrderSerializer("Order");
             serializer.Serialize(xmlWriter, OrderService.GetCurrentCustomerOrder(guid));
             xmlWriter.Close();
 
@@ -190,7 +195,7 @@ namespace TelleNo.Services.Orders
             var navigator = xmldoc.CreateNavigator();
 
             var xmlWriter = navigator.AppendChild();
-            var serializer = new System.Xml.Serialization.XmlSerializer(typeof (Order), new System.Xml.Serialization.XmlRootAttribute("Order"));
+            var serializer = new OrderSerializer("Order");
             serializer.Serialize(xmlWriter, OrderService.GetCurrentCustomerOrder(userName));
             xmlWriter.Close();
 
@@ -213,7 +218,7 @@ namespace TelleNo.Services.Orders
             var xmlWriter = navigator.AppendChild();
             // Stylesheets that read the created order select this root element name, so it has to
             // stay in step with them.
-            var serializer = new System.Xml.Serialization.XmlSerializer(typeof (Order), new System.Xml.Serialization.XmlRootAttribute("OrderId"));
+            var serializer = new OrderSerializer("OrderId");
             serializer.Serialize(xmlWriter, OrderService.CreateOrder(orderNumber, orderDate, orderStatusId, orderStatus, userName, email, firstName, lastName, shippingPhone, fulfillmentOptionId, shippingAmount,
                                                                      handlingAmount, taxAmount, taxRate, couponCodes, discountAmount, specialInstructions, shippingAddressID, billingAddressID, userIP, shippingTrackingNumber,
                                                                      numberOfPackages, packagingNotes, shipmentID, createdOn, createdBy, modifiedOn, modifiedBy));
@@ -243,7 +248,11 @@ namespace TelleNo.Services.Orders
             OrderService.CancelOrder(orderId);
         }
 
-        public static void DeleteOrder(string orderGuid)
+        /// <summary>
+        /// Named apart from DeleteOrder(int), as the other GUID readers and writers are: a stylesheet
+        /// cannot call an extension method whose name and number of arguments are shared.
+        /// </summary>
+        public static void DeleteOrderByGuid(string orderGuid)
         {
             var guid = new Guid(orderGuid);
 
@@ -341,7 +350,7 @@ namespace TelleNo.Services.Orders
             // This root name is the literal text stylesheets match on. Changing it means updating
             // those templates in step.
             var serializer = new System.Xml.Serialization.XmlSerializer(typeof (System.Collections.Generic.List<OrderStatus>), new System.Xml.Serialization.XmlRootAttribute("IEnumerable<Models.OrderStatus>"));
-            serializer.Serialize(xmlWriter, OrderService.GetAllOrderStatus());
+            serializer.Serialize(xmlWriter, OrderService.GetAllOrderStatus().ToList());
             xmlWriter.Close();
 
             return navigator;
@@ -357,7 +366,7 @@ namespace TelleNo.Services.Orders
             var navigator = xmldoc.CreateNavigator();
 
             var xmlWriter = navigator.AppendChild();
-            var serializer = new System.Xml.Serialization.XmlSerializer(typeof (System.Collections.Generic.List<OrderStatus>), new System.Xml.Serialization.XmlRootAttribute("OrderStatus"));
+            var serializer = new System.Xml.Serialization.XmlSerializer(typeof (OrderStatus), new System.Xml.Serialization.XmlRootAttribute("OrderStatus"));
             serializer.Serialize(xmlWriter, OrderService.AddOrderStatus(sortOrder, name, createdOn, createdBy, modifiedOn, modifiedBy));
             xmlWriter.Close();
 
@@ -390,10 +399,43 @@ namespace TelleNo.Services.Orders
             // Notes use the same literal root-name style as order statuses, and templates depend
             // on that exact text.
             var serializer = new System.Xml.Serialization.XmlSerializer(typeof (System.Collections.Generic.List<OrderNote>), new System.Xml.Serialization.XmlRootAttribute("IEnumerable<Models.OrderNote>"));
-            serializer.Serialize(xmlWriter, OrderService.GetAllOrderNotes(orderId));
+            serializer.Serialize(xmlWriter, OrderService.GetAllOrderNotes(orderId).ToList());
             xmlWriter.Close();
 
             return navigator;
+        }
+
+        /// <summary>
+        /// Writes an order, or a list of orders, under the given root element. XmlSerializer cannot
+        /// write Order (its collections are interfaces, and Entity Framework hands out proxy
+        /// subclasses), so the value goes through Json.NET as the Web API answers do (reference loops
+        /// left out) and Json.NET's XML conversion. A list gives one itemName element per order, and
+        /// each collection of an order one element per item, named after the collection (OrderLines).
+        /// </summary>
+        private class OrderSerializer
+        {
+            private readonly string _rootName;
+            private readonly string _itemName;
+
+            public OrderSerializer(string rootName, string itemName = null)
+            {
+                _rootName = rootName;
+                _itemName = itemName;
+            }
+
+            public void Serialize(XmlWriter writer, object value)
+            {
+                // No order gives an empty root element.
+                if (value == null)
+                {
+                    writer.WriteElementString(_rootName, "");
+                    return;
+                }
+                var json = JsonConvert.SerializeObject(_itemName == null ? value : new Dictionary<string, object> { { _itemName, value } },
+                    new JsonSerializerSettings { ReferenceLoopHandling = ReferenceLoopHandling.Ignore });
+                var converter = new XmlNodeConverter { DeserializeRootElementName = _rootName, EncodeSpecialCharacters = true };
+                JsonConvert.DeserializeObject<XmlDocument>(json, converter).DocumentElement.WriteTo(writer);
+            }
         }
     }
 }
