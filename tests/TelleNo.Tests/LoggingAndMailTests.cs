@@ -1,0 +1,72 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Xunit;
+
+namespace TelleNo.Tests
+{
+    /// <summary>
+    /// Logging (the plug-in's Umbraco provider and belvoVel's Papertrail provider) and e-mail (the
+    /// plug-in's messaging provider) from the running site, read where they end up: the Umbraco log,
+    /// the daily log file, the Papertrail stand-in's lines and the SMTP stand-in's mail folder.
+    /// The licence check's refusal of another host is StartTests' FreshSiteRefusesAHostThatIsNotLocalhostWithoutAKey.
+    /// </summary>
+    [Collection("site")]
+    public class LoggingAndMailTests
+    {
+        static string AppData(string path)
+        {
+            return Path.Combine(Site.Root, "site", "App_Data", path);
+        }
+
+        /// <summary>The text of the file (or of the first file in a folder) that holds the text, waiting a little for it.</summary>
+        static string WaitFor(string path, string text)
+        {
+            for (int i = 0; i < 50; i++)
+            {
+                var files = Directory.Exists(path) ? Directory.GetFiles(path) : File.Exists(path) ? new[] { path } : new string[0];
+                foreach (var file in files)
+                {
+                    using (var reader = new StreamReader(new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
+                    {
+                        string content = reader.ReadToEnd();
+                        if (content.Contains(text))
+                            return content;
+                    }
+                }
+                Thread.Sleep(100);
+            }
+            throw new Xunit.Sdk.XunitException(text + " not found in " + path);
+        }
+
+        [Fact]
+        public void LogEntryReachesUmbracoLogDailyFileAndPapertrail()
+        {
+            string email = "nobody-" + Guid.NewGuid().ToString("N") + "@example.com";
+            Assert.Equal("Nomemberfound", (string)Site.NewVisitor().Post("api/customerwebservice/GenerateResetToken", new { email }));
+
+            Assert.Contains("Debug\t0\tLog Message", WaitFor(AppData("Logs/umbraco-log.txt"), "Customer not found" + email));
+            string daily = WaitFor(AppData("Logs/TelleNo/" + DateTime.Now.ToString("dd-MM-yy") + ".txt"), "Customer not found" + email);
+            Assert.Contains("Unable to find Customer", daily);
+            string line = WaitFor(AppData("run/papertrail/lines.log"), "Customer not found" + email).Split('\n').Single(l => l.Contains(email));
+            Assert.EndsWith(" TelleNo CustomerWebServiceController: Unable to find Customer Details : Customer not found" + email + " : END LOG", line);
+        }
+
+        [Fact]
+        public void ResetPasswordMailIsSentWithItsTokensReplaced()
+        {
+            var visitor = Site.NewVisitor();
+            string email = "reset-" + Guid.NewGuid().ToString("N").Substring(0, 12) + "@example.com";
+            visitor.Post("api/customerwebservice/AddCustomer", new { firstname = "Rita", lastname = "Reset", username = email, password = "Secret1!", email, telephone = "1" });
+            Assert.Equal("emailsent", (string)visitor.Post("api/customerwebservice/GenerateResetToken", new { email }));
+
+            string mail = WaitFor(AppData("run/mail"), "X-Envelope-To: <" + email + ">");
+            Assert.Contains("From: \"TelleNo Shop\" <shop@localhost>", mail);
+            Assert.Contains("Subject: Reset your password", mail);
+            Assert.Contains("<html><body><p>Dear Rita Reset,</p>", mail);
+            Assert.Contains("resetguid=3D", mail);
+            Assert.DoesNotContain("{", mail);
+        }
+    }
+}
