@@ -26,9 +26,9 @@ namespace TelleNo.Controllers.api
             cc.Ends             = Convert.ToDateTime(obj.Ends.ToString());
             cc.PromotionId      = Int32.Parse(obj.PromotionId.ToString());
             cc.CreatedBy        = obj.CreatedBy == null ? null : obj.CreatedBy.ToString();
-            // Optional audit fields stay null when absent; the ternary keeps null rather than
-            // converting it.
-            cc.CreatedOn        = obj.CreatedOn == null ? null : Convert.ToDateTime(obj.CreatedOn.ToString());
+            // Optional audit fields stay null when absent; CreatedOn, which cannot be null, is then
+            // the time of the call.
+            cc.CreatedOn        = obj.CreatedOn == null ? DateTime.Now : Convert.ToDateTime(obj.CreatedOn.ToString());
             cc.ModifiedBy       = obj.ModifiedBy == null ? null : obj.ModifiedBy.ToString();
             cc.ModifiedOn       = obj.ModifiedOn == null ? null : Convert.ToDateTime(obj.ModifiedOn.ToString());
 

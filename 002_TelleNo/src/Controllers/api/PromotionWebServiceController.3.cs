@@ -28,9 +28,10 @@ namespace TelleNo.Controllers.api
             spendMore.Starts = Convert.ToDateTime((obj.Starts).ToString());
             spendMore.Ends = Convert.ToDateTime((obj.Ends).ToString());
             spendMore.PromotionId = int.Parse((obj.PromotionId).ToString());
-            // Audit fields stay null when absent instead of being parsed.
+            // Audit fields stay null when absent instead of being parsed; CreatedOn, which cannot be
+            // null, is then the time of the call.
             spendMore.CreatedBy = obj.CreatedBy == null ? null : (obj.CreatedBy).ToString();
-            spendMore.CreatedOn = obj.CreatedOn == null ? null : Convert.ToDateTime((obj.CreatedOn).ToString());
+            spendMore.CreatedOn = obj.CreatedOn == null ? DateTime.Now : Convert.ToDateTime((obj.CreatedOn).ToString());
             spendMore.ModifiedBy = obj.ModifiedBy == null ? null : (obj.ModifiedBy).ToString();
             spendMore.ModifiedOn = obj.ModifiedOn == null ? null : Convert.ToDateTime((obj.ModifiedOn).ToString());
             return spendMore;

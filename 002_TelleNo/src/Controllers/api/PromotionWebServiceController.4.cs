@@ -18,7 +18,8 @@ namespace TelleNo.Controllers.api
             // Every value is read through ToString() and re-parsed, so a JSON number or string
             // both work. Parsing uses the server's current culture, so decimal and date formats
             // follow its locale. Required fields throw when missing or malformed; only the four
-            // audit fields may be null. Starts and Ends are always set, never null.
+            // audit fields may be missing (CreatedOn then takes the time of the call, the others
+            // stay null). Starts and Ends are always set, never null.
             return new PercentOffOrder()
             {
                 PromotionRewardID = int.Parse(obj.PromotionRewardID.ToString()),
@@ -29,7 +30,7 @@ namespace TelleNo.Controllers.api
                 Ends = (DateTime?)System.Convert.ToDateTime(obj.Ends.ToString()),
                 PromotionId = int.Parse(obj.PromotionId.ToString()),
                 CreatedBy = obj.CreatedBy != null ? obj.CreatedBy.ToString() : null,
-                CreatedOn = obj.CreatedOn != null ? System.Convert.ToDateTime(obj.CreatedOn.ToString()) : null,
+                CreatedOn = obj.CreatedOn != null ? System.Convert.ToDateTime(obj.CreatedOn.ToString()) : DateTime.Now,
                 ModifiedBy = obj.ModifiedBy != null ? obj.ModifiedBy.ToString() : null,
                 ModifiedOn = obj.ModifiedOn != null ? (DateTime?)System.Convert.ToDateTime(obj.ModifiedOn.ToString()) : null
             };

@@ -18,7 +18,8 @@ namespace TelleNo.Controllers.api
         private FreeProduct CreateFreeProduct(dynamic obj)
         {
             // Only the four creation and modification fields are optional; a null member leaves
-            // that property null instead of throwing.
+            // that property null instead of throwing, except CreatedOn, which takes the time of
+            // the call.
             var freeProduct = new FreeProduct
             {
                 PromotionRewardID = int.Parse(obj.PromotionRewardID.ToString()),
@@ -30,7 +31,7 @@ namespace TelleNo.Controllers.api
                 Ends = Convert.ToDateTime(obj.Ends.ToString()),
                 PromotionId = int.Parse(obj.PromotionId.ToString()),
                 CreatedBy = obj.CreatedBy == null ? null : obj.CreatedBy.ToString(),
-                CreatedOn = obj.CreatedOn == null ? null : Convert.ToDateTime(obj.CreatedOn.ToString()),
+                CreatedOn = obj.CreatedOn == null ? DateTime.Now : Convert.ToDateTime(obj.CreatedOn.ToString()),
                 ModifiedBy = obj.ModifiedBy == null ? null : obj.ModifiedBy.ToString(),
                 ModifiedOn = obj.ModifiedOn == null ? null : Convert.ToDateTime(obj.ModifiedOn.ToString())
             };
