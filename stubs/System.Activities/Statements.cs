@@ -64,26 +64,43 @@ namespace System.Activities.Statements
         }
     }
 
-    /// <summary>Calls a public method without parameters on TargetObject's value; the result is dropped.</summary>
+    /// <summary>
+    /// Calls a public method on TargetObject's value, or a public static method of TargetType, with
+    /// the values of Parameters (matched by their types); the result is dropped.
+    /// </summary>
+    [Content("Parameters")]
     public sealed class InvokeMethod : Activity
     {
+        public InvokeMethod()
+        {
+            Parameters = new Collection<Argument>();
+        }
+
         public string MethodName { get; set; }
 
         public InArgument TargetObject { get; set; }
 
+        public Type TargetType { get; set; }
+
+        public Collection<Argument> Parameters { get; private set; }
+
         internal override void Step(WorkflowRun run, Frame frame)
         {
             object target = TargetObject == null ? null : TargetObject.Get(run);
-            if (target == null)
+            if (target == null && TargetType == null)
             {
                 throw new InvalidOperationException("InvokeMethod '" + MethodName + "': the target object is null.");
             }
-            MethodInfo method = target.GetType().GetMethod(MethodName, BindingFlags.Public | BindingFlags.Instance, null, Type.EmptyTypes, null);
+            Type type = target == null ? TargetType : target.GetType();
+            Type[] types = Parameters.Select(p => p.ArgumentType).ToArray();
+            BindingFlags flags = BindingFlags.Public | (target == null ? BindingFlags.Static : BindingFlags.Instance);
+            MethodInfo method = type.GetMethod(MethodName, flags, null, types, null);
             if (method == null)
             {
-                throw new InvalidOperationException("InvokeMethod: " + target.GetType().FullName + " has no public method " + MethodName + "().");
+                throw new InvalidOperationException("InvokeMethod: " + type.FullName + " has no public " + (target == null ? "static " : "") +
+                    "method " + MethodName + "(" + string.Join(", ", types.Select(t => t.Name)) + ").");
             }
-            method.Invoke(target, null);
+            method.Invoke(target, Parameters.Select(p => p.Get(run)).ToArray());
             run.Pop();
         }
     }

@@ -92,6 +92,7 @@ namespace TelleNo.Models
         public Order()
         {
             this.OrderLines = new Collection<OrderLine>();
+            this.Discounts = new Collection<Discount>();
             // Every new order starts in the default currency; CurrencyID is copied so the foreign
             // key matches the navigation property.
             this.Currency = CurrencyService.GetDefaultCurrency();

@@ -604,10 +604,11 @@ namespace TelleNo.Services.Orders
 
             if (existingOrderLine != null)
             {
-                // This branch saves without removing discounts or applying shipping again.
+                // This branch saves without applying shipping again.
                 existingOrderLine.Quantity = existingOrderLine.Quantity + quantity;
 
                 Db.Entry(existingOrderLine).State = System.Data.Entity.EntityState.Modified;
+                DeleteOrderDiscounts(order);
                 Db.SaveChanges();
 
                 return order;
@@ -799,7 +800,7 @@ namespace TelleNo.Services.Orders
             {
                 // The old lines move over as a whole, along with the coupon code, when the new
                 // basket is empty.
-                newOrder.OrderLines = oldOrder.OrderLines;
+                newOrder.OrderLines = oldOrder.OrderLines.ToList();
                 newOrder.CouponCode = oldOrder.CouponCode;
                 // Clearing the old collection keeps the moved lines from being deleted along with
                 // the old order below.

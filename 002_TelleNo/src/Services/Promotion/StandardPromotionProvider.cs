@@ -208,15 +208,11 @@ namespace TelleNo.Services.Promotion
                             // GetCurrentMarketingCampaigns.
                             if (DateTime.Now >= goal.Starts && DateTime.Now <= goal.Ends)
                             {
-                                // A goal that is met triggers the rewards of every active
-                                // promotion, not only the rewards of the goal's own promotion.
+                                // A goal that is met triggers the rewards of its own promotion.
                                 if (goal.IsAchieved(order)) //Spend amount,minimum,name etc.
                                 {
                                     List<PromotionReward> appliedRewards = new List<PromotionReward>();
-                                    foreach (var promo in activePromotions)
-                                    {
-                                        appliedRewards.AddRange(GetAllRewardsByPromotionId(promo.PromotionId));
-                                    }
+                                    appliedRewards.AddRange(GetAllRewardsByPromotionId(goal.PromotionId));
 
                                     if (appliedRewards.Count() > 0)
                                     {

@@ -3,7 +3,7 @@ using System;
 namespace TelleNo.BusinessLogic.Promotions.Goals
 {
     /// <summary>
-    /// Achieved when the order subtotal is strictly above the "amount" attribute.
+    /// Achieved when the order subtotal is strictly above Amount.
     /// </summary>
     public class SpendMoreThan : Models.PromotionGoal
     {
@@ -28,15 +28,8 @@ namespace TelleNo.BusinessLogic.Promotions.Goals
         /// <returns></returns>
         public override bool IsAchieved(Models.Order order)
         {
-            // Without an "amount" attribute the goal never matches.
-            if (Attributes.ContainsKey("amount"))
-            {
-                int requiredAmount = Convert.ToInt32(Attributes["amount"]);
-                // Strictly greater: with amount 50, a subtotal of exactly 50 fails and 50.01
-                // passes.
-                return order.SubTotal > requiredAmount;
-            }
-                return false;
+            // Strictly greater: with Amount 50, a subtotal of exactly 50 fails and 50.01 passes.
+            return order.SubTotal > Amount;
         }
 
         /// <summary>
