@@ -423,6 +423,19 @@ BEGIN
 END
 GO
 
+-- ---- tax rates (SqlBasicTaxProvider) ----
+-- The rate is a fraction of the sub-total (0.2 = 20%), by country code (as in the addresses, e.g. GB) and
+-- county or state; a row with no CountyState is the rate for the rest of that country.
+
+create table [dbo].[elvavelTaxRate] (
+    [TaxRateID] [int] not null identity,
+    [CountryCode] [nvarchar](100) not null,
+    [CountyState] [nvarchar](100) null,
+    [Rate] [decimal](18, 4) not null,
+    primary key ([TaxRateID])
+);
+GO
+
 -- ---- rows the code assumes ----
 
 -- Order statuses. 1 is the open basket: SqlOrderProvider looks baskets up by OrderStatusID 1 and gives a

@@ -1,6 +1,7 @@
 using belvoVel.Services;
 using TelleNo.Config;
 using TelleNo.Models;
+using System;
 using System.Configuration;
 using System.Data.SqlClient;
 
@@ -40,6 +41,23 @@ namespace TelleNo.Services.Tax
 		}
 
 
+		/// <summary>
+		/// The rate stored for the country and county or state, else the country's rate (the row with
+		/// no county or state), else 0.
+		/// </summary>
+		private decimal ReadTaxRate(SqlConnection con, string countryCode, string countyState)
+		{
+			SqlCommand cmd = new SqlCommand("SELECT TOP 1 [Rate] FROM [dbo].[elvavelTaxRate] WHERE [CountryCode] = @countryCode " +
+				"AND ([CountyState] = @countyState OR [CountyState] IS NULL) ORDER BY [CountyState] DESC", con);
+			cmd.Parameters.AddWithValue("@countryCode", (object)countryCode ?? DBNull.Value);
+			cmd.Parameters.AddWithValue("@countyState", (object)countyState ?? DBNull.Value);
+
+			con.Open();
+			object rate = cmd.ExecuteScalar();
+
+			return rate == null || rate == DBNull.Value ? 0 : Convert.ToDecimal(rate);
+		}
+
 		public override decimal GetTaxRate(string countryCode, string countyState)
 		{
 			decimal retVal = 0;
@@ -48,7 +66,7 @@ namespace TelleNo.Services.Tax
 
 			try
 			{
-
+				retVal = ReadTaxRate(con, countryCode, countyState);
 			}
 			finally
 			{
@@ -67,7 +85,7 @@ namespace TelleNo.Services.Tax
 
 			try
 			{
-
+				retVal = ReadTaxRate(con, countryCode, countyState);
 			}
 			finally
 			{
