@@ -133,7 +133,11 @@ namespace TelleNo.Stubs.WebHost
                     }
                 }
                 response.KeepAlive = keepAlive;
-                if (context.Request.HttpMethod == "HEAD")
+                if (answer.Status == 204 || answer.Status == 304)
+                {
+                    // no body may follow these (Web API answers a void action with 204 whatever was written)
+                }
+                else if (context.Request.HttpMethod == "HEAD")
                 {
                     response.ContentLength64 = long.TryParse(declaredLength, out long length) ? length : answer.Body.Length;
                 }
