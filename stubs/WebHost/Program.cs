@@ -9,8 +9,9 @@
 // loopback address). It prints "listening on http://<host>:<port>/" for each once it serves, and runs
 // until it is killed (it does not read stdin). ASP.NET loads SiteHost from <site>/bin, so WebHost.exe
 // copies itself there when it is missing or different. When ASP.NET unloads the application (Web.config
-// or bin changed) the next request makes a new one, as IIS would. The listener stays in the first
-// domain on purpose: Mono 6.8 sometimes crashes unloading a domain that holds a listening socket.
+// or bin changed) the next request makes a new one, as IIS would (Mono aborts requests still running
+// in the old one). The listener stays in the first domain on purpose: with it inside the site's domain,
+// Mono 6.8 crashed (SIGSEGV) on about one application restart in eight.
 using System;
 using System.IO;
 using System.Linq;
