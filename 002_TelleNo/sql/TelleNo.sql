@@ -460,7 +460,7 @@ INSERT INTO [dbo].[elvavelCurrency] ([CurrencyID], [Name], [IsoCode], [Symbol], 
 SET IDENTITY_INSERT [dbo].[elvavelCurrency] OFF;
 
 -- Shipping bands for BandedFulfillmentProvider. FulfillmentService maps the destination country to a zone
--- (0 = GB, 2 = the European list, 3 = everywhere else; 1 is kept for a zone the code does not yet give).
+-- (0 = GB, 1 = the European list, 2 = the "rest of world" list of small territories, 3 = everywhere else).
 -- Bands are half-open: lower limits inclusive, upper limits exclusive. Per zone one band for light parcels
 -- (weight below 2) and one for the rest, each for any order value, so every basket gets exactly one option.
 INSERT INTO [dbo].[elvavelFulfillmentOption] ([Rate], [AmountPerUnit], [Service], [Zone], [LowerBandLimit], [UpperBandLimit],
