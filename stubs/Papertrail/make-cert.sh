@@ -54,11 +54,8 @@ if [ "$(id -u)" != 0 ]; then
     exit 1
 fi
 trusted=/usr/local/share/ca-certificates/telleno-stand-in-shared-ca.crt
-# Earlier, each checkout trusted its own CA under this name, each replacing the one before: no longer trusted.
-legacy=/usr/local/share/ca-certificates/telleno-standin-ca.crt
-if ! cmp -s ca.crt "$trusted" || [ -e "$legacy" ]; then
+if ! cmp -s ca.crt "$trusted"; then
     cp ca.crt "$trusted"
-    rm -f "$legacy"
     update-ca-certificates >/dev/null
 fi
 # The whole bundle, never a single file: cert-sync also removes from Mono's stores what the file lacks.

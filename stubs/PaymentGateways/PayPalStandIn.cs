@@ -12,7 +12,6 @@ namespace PaymentGateways
     {
         private readonly object _lock = new object();
         private readonly HashSet<string> _verifyNext = new HashSet<string>(StringComparer.Ordinal);
-        private readonly List<string> _validations = new List<string>();
 
         public void Handle(Request request, HttpListenerResponse response)
         {
@@ -37,7 +36,6 @@ namespace PaymentGateways
                 lock (_lock)
                 {
                     verified = txnId != null && _verifyNext.Remove(txnId);
-                    _validations.Add(request.Body);
                 }
                 string answer = verified ? "VERIFIED" : "INVALID";
                 Console.WriteLine("[paypal] IPN validation txn_id=" + txnId + " -> " + answer);
@@ -64,11 +62,6 @@ namespace PaymentGateways
                 lock (_lock) _verifyNext.Add(txnId);
                 Console.WriteLine("[paypal] control: next validation of txn_id=" + txnId + " answers VERIFIED");
                 Http.Text(response, 200, "OK");
-            }
-            else if (request.Path == "/_stand-in/validations" && request.Method == "GET")
-            {
-                // The IPN forms posted back so far, one url-encoded body per line.
-                lock (_lock) Http.Text(response, 200, string.Join("\n", _validations));
             }
             else
             {

@@ -99,7 +99,7 @@ namespace Smtp
                 case "EHLO":
                     _helo = arg;
                     Reset();
-                    Reply("250-localhost Hello " + arg + "\r\n250-8BITMIME\r\n250-AUTH LOGIN PLAIN\r\n250 HELP");
+                    Reply("250-localhost Hello " + arg + "\r\n250-8BITMIME\r\n250 AUTH LOGIN PLAIN");
                     break;
                 case "HELO":
                     _helo = arg;
@@ -139,12 +139,6 @@ namespace Smtp
                     break;
                 case "NOOP":
                     Reply("250 OK");
-                    break;
-                case "VRFY":
-                    Reply("252 Cannot VRFY user");
-                    break;
-                case "HELP":
-                    Reply("214 EHLO HELO AUTH MAIL RCPT DATA RSET NOOP QUIT");
                     break;
                 case "QUIT":
                     Reply("221 localhost closing connection");

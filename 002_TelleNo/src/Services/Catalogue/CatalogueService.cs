@@ -7,6 +7,9 @@ using belvoVel.Models;
 
 namespace TelleNo.Services.Catalogue
 {
+    /// <summary>
+    /// This class provides access to the catalogue through the default catalogue provider
+    /// </summary>
     public class CatalogueService
     {
         static CatalogueProvider _provider = null;

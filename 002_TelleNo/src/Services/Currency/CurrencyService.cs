@@ -5,6 +5,9 @@ using System.Web.Configuration;
 
 namespace TelleNo.Services.Currency
 {
+    /// <summary>
+    /// This class provides access to the shop's currencies through the default currency provider
+    /// </summary>
     public class CurrencyService
     {
         static CurrencyProvider _provider = null;

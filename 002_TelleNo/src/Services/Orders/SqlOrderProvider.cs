@@ -436,7 +436,7 @@ namespace TelleNo.Services.Orders
 
             // A coupon code with no discount rows and a zero discount amount is dropped, so a code
             // that gave nothing is not stored on the order.
-            if ((order.Discounts == null || order.Discounts.Count == 0) && order.DiscountAmount == 0)
+            if (order.Discounts.Count == 0 && order.DiscountAmount == 0)
             {
                 order.CouponCode = null;
             }
