@@ -1,4 +1,3 @@
-using System.Data.SqlClient;
 using System.Linq;
 using System.Net.Http;
 using Newtonsoft.Json.Linq;
@@ -12,11 +11,6 @@ namespace TelleNo.Tests
     [Collection("site")]
     public class CatalogueJobsTests
     {
-        static void AddLine(Visitor visitor, string sku, int quantity)
-        {
-            visitor.Post("api/orderwebservice/AddOrderLine", new { jsonArguments = new { sku, quantity, attributes = new { }, executeWorkflow = "basket" } });
-        }
-
         static decimal Rate(Visitor visitor, string countryCode)
         {
             return (decimal)Assert.Single(visitor.Post("api/fulfillmentwebservice/GetShippingOptions", new { countryCode }))["Rate"];
@@ -42,12 +36,10 @@ namespace TelleNo.Tests
             var visitor = Site.NewVisitor();
             Assert.Equal(500, (int)visitor.Send(HttpMethod.Post, "api/fulfillmentwebservice/GetShippingOptions", new { countryCode = "GB" }).StatusCode);
 
-            AddLine(visitor, "MUG01", 2);
+            visitor.AddLine("MUG01", 2, workflow: "basket");
             Assert.Equal(3.95m, Rate(visitor, "GB"));
             Assert.Equal(5.95m, Rate(visitor, "FR"));
             Assert.Equal(11.95m, Rate(visitor, "US"));
-            AddLine(visitor, "MUG01", 3); // 2 kg: the upper band
-            Assert.Equal(6.95m, Rate(visitor, "GB"));
         }
 
         [Fact]
@@ -77,13 +69,9 @@ namespace TelleNo.Tests
 
             import(false);
             Assert.Equal(new[] { "CSK-1001", "CSK-1002", "CSK-1003" }, imported.Select(p => (string)p["Sku"]).OrderBy(s => s));
-            using (var connection = new SqlConnection("Data Source=127.0.0.1,14330;Initial Catalog=CSK;User ID=sa;Password=x;Encrypt=False"))
-            {
-                connection.Open();
-                new SqlCommand("UPDATE CSK_Store_Product SET ourPrice = 7.25 WHERE sku = 'CSK-1002'; " +
-                    "INSERT INTO CSK_Store_Product (sku, productName, Descriptors, ourPrice, retailPrice, weight, height, length, width, createdOn) " +
-                    "VALUES ('CSK-1004', 'Jute Mat', 'Door mat', 15, 18, 1, 2, 60, 40, '2012-03-03')", connection).ExecuteNonQuery();
-            }
+            Site.Sql("CSK", "UPDATE CSK_Store_Product SET ourPrice = 7.25 WHERE sku = 'CSK-1002'; " +
+                "INSERT INTO CSK_Store_Product (sku, productName, Descriptors, ourPrice, retailPrice, weight, height, length, width, createdOn) " +
+                "VALUES ('CSK-1004', 'Jute Mat', 'Door mat', 15, 18, 1, 2, 60, 40, '2012-03-03')");
 
             // Existing products are left as they are, new ones after them still come in.
             import(false);

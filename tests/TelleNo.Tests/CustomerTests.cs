@@ -1,8 +1,6 @@
 using System;
-using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
-using System.Threading;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -15,52 +13,24 @@ namespace TelleNo.Tests
     [Collection("site")]
     public class CustomerTests
     {
-        const string Password = "Secret1!";
-
-        /// <summary>Registers a new member and answers its user name (its e-mail address).</summary>
-        static string Register(Visitor visitor)
-        {
-            string email = "c" + Guid.NewGuid().ToString("N") + "@example.com";
-            visitor.Post("api/customerwebservice/AddCustomer", new { firstname = "Ann", lastname = "Lee", username = email, password = Password, email, telephone = "0123" });
-            return email;
-        }
-
-        static bool Login(Visitor visitor, string username, string password)
-        {
-            return (bool)visitor.Post("api/securitywebservice/Login", new { loginUsername = username, loginPassword = password });
-        }
-
         static JToken Basket(Visitor visitor)
         {
             return visitor.Get("api/orderwebservice/GetCurrentCustomerOrder");
         }
 
-        static void AddLine(Visitor visitor, string sku, int quantity)
-        {
-            visitor.Post("api/orderwebservice/AddOrderLine", new { jsonArguments = new { sku, quantity, attributes = new { }, executeWorkflow = "basket" } });
-        }
-
         /// <summary>The reset token in the last mail to this address (quoted-printable undone).</summary>
         static string MailedToken(string email)
         {
-            string folder = Path.Combine(Site.Root, "site", "App_Data", "run", "mail");
-            for (int i = 0; i < 50; i++)
-            {
-                var mail = Directory.GetFiles(folder, "*.eml").Select(File.ReadAllText)
-                    .LastOrDefault(text => text.Contains("X-Envelope-To: <" + email + ">"));
-                if (mail != null)
-                    return Regex.Match(Regex.Replace(mail, "=\r?\n", "").Replace("=3D", "="), "resetguid=([0-9a-f-]{36})").Groups[1].Value;
-                Thread.Sleep(100);
-            }
-            return null;
+            string mail = Site.Mails(email, 1).Last();
+            return Regex.Match(Regex.Replace(mail, "=\r?\n", "").Replace("=3D", "="), "resetguid=([0-9a-f-]{36})").Groups[1].Value;
         }
 
         [Fact]
         public void RegisteredCustomerReadsAndUpdatesTheProfileWhileSignedIn()
         {
             var visitor = Site.NewVisitor();
-            string email = Register(visitor);
-            Assert.True(Login(visitor, email, Password));
+            string email = visitor.Register("Ann", "Lee");
+            Assert.True(visitor.SignIn(email));
 
             var customer = visitor.Get("api/customerwebservice/Get");
             Assert.Equal(email, (string)customer["UserName"]);
@@ -77,12 +47,12 @@ namespace TelleNo.Tests
         [Fact]
         public void SignInTakesTheVisitorsBasketAndSignOutLeavesIt()
         {
-            string email = Register(Site.NewVisitor());
+            string email = Site.NewVisitor().Register("Ann", "Lee");
             var visitor = Site.NewVisitor();
-            AddLine(visitor, "MUG01", 2);
+            visitor.AddLine("MUG01", 2, workflow: "basket");
 
-            Assert.False(Login(visitor, email, "wrong"));
-            Assert.True(Login(visitor, email, Password));
+            Assert.False(visitor.SignIn(email, "wrong"));
+            Assert.True(visitor.SignIn(email));
             var basket = Basket(visitor);
             Assert.Equal(email, (string)basket["UserName"]);
             Assert.Equal(email, (string)basket["Email"]);
@@ -98,14 +68,14 @@ namespace TelleNo.Tests
         public void SignInAddsTheVisitorsLinesToTheMembersOpenBasket()
         {
             var member = Site.NewVisitor();
-            string email = Register(member);
-            Login(member, email, Password);
-            AddLine(member, "MUG01", 1);
+            string email = member.Register("Ann", "Lee");
+            member.SignIn(email);
+            member.AddLine("MUG01", 1, workflow: "basket");
 
             var visitor = Site.NewVisitor();
-            AddLine(visitor, "MUG01", 1);
-            AddLine(visitor, "CAP01", 1);
-            Assert.True(Login(visitor, email, Password));
+            visitor.AddLine("MUG01", 1, workflow: "basket");
+            visitor.AddLine("CAP01", 1, workflow: "basket");
+            Assert.True(visitor.SignIn(email));
 
             // Lines of other SKUs move over, and the member's basket stays readable.
             var lines = Basket(visitor)["OrderLines"].ToDictionary(l => (string)l["Sku"], l => (int)l["Quantity"]);
@@ -120,7 +90,7 @@ namespace TelleNo.Tests
             var visitor = Site.NewVisitor();
             Assert.Equal("Nomemberfound", (string)visitor.Post("api/customerwebservice/GenerateResetToken", new { email = "nobody@example.com" }));
 
-            string email = Register(visitor);
+            string email = visitor.Register("Ann", "Lee");
             Assert.Equal("emailsent", (string)visitor.Post("api/customerwebservice/GenerateResetToken", new { email }));
             Assert.Matches("^[0-9a-f-]{36}$", MailedToken(email));
         }
@@ -129,36 +99,36 @@ namespace TelleNo.Tests
         public void PasswordResetNeedsTheMailedToken()
         {
             var visitor = Site.NewVisitor();
-            string email = Register(visitor);
+            string email = visitor.Register("Ann", "Lee");
             visitor.Post("api/customerwebservice/GenerateResetToken", new { email });
             string token = MailedToken(email);
 
             Assert.Equal("guidsdontmatch", (string)visitor.Post("api/customerwebservice/UpdatePassword", new { email, resetGuid = Guid.NewGuid().ToString(), newPassword = "Other2!" }));
             Assert.Equal("passwordupdated", (string)visitor.Post("api/customerwebservice/UpdatePassword", new { email, resetGuid = token, newPassword = "Other2!" }));
-            Assert.False(Login(visitor, email, Password));
-            Assert.True(Login(visitor, email, "Other2!"));
+            Assert.False(visitor.SignIn(email));
+            Assert.True(visitor.SignIn(email, "Other2!"));
         }
 
         [Fact]
         public void EmptyTokenDoesNotResetAMemberWhoAskedForNone()
         {
             var visitor = Site.NewVisitor();
-            string email = Register(visitor);
+            string email = visitor.Register("Ann", "Lee");
             Assert.Equal("noguidfound", (string)visitor.Post("api/customerwebservice/UpdatePassword", new { email, resetGuid = "", newPassword = "Taken3!" }));
-            Assert.True(Login(visitor, email, Password));
+            Assert.True(visitor.SignIn(email));
         }
 
         [Fact]
         public void SignedInCustomerChangesThePasswordWithTheCurrentOne()
         {
             var visitor = Site.NewVisitor();
-            string email = Register(visitor);
-            Login(visitor, email, Password);
+            string email = visitor.Register("Ann", "Lee");
+            visitor.SignIn(email);
 
             Assert.Equal("passwordsdontmatch", (string)visitor.Post("api/customerwebservice/UpdateCurrentCustomersPassword", new { currentPassword = "wrong", newPassword = "Changed4!" }));
-            Assert.Equal("passwordupdated", (string)visitor.Post("api/customerwebservice/UpdateCurrentCustomersPassword", new { currentPassword = Password, newPassword = "Changed4!" }));
+            Assert.Equal("passwordupdated", (string)visitor.Post("api/customerwebservice/UpdateCurrentCustomersPassword", new { currentPassword = Site.Password, newPassword = "Changed4!" }));
             visitor.Post("api/securitywebservice/Logout");
-            Assert.True(Login(visitor, email, "Changed4!"));
+            Assert.True(visitor.SignIn(email, "Changed4!"));
         }
     }
 }

@@ -1,17 +1,19 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
+using System.Runtime.Serialization;
 using System.Web;
 using belvoVel.Services.Logging;
 using TelleNo.Models;
-using TelleNo.Services.Currency;
 
 namespace TelleNo.Tests
 {
     /// <summary>
-    /// For the rule tests that run without the site: a request on localhost, and the logging and
-    /// currency facades primed with in-memory providers so that models can be built.
+    /// For the rule tests that run without the site: a request on localhost and the logging facade
+    /// primed with an in-memory provider (the licence manager logs through it), and models built
+    /// without their constructors.
     /// </summary>
     public static class Fakes
     {
@@ -26,19 +28,6 @@ namespace TelleNo.Tests
             }
         }
 
-        class OneCurrency : CurrencyProvider
-        {
-            readonly Currency gbp = new Currency { CurrencyID = 1, Name = "Pound", IsoCode = "GBP", Symbol = "£", ExchangeRate = 1 };
-            public override bool IsActive { get; set; } = true;
-            public override IEnumerable<Currency> GetCurrencies() { return new[] { gbp }; }
-            public override Currency GetCurrency(int currencyID) { return gbp; }
-            public override Currency GetCurrencyByIso(string isoCode) { return gbp; }
-            public override Currency GetDefaultCurrency() { return gbp; }
-            public override void UpdateCurrency(int currencyID, string name, string isoCode, string symbol, string htmlSymbol, decimal exchangeRate) { }
-            public override int AddCurrency(string name, string isoCode, string symbol, string htmlSymbol, decimal exchangeRate) { return 1; }
-            public override void DeleteCurrency(int currencyID) { }
-        }
-
         public static void Prime()
         {
             HttpContext.Current = new HttpContext(new HttpRequest("", "http://localhost/", ""), new HttpResponse(TextWriter.Null));
@@ -47,7 +36,6 @@ namespace TelleNo.Tests
             var logs = new LoggingProviderCollection { log };
             Set(typeof(LoggingService), "_providers", logs);
             Set(typeof(LoggingService), "_provider", log);
-            Set(typeof(CurrencyService), "_provider", new OneCurrency());
         }
 
         static void Set(Type t, string field, object value)
@@ -55,18 +43,29 @@ namespace TelleNo.Tests
             t.GetField(field, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, value);
         }
 
+        /// <summary>
+        /// An order of the given lines, built without its constructor (which loads the currency
+        /// service behind the licence check); the lists the rules read are set as the constructor sets them.
+        /// </summary>
         public static Order Order(params OrderLine[] lines)
         {
-            Prime();
-            var order = new Order { Discounts = new List<Discount>() };
-            foreach (var l in lines) order.OrderLines.Add(l);
+            var order = (Order)FormatterServices.GetUninitializedObject(typeof(Order));
+            order.OrderLines = new List<OrderLine>(lines);
+            order.Discounts = new List<Discount>();
             return order;
         }
 
+        /// <summary>A line built the same way, with the rounding digits its field initialiser sets.</summary>
         public static OrderLine Line(string sku, int quantity, decimal price)
         {
-            Prime();
-            return new OrderLine { Sku = sku, Quantity = quantity, PricePaid = price, Discounts = new List<Discount>() };
+            var line = (OrderLine)FormatterServices.GetUninitializedObject(typeof(OrderLine));
+            typeof(OrderLine).GetField("currencyDecimals", BindingFlags.Instance | BindingFlags.NonPublic)
+                .SetValue(line, CultureInfo.CurrentCulture.NumberFormat.CurrencyDecimalDigits);
+            line.Sku = sku;
+            line.Quantity = quantity;
+            line.PricePaid = price;
+            line.Discounts = new List<Discount>();
+            return line;
         }
     }
 }

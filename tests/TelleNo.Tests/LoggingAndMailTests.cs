@@ -20,22 +20,19 @@ namespace TelleNo.Tests
             return Path.Combine(Site.Root, "site", "App_Data", path);
         }
 
-        /// <summary>The text of the file (or of the first file in a folder) that holds the text, waiting a little for it.</summary>
+        /// <summary>The text of the file once it holds the text, waiting a little for it.</summary>
         static string WaitFor(string path, string text)
         {
-            for (int i = 0; i < 50; i++)
+            for (int i = 0; i < 50; i++, Thread.Sleep(100))
             {
-                var files = Directory.Exists(path) ? Directory.GetFiles(path) : File.Exists(path) ? new[] { path } : new string[0];
-                foreach (var file in files)
+                if (!File.Exists(path))
+                    continue;
+                using (var reader = new StreamReader(new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
                 {
-                    using (var reader = new StreamReader(new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)))
-                    {
-                        string content = reader.ReadToEnd();
-                        if (content.Contains(text))
-                            return content;
-                    }
+                    string content = reader.ReadToEnd();
+                    if (content.Contains(text))
+                        return content;
                 }
-                Thread.Sleep(100);
             }
             throw new Xunit.Sdk.XunitException(text + " not found in " + path);
         }
@@ -57,11 +54,10 @@ namespace TelleNo.Tests
         public void ResetPasswordMailIsSentWithItsTokensReplaced()
         {
             var visitor = Site.NewVisitor();
-            string email = "reset-" + Guid.NewGuid().ToString("N").Substring(0, 12) + "@example.com";
-            visitor.Post("api/customerwebservice/AddCustomer", new { firstname = "Rita", lastname = "Reset", username = email, password = "Secret1!", email, telephone = "1" });
+            string email = visitor.Register("Rita", "Reset");
             Assert.Equal("emailsent", (string)visitor.Post("api/customerwebservice/GenerateResetToken", new { email }));
 
-            string mail = WaitFor(AppData("run/mail"), "X-Envelope-To: <" + email + ">");
+            string mail = Site.Mails(email, 1).Single();
             Assert.Contains("From: \"TelleNo Shop\" <shop@localhost>", mail);
             Assert.Contains("Subject: Reset your password", mail);
             Assert.Contains("<html><body><p>Dear Rita Reset,</p>", mail);

@@ -1,9 +1,6 @@
 using System;
-using System.Data.SqlClient;
-using System.IO;
 using System.Linq;
 using System.Net.Http;
-using System.Threading;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -13,11 +10,6 @@ namespace TelleNo.Tests
     public class OrderTests
     {
         const string Api = "api/orderwebservice/";
-
-        static JToken Add(Visitor visitor, string sku, int quantity, object attributes = null, string executeWorkflow = "")
-        {
-            return visitor.Post(Api + "AddOrderLine", new { jsonArguments = new { sku, quantity, attributes = attributes ?? new { }, executeWorkflow } });
-        }
 
         static JToken Line(JToken order, string sku)
         {
@@ -30,55 +22,26 @@ namespace TelleNo.Tests
         }
 
         /// <summary>
-        /// Runs a statement on the stand-in database (@p0, @p1, ... are the values) and returns the
-        /// first column of its first row.
-        /// </summary>
-        static object Sql(string sql, params object[] values)
-        {
-            using (var connection = new SqlConnection("Data Source=127.0.0.1,14330;Initial Catalog=TelleNo;User ID=sa;Password=x;Encrypt=False"))
-            using (var command = new SqlCommand(sql, connection))
-            {
-                for (int i = 0; i < values.Length; i++)
-                    command.Parameters.AddWithValue("@p" + i, values[i]);
-                connection.Open();
-                return command.ExecuteScalar();
-            }
-        }
-
-        /// <summary>
         /// A visitor's basket turned into a paid order (addresses, e-mail and a transaction, as the
         /// payment jobs leave it); returns its id, and the customer's e-mail address in email.
         /// </summary>
         static int PaidOrder(Visitor visitor, out string email)
         {
-            int orderId = (int)Add(visitor, "CAP01", 1)["OrderID"];
+            int orderId = (int)visitor.AddLine("CAP01", 1)["OrderID"];
             email = Guid.NewGuid().ToString("N") + "@example.com";
-            int addressId = Convert.ToInt32(Sql("INSERT INTO elvavelAddress (IsBillingDefault, IsShippingDefault, FirstName, LastName, Address1, City, Country, ZipCode, CreatedOn) " +
-                "VALUES (0, 0, @p0, @p1, @p2, @p3, @p4, @p5, @p6); SELECT CAST(SCOPE_IDENTITY() AS int)", "Ada", "Lovelace", "1 Main St", "London", "GB", "SW1A 1AA", DateTime.Now));
-            Sql("UPDATE elvavelOrder SET ShippingAddressID = @p0, BillingAddressID = @p0, Email = @p1, OrderStatusID = 3 WHERE OrderID = @p2", addressId, email, orderId);
-            Sql("INSERT INTO elvavelTransaction (GatewayIdentifier, OrderID, TransactionDate, TransactionType, Amount, CreatedOn, ModifiedOn) VALUES (@p0, @p1, @p2, @p3, @p4, @p2, @p2)",
+            Site.GiveAddresses(orderId, "Ada", "Lovelace");
+            Site.Sql("TelleNo", "UPDATE elvavelOrder SET Email = @p0, OrderStatusID = 3 WHERE OrderID = @p1", email, orderId);
+            Site.Sql("TelleNo", "INSERT INTO elvavelTransaction (GatewayIdentifier, OrderID, TransactionDate, TransactionType, Amount, CreatedOn, ModifiedOn) VALUES (@p0, @p1, @p2, @p3, @p4, @p2, @p2)",
                 "GW-" + orderId, orderId, DateTime.Now, "PayPal", 15.95m);
             return orderId;
-        }
-
-        /// <summary>
-        /// The e-mails the SMTP stand-in received for this address.
-        /// </summary>
-        static string[] Mails(string email, int count)
-        {
-            string folder = Path.Combine(Site.Root, "site/App_Data/run/mail");
-            string[] mails = new string[0];
-            for (int i = 0; i < 50 && mails.Length < count; i++, Thread.Sleep(100))
-                mails = Directory.GetFiles(folder).Select(File.ReadAllText).Where(m => m.Contains("X-Envelope-To: <" + email + ">")).ToArray();
-            return mails;
         }
 
         [Fact]
         public void AddOrderLineAddsProductsAndVariantsPricedPerLine()
         {
             var visitor = Site.NewVisitor();
-            Add(visitor, "MUG01", 2);
-            var basket = Add(visitor, "TS01", 1, new { size = "L" }, "basket");
+            visitor.AddLine("MUG01", 2);
+            var basket = visitor.AddLine("TS01", 1, new { size = "L" }, "basket");
 
             Assert.NotEqual(Guid.Empty, (Guid)basket["OrderGUID"]);
             Assert.Equal(17.00m, (decimal)Line(basket, "MUG01")["Total"]);
@@ -93,8 +56,8 @@ namespace TelleNo.Tests
         public void AddingTheSameSkuAgainAddsQuantityAndRepricesLineAndShipping()
         {
             var visitor = Site.NewVisitor();
-            Add(visitor, "MUG01", 2);
-            var basket = Add(visitor, "MUG01", 3);
+            visitor.AddLine("MUG01", 2);
+            var basket = visitor.AddLine("MUG01", 3);
 
             Assert.Equal(5, (int)Line(basket, "MUG01")["Quantity"]);
             Assert.Equal(42.50m, (decimal)Line(basket, "MUG01")["Total"]);
@@ -116,8 +79,8 @@ namespace TelleNo.Tests
         public void LineQuantityChangesAndRemovalsRepriceTheBasketDownToEmpty()
         {
             var visitor = Site.NewVisitor();
-            Add(visitor, "CAP01", 1);
-            var basket = Add(visitor, "MUG01", 1);
+            visitor.AddLine("CAP01", 1);
+            var basket = visitor.AddLine("MUG01", 1);
             int mug = (int)Line(basket, "MUG01")["OrderLineID"], cap = (int)Line(basket, "CAP01")["OrderLineID"];
 
             visitor.Post(Api + "UpdateOrderLineQuantity", new { orderLineId = mug, quantity = 5 });
@@ -153,7 +116,7 @@ namespace TelleNo.Tests
         public void CouponCodeIsStoredAndAnEmptyOneIgnored()
         {
             var visitor = Site.NewVisitor();
-            Add(visitor, "CAP01", 1);
+            visitor.AddLine("CAP01", 1);
             visitor.Post(Api + "AssignCouponCode", new { couponCode = "SPRING" });
             visitor.Post(Api + "AssignCouponCode", new { couponCode = "" });
 
@@ -164,7 +127,7 @@ namespace TelleNo.Tests
         public void ChosenShippingOptionIsCharged()
         {
             var visitor = Site.NewVisitor();
-            Add(visitor, "CAP01", 1);
+            visitor.AddLine("CAP01", 1);
             visitor.Post(Api + "SetFulfillmentOption", new { shippingOption = new { FulfillmentOptionID = 2, Rate = 6.95m }, executeWorkflow = "basket" });
 
             var basket = visitor.Get(Api + "GetCurrentCustomerOrder");
@@ -196,7 +159,7 @@ namespace TelleNo.Tests
             visitor.Post(Api + "AddNewOrderNote", new { orderID = orderId, note = "Packed with care", selected = true });
 
             Assert.Equal("Packed with care", (string)Order(visitor, orderId)["Notes"].Single()["Note"]);
-            Assert.Contains("<p>Dear Ada Lovelace,</p><p>Packed with care</p>", Mails(email, 1).Single());
+            Assert.Contains("<p>Dear Ada Lovelace,</p><p>Packed with care</p>", Site.Mails(email, 1).Single());
         }
 
         [Fact]
@@ -217,7 +180,7 @@ namespace TelleNo.Tests
 
             Assert.Equal(4, (int)Order(visitor, orderId)["OrderStatusID"]);
             Assert.Equal(4, Order(visitor, orderId)["Notes"].Count());
-            var mails = Mails(email, 3);
+            var mails = Site.Mails(email, 3);
             Assert.Equal(3, mails.Length);
             Assert.All(mails, m => Assert.Contains("has been shipped", m));
         }

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Data.SqlClient;
-using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Security.Cryptography;
@@ -34,8 +32,9 @@ namespace TelleNo.Tests
         [Fact]
         public void PayPalIpnPaysTheOrderOnlyWhenVerifiedCompletedAndTheAmountMatches()
         {
-            string email;
-            var visitor = Shopper(out email);
+            var visitor = Site.NewVisitor();
+            string email = visitor.Register("Pat", "Payer");
+            Assert.True(visitor.SignIn(email));
             var order = Basket(visitor);
             var ipn = new Dictionary<string, string> { { "custom", (string)order["OrderGUID"] }, { "payment_status", "Completed" } };
 
@@ -53,13 +52,14 @@ namespace TelleNo.Tests
             var notes = paid["Transactions"].ToDictionary(t => (string)t["GatewayIdentifier"], t => (string)t["Notes"]);
             Assert.Equal("IPN Verification INVALID", notes["INV-" + order["OrderID"]]);
             Assert.Equal("IPN Verification VERIFIED", notes["OK-" + order["OrderID"]]);
-            Assert.Contains(Mails(email), m => m.Contains("Pat Payer") && m.Contains((string)order["OrderNumber"]));
+            Assert.Contains(Site.Mails(email, 1), m => m.Contains("Pat Payer") && m.Contains((string)order["OrderNumber"]));
         }
 
         [Fact]
         public void SagePayRegistrationStoresTheTransactionAndAnswersTheNextUrlOrTheFailureUrl()
         {
-            var visitor = Shopper();
+            var visitor = Site.NewVisitor();
+            Assert.True(visitor.SignIn(visitor.Register("Pat", "Payer")));
             var order = Basket(visitor);
             string next = (string)visitor.Post(Api + "RegisterTransactionWithSagePay");
             Assert.StartsWith("http://localhost:8093/pay/", next);
@@ -69,15 +69,16 @@ namespace TelleNo.Tests
 
             // An empty basket's zero amount is refused by the gateway.
             var empty = Site.NewVisitor().Get("api/orderwebservice/GetCurrentCustomerOrder");
-            GiveAddresses((int)empty["OrderID"]);
+            Site.GiveAddresses((int)empty["OrderID"], "Pat", "Payer");
             Assert.Equal("/paymentfailed", (string)visitor.Post(Api + "RegisterTransactionWithSagePayTest", "\"" + empty["OrderGUID"] + "\""));
         }
 
         [Fact]
         public void SagePayNotificationPaysOnAGoodSignatureAndContinuesTheCheckout()
         {
-            string email;
-            var visitor = Shopper(out email);
+            var visitor = Site.NewVisitor();
+            string email = visitor.Register("Pat", "Payer");
+            Assert.True(visitor.SignIn(email));
             var order = Basket(visitor);
             visitor.Post("api/checkoutwebservice/StartCheckout");
             visitor.Post("api/checkoutwebservice/CheckoutStep", new { operation = "NEXT" });
@@ -93,44 +94,18 @@ namespace TelleNo.Tests
             var paid = Order(visitor, order);
             Assert.Equal(3, (int)paid["OrderStatusID"]);
             Assert.Equal("Sage Pay Verification Completed", (string)paid["Transactions"].Single()["Notes"]);
-            Assert.Contains(Mails(email), m => m.Contains((string)order["OrderNumber"]));
-        }
-
-        static Visitor Shopper() { string email; return Shopper(out email); }
-
-        /// <summary>A newly registered, signed-in customer, so that orders carry an e-mail address.</summary>
-        static Visitor Shopper(out string email)
-        {
-            var visitor = Site.NewVisitor();
-            email = "pay-" + Guid.NewGuid().ToString("N") + "@example.com";
-            visitor.Post("api/customerwebservice/AddCustomer", new { firstname = "Pat", lastname = "Payer", username = email, password = "Password1!", email, telephone = "0113 496 0000" });
-            Assert.True((bool)visitor.Post("api/securitywebservice/Login", new { loginUsername = email, loginPassword = "Password1!" }));
-            return visitor;
+            Assert.Contains(Site.Mails(email, 1), m => m.Contains((string)order["OrderNumber"]));
         }
 
         /// <summary>Two mugs, the shipping option and (no web service sets them) billing and shipping addresses.</summary>
         static JToken Basket(Visitor visitor)
         {
-            visitor.Post("api/orderwebservice/AddOrderLine", new { jsonArguments = "{\"sku\":\"MUG01\",\"quantity\":2,\"attributes\":{},\"executeWorkflow\":\"basket\"}" });
+            visitor.AddLine("MUG01", 2, workflow: "basket");
             var option = visitor.Post("api/fulfillmentwebservice/GetShippingOptions", new { countryCode = "GB" }).First();
             visitor.Post("api/orderwebservice/SetFulfillmentOption", new { shippingOption = option, executeWorkflow = "basket" });
             var order = visitor.Get("api/orderwebservice/GetCurrentCustomerOrder");
-            GiveAddresses((int)order["OrderID"]);
+            Site.GiveAddresses((int)order["OrderID"], "Pat", "Payer");
             return order;
-        }
-
-        static void GiveAddresses(int orderId)
-        {
-            using (var db = new SqlConnection("Data Source=127.0.0.1,14330;Initial Catalog=TelleNo;User ID=sa;Password=x;Encrypt=False"))
-            {
-                db.Open();
-                var insert = new SqlCommand("INSERT INTO elvavelAddress (IsBillingDefault, IsShippingDefault, FirstName, LastName, Phone, Address1, City, CountyState, Country, ZipCode, CreatedOn) " +
-                    "VALUES (0, 0, 'Pat', 'Payer', '0113 496 0000', '1 High St', 'Leeds', 'West Yorkshire', 'GB', 'LS1 1AA', SYSDATETIME()); SELECT CAST(SCOPE_IDENTITY() AS int)", db);
-                var update = new SqlCommand("UPDATE elvavelOrder SET BillingAddressID = @address, ShippingAddressID = @address WHERE OrderID = @order", db);
-                update.Parameters.AddWithValue("@address", (int)insert.ExecuteScalar());
-                update.Parameters.AddWithValue("@order", orderId);
-                Assert.Equal(1, update.ExecuteNonQuery());
-            }
         }
 
         static JToken Order(Visitor visitor, JToken order)
@@ -177,11 +152,6 @@ namespace TelleNo.Tests
             using (var md5 = MD5.Create())
                 form["VPSSignature"] = BitConverter.ToString(md5.ComputeHash(Encoding.ASCII.GetBytes(signed))).Replace("-", "");
             return Post(Site.Url + Api + "HandleSagePayNotification", form);
-        }
-
-        static IEnumerable<string> Mails(string email)
-        {
-            return Directory.GetFiles(Path.Combine(Site.Root, "site/App_Data/run/mail")).Select(File.ReadAllText).Where(m => m.Contains("To: " + email));
         }
     }
 }

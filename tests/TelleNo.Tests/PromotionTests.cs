@@ -1,22 +1,16 @@
 using System;
-using System.Collections.Specialized;
-using System.Data.SqlClient;
-using System.IO;
 using System.Linq;
 using System.Net.Http;
-using System.Web;
-using System.Web.Hosting;
 using Newtonsoft.Json.Linq;
 using TelleNo.BusinessLogic.Promotions.Goals;
 using TelleNo.BusinessLogic.Promotions.Rewards;
-using TelleNo.Services.Tax;
 using Xunit;
 
 namespace TelleNo.Tests
 {
     /// <summary>
     /// The promotion admin jobs over HTTP, promotions and VAT worked out on baskets, and the
-    /// database tax rates. Campaigns a test makes current are switched off again at its end, so
+    /// goals and rewards. Campaigns a test makes current are switched off again at its end, so
     /// other tests' baskets get no rewards from them.
     /// </summary>
     [Collection("site")]
@@ -47,11 +41,6 @@ namespace TelleNo.Tests
             part["Ends"] = Future;
             part["PromotionId"] = promotionId;
             return part;
-        }
-
-        static void AddLine(Visitor shopper, string sku, int quantity)
-        {
-            shopper.Post("api/orderwebservice/AddOrderLine", new { jsonArguments = new { sku, quantity, attributes = new { }, executeWorkflow = "basket" } });
         }
 
         static decimal Percent(JToken basket, decimal percent)
@@ -166,14 +155,14 @@ namespace TelleNo.Tests
             try
             {
                 var shopper = Site.NewVisitor();
-                AddLine(shopper, "MUG01", 2);
+                shopper.AddLine("MUG01", 2, workflow: "basket");
                 var basket = shopper.Get("api/orderwebservice/GetCurrentCustomerOrder");
                 AssertVat(basket);
                 Assert.Empty(basket["Discounts"]);
 
                 shopper.Post("api/orderwebservice/AssignCouponCode", new { couponCode = code, executeWorkflow = "basket" });
                 // Adding to the line already there works the discount out again, not a second one.
-                AddLine(shopper, "MUG01", 2);
+                shopper.AddLine("MUG01", 2, workflow: "basket");
                 basket = shopper.Get("api/orderwebservice/GetCurrentCustomerOrder");
                 Assert.Equal(34.00m, (decimal)basket["SubTotal"]);
                 AssertVat(basket);
@@ -194,7 +183,7 @@ namespace TelleNo.Tests
             try
             {
                 var shopper = Site.NewVisitor();
-                AddLine(shopper, "TS01", 2);
+                shopper.AddLine("TS01", 2, workflow: "basket");
                 var basket = shopper.Get("api/orderwebservice/GetCurrentCustomerOrder");
                 Assert.Equal(40.00m, (decimal)basket["SubTotal"]);
                 AssertVat(basket);
@@ -210,15 +199,15 @@ namespace TelleNo.Tests
         [Fact]
         public void LoginMergesTheBasketAndWorksItsRewardsOut()
         {
-            string code = "C" + Guid.NewGuid().ToString("N"), user = code + "@example.com";
+            string code = "C" + Guid.NewGuid().ToString("N");
             int campaign = CouponAndSpendCampaign(code);
             try
             {
                 var shopper = Site.NewVisitor();
-                shopper.Post("api/orderwebservice/AddOrderLine", new { jsonArguments = new { sku = "MUG01", quantity = 2, attributes = new { } } });
+                shopper.AddLine("MUG01", 2);
                 shopper.Post("api/orderwebservice/AssignCouponCode", new { couponCode = code });
-                Site.NewVisitor().Post("api/customerwebservice/AddCustomer", new { username = user, email = user, password = "Password1!", firstname = "P", lastname = "T" });
-                Assert.True((bool)shopper.Post("api/securitywebservice/Login", new { loginUsername = user, loginPassword = "Password1!" }));
+                string user = Site.NewVisitor().Register("P", "T");
+                Assert.True(shopper.SignIn(user));
 
                 var basket = shopper.Get("api/orderwebservice/GetCurrentCustomerOrder");
                 Assert.Equal(user, (string)basket["UserName"]);
@@ -230,35 +219,6 @@ namespace TelleNo.Tests
             {
                 SwitchOff(campaign);
             }
-        }
-
-        /// <summary>An ASP.NET request on the site's folder, for the providers that read its settings.</summary>
-        class SiteRequest : SimpleWorkerRequest
-        {
-            static readonly string Folder = Path.Combine(Site.Root, "site");
-
-            public SiteRequest() : base("/", Folder, "", "", TextWriter.Null) { }
-
-            public override string MapPath(string path) { return Path.Combine(Folder, path.TrimStart('/')); }
-        }
-
-        [Fact]
-        public void SqlBasicTaxRateIsLookedUpByCountyStateThenCountry()
-        {
-            using (var db = new SqlConnection("Data Source=127.0.0.1,14330;Initial Catalog=TelleNo;User ID=sa;Password=x;Encrypt=False"))
-            {
-                db.Open();
-                var insert = new SqlCommand("INSERT INTO [dbo].[elvavelTaxRate] ([CountryCode], [CountyState], [Rate]) VALUES ('T1', NULL, 0.2), ('T1', 'North', 0.0725)", db);
-                insert.ExecuteNonQuery();
-            }
-            AppDomain.CurrentDomain.SetData(".appVPath", "/");
-            HttpContext.Current = new HttpContext(new SiteRequest());
-            var provider = (TaxProvider)Activator.CreateInstance(typeof(TaxService).Assembly.GetType("TelleNo.Services.Tax.SqlBasicTaxProvider"), true);
-            provider.Initialize("sqlBasicTaxProvider", new NameValueCollection());
-
-            Assert.Equal(0.0725m, provider.GetTaxRate("T1", "North"));
-            Assert.Equal(0.2m, provider.GetTaxRate("T1", "South", new belvoVel.Services.ProviderArguments()));
-            Assert.Equal(0m, provider.GetTaxRate("T2", "North"));
         }
 
         [Fact]

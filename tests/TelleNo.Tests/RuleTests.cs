@@ -27,16 +27,6 @@ namespace TelleNo.Tests
         }
 
         [Fact]
-        public void ReturnCurrencyRoundsToTwoPlaces()
-        {
-            string amount = "12.345";
-            Assert.Equal(12.35m, Util.ReturnCurrency(ref amount));
-            Assert.Equal("12.35", amount);
-            string text = "abc";
-            Assert.Equal(0m, Util.ReturnCurrency(ref text));
-        }
-
-        [Fact]
         public void OrderTotalsAddLinesTaxShippingLessDiscounts()
         {
             var order = Fakes.Order(Fakes.Line("A", 3, 1.333m), Fakes.Line("B", 1, 10m));

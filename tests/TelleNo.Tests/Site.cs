@@ -1,9 +1,12 @@
 using System;
+using System.Data.SqlClient;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Text;
+using System.Threading;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -17,6 +20,8 @@ namespace TelleNo.Tests
     public class Site : IDisposable
     {
         public const string Url = "http://localhost:8080/";
+        /// <summary>The password of the customers the tests register.</summary>
+        public const string Password = "Secret1!";
         public static readonly string Root = FindRoot();
 
         public Site()
@@ -63,6 +68,85 @@ namespace TelleNo.Tests
         {
             return new Visitor(url);
         }
+
+        /// <summary>
+        /// Runs a statement on a catalogue of the stand-in database (@p0, @p1, ... are the values) and
+        /// returns the first column of its first row.
+        /// </summary>
+        public static object Sql(string catalog, string sql, params object[] values)
+        {
+            using (var connection = new SqlConnection("Data Source=127.0.0.1,14330;Initial Catalog=" + catalog + ";User ID=sa;Password=x;Encrypt=False"))
+            using (var command = new SqlCommand(sql, connection))
+            {
+                for (int i = 0; i < values.Length; i++)
+                    command.Parameters.AddWithValue("@p" + i, values[i]);
+                connection.Open();
+                return command.ExecuteScalar();
+            }
+        }
+
+        /// <summary>
+        /// Gives an order a new address (in Leeds) as its billing and shipping address; no web service sets them.
+        /// </summary>
+        public static void GiveAddresses(int orderId, string firstName, string lastName)
+        {
+            object addressId = Sql("TelleNo", "INSERT INTO elvavelAddress (IsBillingDefault, IsShippingDefault, FirstName, LastName, Phone, Address1, City, CountyState, Country, ZipCode, CreatedOn) " +
+                "VALUES (0, 0, @p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8); SELECT CAST(SCOPE_IDENTITY() AS int)",
+                firstName, lastName, "0113 496 0000", "1 High St", "Leeds", "West Yorkshire", "GB", "LS1 1AA", DateTime.Now);
+            Assert.Equal(1, Convert.ToInt32(Sql("TelleNo", "UPDATE elvavelOrder SET BillingAddressID = @p0, ShippingAddressID = @p0 WHERE OrderID = @p1; SELECT @@ROWCOUNT", addressId, orderId)));
+        }
+
+        /// <summary>
+        /// The e-mails the SMTP stand-in received for a recipient, oldest first, once there are at
+        /// least count of them (or after 10 seconds, whatever there are).
+        /// </summary>
+        public static string[] Mails(string recipient, int count)
+        {
+            string folder = Path.Combine(Root, "site", "App_Data", "run", "mail");
+            string[] mails = new string[0];
+            for (int i = 0; i < 100 && mails.Length < count; i++, Thread.Sleep(100))
+                mails = Directory.GetFiles(folder, "*.eml").OrderBy(f => f, StringComparer.Ordinal).Select(File.ReadAllText)
+                    .Where(m => m.Contains("X-Envelope-To: <" + recipient + ">")).ToArray();
+            return mails;
+        }
+
+        /// <summary>
+        /// A second site process over the same folder, listening on another port for the given host
+        /// name; disposing it stops it.
+        /// </summary>
+        public static IDisposable StartAnother(int port, string host)
+        {
+            var another = new AnotherSite(Process.Start(new ProcessStartInfo("mono", "stubs/WebHost/bin/Debug/net48/WebHost.exe --port " + port + " --root site --host " + host)
+            {
+                WorkingDirectory = Root,
+                UseShellExecute = false,
+                RedirectStandardOutput = true
+            }));
+            try
+            {
+                Assert.Contains("listening", another.Process.StandardOutput.ReadLine());
+                return another;
+            }
+            catch
+            {
+                another.Dispose();
+                throw;
+            }
+        }
+
+        class AnotherSite : IDisposable
+        {
+            public readonly Process Process;
+
+            public AnotherSite(Process process) { Process = process; }
+
+            public void Dispose()
+            {
+                Process.Kill();
+                Process.WaitForExit();
+                Process.Dispose();
+            }
+        }
     }
 
     [CollectionDefinition("site")]
@@ -105,5 +189,31 @@ namespace TelleNo.Tests
         public JToken Get(string path) { return Call(HttpMethod.Get, path); }
 
         public JToken Post(string path, object body = null) { return Call(HttpMethod.Post, path, body ?? new { }); }
+
+        /// <summary>
+        /// Adds a line to the visitor's basket, running the named workflow after it if one is given,
+        /// and answers the basket.
+        /// </summary>
+        public JToken AddLine(string sku, int quantity, object attributes = null, string workflow = null)
+        {
+            return Post("api/orderwebservice/AddOrderLine", new { jsonArguments = new { sku, quantity, attributes = attributes ?? new { }, executeWorkflow = workflow } });
+        }
+
+        /// <summary>
+        /// Registers a new customer with the password Site.Password and answers its user name, its
+        /// e-mail address (short enough that the reset mail's quoted-printable lines keep "resetguid=3D" whole).
+        /// </summary>
+        public string Register(string firstName, string lastName)
+        {
+            string email = "c" + Guid.NewGuid().ToString("N").Substring(0, 20) + "@example.com";
+            Post("api/customerwebservice/AddCustomer", new { firstname = firstName, lastname = lastName, username = email, password = Site.Password, email, telephone = "0123" });
+            return email;
+        }
+
+        /// <summary>Signs the visitor in; answers whether the site accepted the user name and password.</summary>
+        public bool SignIn(string userName, string password = Site.Password)
+        {
+            return (bool)Post("api/securitywebservice/Login", new { loginUsername = userName, loginPassword = password });
+        }
     }
 }

@@ -1,9 +1,4 @@
-using System;
-using System.Diagnostics;
-using System.IO;
 using System.Net.Http;
-using System.Net.Sockets;
-using System.Threading;
 using Xunit;
 
 namespace TelleNo.Tests
@@ -25,25 +20,11 @@ namespace TelleNo.Tests
         public void FreshSiteRefusesAHostThatIsNotLocalhostWithoutAKey()
         {
             // A second site process over the same folder, whose services have not loaded yet.
-            var info = new ProcessStartInfo("mono", "stubs/WebHost/bin/Debug/net48/WebHost.exe --port 8081 --root site --host 127.0.0.1")
+            using (Site.StartAnother(8081, "127.0.0.1"))
             {
-                WorkingDirectory = Site.Root,
-                UseShellExecute = false,
-                RedirectStandardOutput = true
-            };
-            using (var host = Process.Start(info))
-            {
-                try
-                {
-                    Assert.Contains("listening", host.StandardOutput.ReadLine());
-                    var response = Site.NewVisitor("http://127.0.0.1:8081/").Send(HttpMethod.Get, "api/orderwebservice/GetCurrentCustomerOrder");
-                    Assert.Equal(500, (int)response.StatusCode);
-                    Assert.Contains(TelleNo.Messages.LicenseActivationError, response.Content.ReadAsStringAsync().Result);
-                }
-                finally
-                {
-                    host.Kill();
-                }
+                var response = Site.NewVisitor("http://127.0.0.1:8081/").Send(HttpMethod.Get, "api/orderwebservice/GetCurrentCustomerOrder");
+                Assert.Equal(500, (int)response.StatusCode);
+                Assert.Contains(TelleNo.Messages.LicenseActivationError, response.Content.ReadAsStringAsync().Result);
             }
         }
     }

@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.Linq;
 using System.Net.Http;
 using Newtonsoft.Json.Linq;
@@ -96,35 +95,21 @@ namespace TelleNo.Tests
         {
             // A second site process over the same folder, so trashing its catalogues root leaves the
             // shared site's content alone (each start begins from the content data file).
-            var info = new ProcessStartInfo("mono", "stubs/WebHost/bin/Debug/net48/WebHost.exe --port 8082 --root site --host localhost")
+            using (Site.StartAnother(8082, "localhost"))
             {
-                WorkingDirectory = Site.Root,
-                UseShellExecute = false,
-                RedirectStandardOutput = true
-            };
-            using (var host = Process.Start(info))
-            {
-                try
-                {
-                    Assert.Contains("listening", host.StandardOutput.ReadLine());
-                    var editor = Site.NewVisitor("http://localhost:8082/");
-                    const string roots = Backoffice + "elvavelCommerceApplication/elvavelTree/GetNodes?id=-1";
-                    const string saveType = Backoffice + "UmbracoApi/ContentType/PostSave";
+                var editor = Site.NewVisitor("http://localhost:8082/");
+                const string roots = Backoffice + "elvavelCommerceApplication/elvavelTree/GetNodes?id=-1";
+                const string saveType = Backoffice + "UmbracoApi/ContentType/PostSave";
 
-                    editor.Post(saveType, new { alias = "elvavelCategory", name = "Category" });
-                    Assert.Equal("1100", (string)editor.Get(roots)[0]["Id"]);
+                editor.Post(saveType, new { alias = "elvavelCategory", name = "Category" });
+                Assert.Equal("1100", (string)editor.Get(roots)[0]["Id"]);
 
-                    Trash(editor, 1100);
-                    Assert.Equal(500, (int)editor.Send(HttpMethod.Get, roots).StatusCode);
-                    editor.Post(saveType, new { alias = "elvavelCategory", name = "Category" });
-                    var root = editor.Get(roots)[0];
-                    Assert.Equal("Catalogues", (string)root["Name"]);
-                    Assert.NotEqual("1100", (string)root["Id"]);
-                }
-                finally
-                {
-                    host.Kill();
-                }
+                Trash(editor, 1100);
+                Assert.Equal(500, (int)editor.Send(HttpMethod.Get, roots).StatusCode);
+                editor.Post(saveType, new { alias = "elvavelCategory", name = "Category" });
+                var root = editor.Get(roots)[0];
+                Assert.Equal("Catalogues", (string)root["Name"]);
+                Assert.NotEqual("1100", (string)root["Id"]);
             }
         }
 

@@ -33,7 +33,7 @@ namespace TelleNo.Tests
         public void ExampleStylesheetShowsAnOrderWithLinesNotesStatusesAndStock()
         {
             var visitor = Site.NewVisitor();
-            var order = visitor.Post("api/orderwebservice/AddOrderLine", new { jsonArguments = new { sku = "MUG01", quantity = 2, attributes = new { } } });
+            var order = visitor.AddLine("MUG01", 2);
             int orderId = (int)order["OrderID"];
             visitor.Post("api/orderwebservice/AddNewOrderNote", new { orderID = orderId, note = "Gift wrap please", selected = false });
 
