@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using System.Net.Http;
 using Newtonsoft.Json.Linq;
@@ -275,6 +276,37 @@ namespace TelleNo.Tests
             Assert.Equal(2.50m, order.OrderLines.Last().Discounts.Single().DiscountAmount);
             Assert.Empty(order.Discounts);
             Assert.Throws<NotSupportedException>(() => new FixedRateDiscount().Apply(order));
+        }
+        [Fact]
+        public void SqlBasicTaxRateComesByCountyStateThenCountry()
+        {
+            // A copy of the site whose default tax provider is the database-backed one.
+            string copy = Path.Combine(Path.GetTempPath(), "telleno-sqltax-site");
+            if (Directory.Exists(copy)) Directory.Delete(copy, true);
+            foreach (string file in Directory.GetFiles(Path.Combine(Site.Root, "site"), "*", SearchOption.AllDirectories))
+            {
+                string target = copy + file.Substring(Path.Combine(Site.Root, "site").Length);
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.Copy(file, target);
+            }
+            string config = Path.Combine(copy, "config", "TelleNo", "elvavelCommerce.config");
+            File.WriteAllText(config, File.ReadAllText(config).Replace("defaultTaxProvider=\"simpleFlatRateTaxProvider\"", "defaultTaxProvider=\"sqlBasicTaxProvider\""));
+            Site.Sql("TelleNo", "INSERT INTO elvavelTaxRate (CountryCode, CountyState, Rate) VALUES (@p0, NULL, @p1), (@p0, @p2, @p3)", "T1", 0.25m, "North", 0.5m);
+
+            using (Site.StartAnother(8083, "localhost", copy))
+            {
+                var shopper = Site.NewVisitor("http://localhost:8083/");
+                int orderId = (int)shopper.Get("api/orderwebservice/GetCurrentCustomerOrder")["OrderID"];
+                Site.GiveAddresses(orderId, "Tax", "Payer");
+                const string moveTo = "UPDATE elvavelAddress SET Country = @p0, CountyState = @p1 WHERE AddressID = (SELECT ShippingAddressID FROM elvavelOrder WHERE OrderID = @p2)";
+                Site.Sql("TelleNo", moveTo, "T1", "North", orderId);
+                var basket = shopper.AddLine("MUG01", 1, workflow: "basket");
+                Assert.Equal(0.5m, (decimal)basket["TaxAmount"]);
+
+                Site.Sql("TelleNo", moveTo, "T1", "South", orderId);
+                shopper.Post("api/orderwebservice/UpdateOrderLineQuantity", new { orderLineId = (int)basket["OrderLines"][0]["OrderLineID"], quantity = 2, executeWorkflow = "basket" });
+                Assert.Equal(0.25m, (decimal)shopper.Get("api/orderwebservice/GetCurrentCustomerOrder")["TaxAmount"]);
+            }
         }
     }
 }

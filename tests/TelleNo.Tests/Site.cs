@@ -111,12 +111,12 @@ namespace TelleNo.Tests
         }
 
         /// <summary>
-        /// A second site process over the same folder, listening on another port for the given host
-        /// name; disposing it stops it.
+        /// A second site process over the same folder (or another site folder), listening on another
+        /// port for the given host name; disposing it stops it.
         /// </summary>
-        public static IDisposable StartAnother(int port, string host)
+        public static IDisposable StartAnother(int port, string host, string root = "site")
         {
-            var another = new AnotherSite(Process.Start(new ProcessStartInfo("mono", "stubs/WebHost/bin/Debug/net48/WebHost.exe --port " + port + " --root site --host " + host)
+            var another = new AnotherSite(Process.Start(new ProcessStartInfo("mono", "stubs/WebHost/bin/Debug/net48/WebHost.exe --port " + port + " --root " + root + " --host " + host)
             {
                 WorkingDirectory = Root,
                 UseShellExecute = false,
