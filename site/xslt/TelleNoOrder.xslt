@@ -1,10 +1,10 @@
 <?xml version="1.0" encoding="utf-8"?>
-<!-- Example XSLT macro: an order with its lines and notes, the order statuses and a product's stock,
-     read through the extension objects registered in config/xsltExtensions.config.
-     Macro parameters: orderId, productId. -->
+<!-- Example XSLT macro: an order with its lines and notes, the order statuses, a product's stock and a
+     country's tax rate, read through the extension objects registered in config/xsltExtensions.config.
+     Macro parameters: orderId, productId, country. -->
 <xsl:stylesheet version="1.0" xmlns:xsl="http://www.w3.org/1999/XSL/Transform"
-  xmlns:orders="urn:TelleNoOrders" xmlns:inventory="urn:TelleNoInventory"
-  exclude-result-prefixes="orders inventory">
+  xmlns:orders="urn:TelleNoOrders" xmlns:inventory="urn:TelleNoInventory" xmlns:tax="urn:TelleNoTax"
+  exclude-result-prefixes="orders inventory tax">
   <xsl:output method="html" omit-xml-declaration="yes" />
   <xsl:param name="currentPage" />
 
@@ -37,5 +37,6 @@
     </ol>
     <xsl:variable name="stock" select="inventory:GetInventoryData(/macro/productId)/InventoryData" />
     <p class="stock">Stock of product <xsl:value-of select="/macro/productId" />: inventory record <xsl:value-of select="$stock/InventoryID" /> for product <xsl:value-of select="$stock/ProductID" /></p>
+    <p class="tax">Tax rate for <xsl:value-of select="/macro/country" />: <xsl:value-of select="tax:GetTaxRate(string(/macro/country), '')" /></p>
   </xsl:template>
 </xsl:stylesheet>

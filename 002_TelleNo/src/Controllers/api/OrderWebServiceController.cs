@@ -1,9 +1,11 @@
 using belvoVel.Models;
 using belvoVel.Services;
 using belvoVel.Services.Messaging;
+using belvoVel.Services.Security;
 using belvoVel.Services.WorkFlows;
 using TelleNo.BusinessLogic.Messaging;
 using TelleNo.Models;
+using TelleNo.Services.Address;
 using TelleNo.Services.Catalogue;
 using TelleNo.Services.Orders;
 using Newtonsoft.Json;
@@ -75,6 +77,20 @@ namespace TelleNo.Controllers.api
 
             if (!string.IsNullOrEmpty(workflow))
                 ExecuteWorkflow(workflow);
+        }
+
+        // POST api/orderwebservice/AddShippingAddress
+        [HttpPost]
+        public Order AddShippingAddress(JObject json)
+        {
+            return OrderService.AddShippingAddress(CreateAddress(json));
+        }
+
+        // POST api/orderwebservice/AddBillingAddress
+        [HttpPost]
+        public Order AddBillingAddress(JObject json)
+        {
+            return OrderService.AddBillingAddress(CreateAddress(json));
         }
 
         // GET api/orderwebservice/GetCurrentCustomerOrder
@@ -306,6 +322,20 @@ namespace TelleNo.Controllers.api
             return false;
         }
 
+
+        /// <summary>
+        /// Stores the posted address (an Address as the postcode lookup answers it, with names and
+        /// phone) as a new address of the current user.
+        /// </summary>
+        private Address CreateAddress(JObject json)
+        {
+            var address = json.ToObject<Address>();
+            address.UserName = SecurityService.GetCurrentUser();
+            address.CreatedOn = DateTime.Now;
+            address.CreatedBy = address.UserName;
+
+            return AddressService.CreateAddress(address);
+        }
 
         private void ExecuteWorkflow(string workflow)
         {

@@ -788,9 +788,9 @@ namespace TelleNo.Services.Orders
             // user with an open basket.
             Order newOrder = GetCurrentCustomerOrder(newUserName);
 
-            // An empty old basket adds nothing, so the new basket is returned as it stands and the
-            // old one is kept.
-            if (oldOrder.ItemsCount == 0)
+            // An empty old basket adds nothing, and a basket merged into itself (the member signing
+            // in again) is the same order, so the new basket is returned as it stands.
+            if (oldOrder.ItemsCount == 0 || oldOrder.OrderID == newOrder.OrderID)
             {
                 return newOrder;
             }
@@ -804,12 +804,6 @@ namespace TelleNo.Services.Orders
                 // Clearing the old collection keeps the moved lines from being deleted along with
                 // the old order below.
                 oldOrder.OrderLines.Clear();
-
-                ProviderArguments args = new ProviderArguments();
-                var values = new Dictionary<string, object> { { "order", newOrder } };
-                args.Import(values);
-                // The "basket" workflow runs on the merged order before it is saved.
-                WorkFlowService.Execute("basket", args);
             }
             else
             {
@@ -822,6 +816,9 @@ namespace TelleNo.Services.Orders
                     if (existingOrderLine != null)
                     {
                         existingOrderLine.Quantity = existingOrderLine.Quantity + orderline.Quantity;
+                        // Repriced as UpdateOrderLineQuantity does.
+                        existingOrderLine.TaxAmount = existingOrderLine.PricePaid * existingOrderLine.Quantity * existingOrderLine.TaxRate;
+                        existingOrderLine.Total = existingOrderLine.PricePaid * existingOrderLine.Quantity;
                     }
                     else
                     {
@@ -830,11 +827,6 @@ namespace TelleNo.Services.Orders
                     }
 
                 }
-
-                ProviderArguments args = new ProviderArguments();
-                var values = new Dictionary<string, object> { { "order", newOrder } };
-                args.Import(values);
-                WorkFlowService.Execute("basket", args);
             }
 
             // The new basket's currency is attached first, so the save in DeleteOrder does not
@@ -846,6 +838,13 @@ namespace TelleNo.Services.Orders
             Db.Entry(newOrder).State = System.Data.Entity.EntityState.Modified;
             Db.SaveChanges();
 
+            // As when lines are added, shipping is worked out after the save, and then the "basket"
+            // workflow works tax and discounts out on the merged order and saves it.
+            FulfillmentService.ApplyShipping(newOrder);
+            ProviderArguments args = new ProviderArguments();
+            var values = new Dictionary<string, object> { { "order", newOrder } };
+            args.Import(values);
+            WorkFlowService.Execute("basket", args);
 
             return newOrder;
 

@@ -97,15 +97,19 @@ namespace TelleNo.Services.Tax
 
 		public override Order ApplyTax(Order order)
 		{
-			// The rate returned is stored in TaxAmount as-is; it is not multiplied by the
-			// subtotal, and TaxRate is left unchanged.
-			order.TaxAmount = this.GetTaxRate(order.ShippingAddress.Country, order.ShippingAddress.CountyState);
+			// The rate of the shipping address is a fraction, e.g. SubTotal 100 at rate 0.075 gives
+			// TaxAmount 7.5 (the tax comes from the rate itself: the order's TaxRate reads rounded).
+			decimal rate = this.GetTaxRate(order.ShippingAddress.Country, order.ShippingAddress.CountyState);
+			order.TaxRate = rate;
+			order.TaxAmount = order.SubTotal * rate;
 			return order;
 		}
 
 		public override Order ApplyTax(Order order, ProviderArguments args)
 		{
-			order.TaxAmount = this.GetTaxRate(order.ShippingAddress.Country, order.ShippingAddress.CountyState);
+			decimal rate = this.GetTaxRate(order.ShippingAddress.Country, order.ShippingAddress.CountyState);
+			order.TaxRate = rate;
+			order.TaxAmount = order.SubTotal * rate;
 
 			return order;
 		}

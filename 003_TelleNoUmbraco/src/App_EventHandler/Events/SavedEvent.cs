@@ -104,8 +104,8 @@ namespace TelleNo.Umbraco.App_EventHandler.Events
         {
             foreach (CategorySelector umb in umbracoCategoryList)
             {
-                // Category side: the category id is stored as parent, the product as child.
-                if (umb.Selected) rel.Save(new Relation(umb.CategoriesId, contentId, relType));
+                // Relations always run product as parent to category as child.
+                if (umb.Selected) rel.Save(new Relation(contentId, umb.CategoriesId, relType));
             }
 
             HttpRuntime.Cache.Insert("elvavelProductCategoryUmbracoRelations", rel.GetAllRelationsByRelationType(relType).ToList());

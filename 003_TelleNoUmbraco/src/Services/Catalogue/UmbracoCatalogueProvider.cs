@@ -749,9 +749,7 @@ namespace TelleNo.Umbraco.Services.Catalogue
             }
         }
 
-        // Constructed only when the catalogues root exists (the constructor throws otherwise), so it
-        // starts active.
-        public override bool IsActive { get; set; } = true;
+        public override bool IsActive { get; set; }
 
         public override Models.Product GetProduct(object productId, DataTypeAttributes attributes)
         {
@@ -770,18 +768,65 @@ namespace TelleNo.Umbraco.Services.Catalogue
         }
 
         // Catalogues, categories and products are edited in Umbraco, so these are not supported here.
-        public override object AddCatalogue(Models.Catalogue catalogue) => throw new NotImplementedException();
-        public override int AddCatalogue(string name, bool active, string description, DateTime createdOn, string createdBy, string modifiedOn, DateTime modifiedBy) => throw new NotImplementedException();
-        public override void UpdateCatalogue(object catalogueId, string name, bool active, string description, string modifiedOn, DateTime modifiedBy) => throw new NotImplementedException();
-        public override void UpdateCatalogue(Models.Catalogue catalogue) => throw new NotImplementedException();
-        public override void DeleteCatalogue(object catalogueId) => throw new NotImplementedException();
-        public override object AddCategory(Models.Category category) => throw new NotImplementedException();
-        public override int AddCategory(string name, string description, DateTime createdOn, string createdBy, string modifiedOn, DateTime modifiedBy) => throw new NotImplementedException();
-        public override void UpdateCategory(object categoryId, string name, string description, string modifiedOn, DateTime modifiedBy) => throw new NotImplementedException();
-        public override void DeleteCategory(object categoryId) => throw new NotImplementedException();
-        public override int AddProduct(string name, string sku, Models.Currency currency, decimal price, string description, string content, string productAttributes, DateTime createdOn, string createdBy, string modifiedOn, DateTime modifiedBy) => throw new NotImplementedException();
-        public override void UpdateProduct(object productId, string name, string sku, Models.Currency currency, decimal price, string description, string content, string productAttributes, string modifiedOn, DateTime modifiedBy) => throw new NotImplementedException();
-        public override void DeleteProduct(object productId) => throw new NotImplementedException();
+        public override object AddCatalogue(Models.Catalogue catalogue)
+        {
+            throw new NotImplementedException();
+        }
+
+        public override int AddCatalogue(string name, bool active, string description, DateTime createdOn, string createdBy, string modifiedOn, DateTime modifiedBy)
+        {
+            throw new NotImplementedException();
+        }
+
+        public override void UpdateCatalogue(object catalogueId, string name, bool active, string description, string modifiedOn, DateTime modifiedBy)
+        {
+            throw new NotImplementedException();
+        }
+
+        public override void UpdateCatalogue(Models.Catalogue catalogue)
+        {
+            throw new NotImplementedException();
+        }
+
+        public override void DeleteCatalogue(object catalogueId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public override object AddCategory(Models.Category category)
+        {
+            throw new NotImplementedException();
+        }
+
+        public override int AddCategory(string name, string description, DateTime createdOn, string createdBy, string modifiedOn, DateTime modifiedBy)
+        {
+            throw new NotImplementedException();
+        }
+
+        public override void UpdateCategory(object categoryId, string name, string description, string modifiedOn, DateTime modifiedBy)
+        {
+            throw new NotImplementedException();
+        }
+
+        public override void DeleteCategory(object categoryId)
+        {
+            throw new NotImplementedException();
+        }
+
+        public override int AddProduct(string name, string sku, Models.Currency currency, decimal price, string description, string content, string productAttributes, DateTime createdOn, string createdBy, string modifiedOn, DateTime modifiedBy)
+        {
+            throw new NotImplementedException();
+        }
+
+        public override void UpdateProduct(object productId, string name, string sku, Models.Currency currency, decimal price, string description, string content, string productAttributes, string modifiedOn, DateTime modifiedBy)
+        {
+            throw new NotImplementedException();
+        }
+
+        public override void DeleteProduct(object productId)
+        {
+            throw new NotImplementedException();
+        }
 
         public override IEnumerable<Models.Category> GetProductCategoriesBySku(string sku)
         {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Specialized;
+using System.Security.Principal;
 using System.Web;
 using System.Web.Security;
 using belvoVel.Services.Security;
@@ -45,6 +46,9 @@ namespace TelleNo.Umbraco.Services.Security
                 return false;
 
             FormsAuthentication.SetAuthCookie(username, false);
+            // The rest of this request runs as the member too (the visitor's basket is merged into
+            // the member's current basket).
+            HttpContext.Current.User = new GenericPrincipal(new GenericIdentity(username), new string[0]);
             return true;
         }
 
@@ -71,9 +75,12 @@ namespace TelleNo.Umbraco.Services.Security
             return token;
         }
 
-        public override void UpdateCustomerPassword(string username, string password)
+        /// <summary>
+        /// Both callers pass the member's e-mail address, which need not be its user name.
+        /// </summary>
+        public override void UpdateCustomerPassword(string email, string password)
         {
-            MembershipUser user = Membership.GetUser(username);
+            MembershipUser user = Membership.GetUser(Membership.GetUserNameByEmail(email));
             user.ChangePassword(user.ResetPassword(), password);
         }
 
