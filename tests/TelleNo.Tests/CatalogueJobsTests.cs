@@ -69,9 +69,10 @@ namespace TelleNo.Tests
 
             import(false);
             Assert.Equal(new[] { "CSK-1001", "CSK-1002", "CSK-1003" }, imported.Select(p => (string)p["Sku"]).OrderBy(s => s));
-            Site.Sql("CSK", "UPDATE CSK_Store_Product SET ourPrice = 7.25 WHERE sku = 'CSK-1002'; " +
+            Site.Sql("CSK", "UPDATE CSK_Store_Product SET ourPrice = @p0 WHERE sku = @p1; " +
                 "INSERT INTO CSK_Store_Product (sku, productName, Descriptors, ourPrice, retailPrice, weight, height, length, width, createdOn) " +
-                "VALUES ('CSK-1004', 'Jute Mat', 'Door mat', 15, 18, 1, 2, 60, 40, '2012-03-03')");
+                "VALUES (@p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9, @p10, @p11)",
+                7.25m, "CSK-1002", "CSK-1004", "Jute Mat", "Door mat", 15m, 18m, 1m, 2m, 60m, 40m, new System.DateTime(2012, 3, 3));
 
             // Existing products are left as they are, new ones after them still come in.
             import(false);

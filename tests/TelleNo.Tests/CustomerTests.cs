@@ -18,6 +18,12 @@ namespace TelleNo.Tests
             return visitor.Get("api/orderwebservice/GetCurrentCustomerOrder");
         }
 
+        /// <summary>The basket's money figures and shipping option, to compare two baskets by.</summary>
+        static string Figures(JToken basket)
+        {
+            return string.Join(" ", new[] { "SubTotal", "TaxAmount", "ShippingAmount", "FulfillmentOptionID", "DiscountAmount", "OrderTotal" }.Select(f => f + "=" + basket[f]));
+        }
+
         /// <summary>The reset token in the last mail to this address (quoted-printable undone).</summary>
         static string MailedToken(string email)
         {
@@ -45,23 +51,37 @@ namespace TelleNo.Tests
         }
 
         [Fact]
-        public void SignInTakesTheVisitorsBasketAndSignOutLeavesIt()
+        public void SignInTakesTheVisitorsBasketWithItsFiguresAndSignOutLeavesIt()
         {
-            string email = Site.NewVisitor().Register("Ann", "Lee");
-            var visitor = Site.NewVisitor();
-            visitor.AddLine("MUG01", 2, workflow: "basket");
+            string code = "C" + Guid.NewGuid().ToString("N");
+            int campaign = PromotionTests.CouponAndSpendCampaign(code);
+            try
+            {
+                string email = Site.NewVisitor().Register("Ann", "Lee");
+                var visitor = Site.NewVisitor();
+                visitor.AddLine("MUG01", 2, workflow: "basket");
+                visitor.Post("api/orderwebservice/AssignCouponCode", new { couponCode = code, executeWorkflow = "basket" });
+                var before = Basket(visitor);
 
-            Assert.False(visitor.SignIn(email, "wrong"));
-            Assert.True(visitor.SignIn(email));
-            var basket = Basket(visitor);
-            Assert.Equal(email, (string)basket["UserName"]);
-            Assert.Equal(email, (string)basket["Email"]);
-            var line = Assert.Single(basket["OrderLines"]);
-            Assert.Equal("MUG01", (string)line["Sku"]);
-            Assert.Equal(2, (int)line["Quantity"]);
+                Assert.False(visitor.SignIn(email, "wrong"));
+                Assert.True(visitor.SignIn(email));
+                var basket = Basket(visitor);
+                Assert.Equal(email, (string)basket["UserName"]);
+                Assert.Equal(email, (string)basket["Email"]);
+                var line = Assert.Single(basket["OrderLines"]);
+                Assert.Equal("MUG01", (string)line["Sku"]);
+                Assert.Equal(2, (int)line["Quantity"]);
+                // Shipping, VAT and the coupon's reward are worked out on the member's basket as they were on the visitor's.
+                Assert.Equal(Figures(before), Figures(basket));
+                Assert.Equal(PromotionTests.Percent(basket, 10), (decimal)basket["Discounts"].Single()["DiscountAmount"]);
 
-            Assert.True((bool)visitor.Post("api/securitywebservice/Logout"));
-            Assert.NotEqual(email, (string)Basket(visitor)["UserName"]);
+                Assert.True((bool)visitor.Post("api/securitywebservice/Logout"));
+                Assert.NotEqual(email, (string)Basket(visitor)["UserName"]);
+            }
+            finally
+            {
+                PromotionTests.SwitchOff(campaign);
+            }
         }
 
         [Fact]
@@ -78,29 +98,32 @@ namespace TelleNo.Tests
             Assert.True(visitor.SignIn(email));
 
             // Lines of other SKUs move over, and the member's basket stays readable.
-            var lines = Basket(visitor)["OrderLines"].ToDictionary(l => (string)l["Sku"], l => (int)l["Quantity"]);
-            Assert.Equal(2, lines["MUG01"]);
-            Assert.Equal(1, lines["CAP01"]);
+            var basket = Basket(visitor);
+            var lines = basket["OrderLines"].ToDictionary(l => (string)l["Sku"], l => l);
+            Assert.Equal(2, (int)lines["MUG01"]["Quantity"]);
+            Assert.Equal(17.00m, (decimal)lines["MUG01"]["Total"]);
+            Assert.Equal(1, (int)lines["CAP01"]["Quantity"]);
             Assert.Equal("GBP", (string)Basket(Site.NewVisitor())["Currency"]["IsoCode"]);
+
+            // The same figures as adding those lines to a basket.
+            var added = Site.NewVisitor();
+            added.AddLine("MUG01", 2, workflow: "basket");
+            Assert.Equal(Figures(added.AddLine("CAP01", 1, workflow: "basket")), Figures(basket));
         }
 
         [Fact]
-        public void ResetTokenIsMailedToAKnownMemberOnly()
+        public void ResetTokenIsMailedToAKnownMemberOnlyAndResetsThePassword()
         {
             var visitor = Site.NewVisitor();
             Assert.Equal("Nomemberfound", (string)visitor.Post("api/customerwebservice/GenerateResetToken", new { email = "nobody@example.com" }));
 
-            string email = visitor.Register("Ann", "Lee");
+            string email = visitor.Register("Rita", "Reset");
             Assert.Equal("emailsent", (string)visitor.Post("api/customerwebservice/GenerateResetToken", new { email }));
-            Assert.Matches("^[0-9a-f-]{36}$", MailedToken(email));
-        }
-
-        [Fact]
-        public void PasswordResetNeedsTheMailedToken()
-        {
-            var visitor = Site.NewVisitor();
-            string email = visitor.Register("Ann", "Lee");
-            visitor.Post("api/customerwebservice/GenerateResetToken", new { email });
+            string mail = Site.Mails(email, 1).Single();
+            Assert.Contains("From: \"TelleNo Shop\" <shop@localhost>", mail);
+            Assert.Contains("Subject: Reset your password", mail);
+            Assert.Contains("<html><body><p>Dear Rita Reset,</p>", mail);
+            Assert.DoesNotContain("{", mail);
             string token = MailedToken(email);
 
             Assert.Equal("guidsdontmatch", (string)visitor.Post("api/customerwebservice/UpdatePassword", new { email, resetGuid = Guid.NewGuid().ToString(), newPassword = "Other2!" }));
@@ -119,16 +142,26 @@ namespace TelleNo.Tests
         }
 
         [Fact]
-        public void SignedInCustomerChangesThePasswordWithTheCurrentOne()
+        public void SignedInCustomerKeepsTheBasketOnSigningInAgainAndChangesThePassword()
         {
+            // A member whose user name is not their e-mail address, signed in by the registration.
             var visitor = Site.NewVisitor();
-            string email = visitor.Register("Ann", "Lee");
-            visitor.SignIn(email);
+            string userName = "bob" + Guid.NewGuid().ToString("N").Substring(0, 12), email = userName + "@example.com";
+            visitor.Post("api/customerwebservice/AddCustomer", new { firstname = "Bob", lastname = "Ray", username = userName, password = Site.Password, email, telephone = "0123" });
+            visitor.AddLine("MUG01", 2, workflow: "basket");
+            var before = Basket(visitor);
+
+            Assert.True(visitor.SignIn(userName));
+            var basket = Basket(visitor);
+            Assert.Equal((int)before["OrderID"], (int)basket["OrderID"]);
+            Assert.Equal(2, (int)basket["OrderLines"].Single()["Quantity"]);
+            Assert.Equal(Figures(before), Figures(basket));
 
             Assert.Equal("passwordsdontmatch", (string)visitor.Post("api/customerwebservice/UpdateCurrentCustomersPassword", new { currentPassword = "wrong", newPassword = "Changed4!" }));
             Assert.Equal("passwordupdated", (string)visitor.Post("api/customerwebservice/UpdateCurrentCustomersPassword", new { currentPassword = Site.Password, newPassword = "Changed4!" }));
             visitor.Post("api/securitywebservice/Logout");
-            Assert.True(visitor.SignIn(email, "Changed4!"));
+            Assert.False(visitor.SignIn(userName));
+            Assert.True(visitor.SignIn(userName, "Changed4!"));
         }
     }
 }

@@ -7,9 +7,9 @@ using Xunit;
 namespace TelleNo.Tests
 {
     /// <summary>
-    /// Logging (the plug-in's Umbraco provider and belvoVel's Papertrail provider) and e-mail (the
-    /// plug-in's messaging provider) from the running site, read where they end up: the Umbraco log,
-    /// the daily log file, the Papertrail stand-in's lines and the SMTP stand-in's mail folder.
+    /// Logging (the plug-in's Umbraco provider and belvoVel's Papertrail provider) from the running
+    /// site, read where it ends up: the Umbraco log, the daily log file and the Papertrail stand-in's
+    /// lines. E-mail (the plug-in's messaging provider) is read in the customer and order tests.
     /// The licence check's refusal of another host is StartTests' FreshSiteRefusesAHostThatIsNotLocalhostWithoutAKey.
     /// </summary>
     [Collection("site")]
@@ -48,21 +48,6 @@ namespace TelleNo.Tests
             Assert.Contains("Unable to find Customer", daily);
             string line = WaitFor(AppData("run/papertrail/lines.log"), "Customer not found" + email).Split('\n').Single(l => l.Contains(email));
             Assert.EndsWith(" TelleNo CustomerWebServiceController: Unable to find Customer Details : Customer not found" + email + " : END LOG", line);
-        }
-
-        [Fact]
-        public void ResetPasswordMailIsSentWithItsTokensReplaced()
-        {
-            var visitor = Site.NewVisitor();
-            string email = visitor.Register("Rita", "Reset");
-            Assert.Equal("emailsent", (string)visitor.Post("api/customerwebservice/GenerateResetToken", new { email }));
-
-            string mail = Site.Mails(email, 1).Single();
-            Assert.Contains("From: \"TelleNo Shop\" <shop@localhost>", mail);
-            Assert.Contains("Subject: Reset your password", mail);
-            Assert.Contains("<html><body><p>Dear Rita Reset,</p>", mail);
-            Assert.Contains("resetguid=3D", mail);
-            Assert.DoesNotContain("{", mail);
         }
     }
 }

@@ -22,18 +22,16 @@ namespace TelleNo.Tests
         }
 
         /// <summary>
-        /// A visitor's basket turned into a paid order (addresses, e-mail and a transaction, as the
-        /// payment jobs leave it); returns its id, and the customer's e-mail address in email.
+        /// A registered customer's basket with its addresses, paid through PayPal; returns its id, and
+        /// the customer's e-mail address in email.
         /// </summary>
         static int PaidOrder(Visitor visitor, out string email)
         {
-            int orderId = (int)visitor.AddLine("CAP01", 1)["OrderID"];
-            email = Guid.NewGuid().ToString("N") + "@example.com";
-            Site.GiveAddresses(orderId, "Ada", "Lovelace");
-            Site.Sql("TelleNo", "UPDATE elvavelOrder SET Email = @p0, OrderStatusID = 3 WHERE OrderID = @p1", email, orderId);
-            Site.Sql("TelleNo", "INSERT INTO elvavelTransaction (GatewayIdentifier, OrderID, TransactionDate, TransactionType, Amount, CreatedOn, ModifiedOn) VALUES (@p0, @p1, @p2, @p3, @p4, @p2, @p2)",
-                "GW-" + orderId, orderId, DateTime.Now, "PayPal", 15.95m);
-            return orderId;
+            email = visitor.Register("Ada", "Lovelace");
+            visitor.AddLine("CAP01", 1);
+            var order = visitor.GiveAddresses("Ada", "Lovelace");
+            PaymentTests.PayByPayPal(order);
+            return (int)order["OrderID"];
         }
 
         [Fact]
@@ -101,6 +99,21 @@ namespace TelleNo.Tests
         }
 
         [Fact]
+        public void AddressesAreStoredOnTheBasketAndShippingFollowsTheShippingCountry()
+        {
+            var visitor = Site.NewVisitor();
+            visitor.Post(Api + "AddShippingAddress", new { FirstName = "Ada", LastName = "Lovelace", Phone = "0113", Address1 = "1 Rue de Rivoli", City = "Paris", Country = "FR", ZipCode = "75001" });
+            var basket = visitor.Post(Api + "AddBillingAddress", new { FirstName = "Ada", LastName = "Byron", Address1 = "1 High St", City = "Leeds", Country = "GB", ZipCode = "LS1 1AA" });
+            Assert.NotEqual((int)basket["ShippingAddressID"], (int)basket["BillingAddressID"]);
+
+            basket = visitor.AddLine("MUG01", 1);
+            Assert.Equal("Paris", (string)basket["ShippingAddress"]["City"]);
+            Assert.Equal("Byron", (string)basket["BillingAddress"]["LastName"]);
+            // France is zone 1: its first band, not Great Britain's 3.95.
+            Assert.Equal(5.95m, (decimal)basket["ShippingAmount"]);
+        }
+
+        [Fact]
         public void VisitorReadsTheBasketAndOnlyTheirOwnOrders()
         {
             var visitor = Site.NewVisitor();
@@ -158,8 +171,9 @@ namespace TelleNo.Tests
             int orderId = PaidOrder(visitor, out string email);
             visitor.Post(Api + "AddNewOrderNote", new { orderID = orderId, note = "Packed with care", selected = true });
 
-            Assert.Equal("Packed with care", (string)Order(visitor, orderId)["Notes"].Single()["Note"]);
-            Assert.Contains("<p>Dear Ada Lovelace,</p><p>Packed with care</p>", Site.Mails(email, 1).Single());
+            Assert.Contains(Order(visitor, orderId)["Notes"], n => (string)n["Note"] == "Packed with care");
+            // The payment confirmation first, then the note.
+            Assert.Contains("<p>Dear Ada Lovelace,</p><p>Packed with care</p>", Site.Mails(email, 2)[1]);
         }
 
         [Fact]
@@ -179,10 +193,12 @@ namespace TelleNo.Tests
             Assert.True((bool)visitor.Post(Api + "UpdateOrderStatus", new { orderID = orderId, orderStatusID = 4 }));
 
             Assert.Equal(4, (int)Order(visitor, orderId)["OrderStatusID"]);
-            Assert.Equal(4, Order(visitor, orderId)["Notes"].Count());
-            var mails = Site.Mails(email, 3);
+            // The payment's note and one for each change of status.
+            Assert.Equal(5, Order(visitor, orderId)["Notes"].Count());
+            var mails = Site.Mails(email, 4).Skip(1).ToArray();
             Assert.Equal(3, mails.Length);
-            Assert.All(mails, m => Assert.Contains("has been shipped", m));
+            string number = (string)Order(visitor, orderId)["OrderNumber"];
+            Assert.All(mails, m => Assert.Contains("Dear Ada Lovelace, order " + number + " has been shipped", m));
         }
     }
 }

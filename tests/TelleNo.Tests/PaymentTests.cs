@@ -68,8 +68,7 @@ namespace TelleNo.Tests
             Assert.Contains("&securitykey=" + Registration(next)["SecurityKey"], (string)stored["Notes"]);
 
             // An empty basket's zero amount is refused by the gateway.
-            var empty = Site.NewVisitor().Get("api/orderwebservice/GetCurrentCustomerOrder");
-            Site.GiveAddresses((int)empty["OrderID"], "Pat", "Payer");
+            var empty = Site.NewVisitor().GiveAddresses("Pat", "Payer");
             Assert.Equal("/paymentfailed", (string)visitor.Post(Api + "RegisterTransactionWithSagePayTest", "\"" + empty["OrderGUID"] + "\""));
         }
 
@@ -97,15 +96,21 @@ namespace TelleNo.Tests
             Assert.Contains(Site.Mails(email, 1), m => m.Contains((string)order["OrderNumber"]));
         }
 
-        /// <summary>Two mugs, the shipping option and (no web service sets them) billing and shipping addresses.</summary>
+        /// <summary>Two mugs, the shipping option and billing and shipping addresses.</summary>
         static JToken Basket(Visitor visitor)
         {
             visitor.AddLine("MUG01", 2, workflow: "basket");
             var option = visitor.Post("api/fulfillmentwebservice/GetShippingOptions", new { countryCode = "GB" }).First();
             visitor.Post("api/orderwebservice/SetFulfillmentOption", new { shippingOption = option, executeWorkflow = "basket" });
-            var order = visitor.Get("api/orderwebservice/GetCurrentCustomerOrder");
-            Site.GiveAddresses((int)order["OrderID"], "Pat", "Payer");
-            return order;
+            return visitor.GiveAddresses("Pat", "Payer");
+        }
+
+        /// <summary>Pays the order through PayPal's IPN, the stand-in set to verify it by the test's own call.</summary>
+        internal static void PayByPayPal(JToken order)
+        {
+            string txnId = "PAID-" + order["OrderID"];
+            Verify(txnId);
+            Ipn(new Dictionary<string, string> { { "custom", (string)order["OrderGUID"] }, { "payment_status", "Completed" } }, txnId, (string)order["OrderTotal"]);
         }
 
         static JToken Order(Visitor visitor, JToken order)

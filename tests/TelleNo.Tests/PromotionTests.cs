@@ -19,14 +19,14 @@ namespace TelleNo.Tests
     {
         const string Api = "api/promotionwebservice/";
         static readonly DateTime Past = new DateTime(2020, 1, 1), Future = new DateTime(2099, 1, 1);
-        readonly Visitor admin = Site.NewVisitor();
+        static readonly Visitor admin = Site.NewVisitor();
 
-        int Campaign(string name, DateTime ends, bool enabled = true, int id = 0)
+        static int Campaign(string name, DateTime ends, bool enabled = true, int id = 0)
         {
             return (int)admin.Post(Api + "CreateMarketingCampaign", new { MarketingCampaignId = id, Name = name, Starts = Past, Ends = ends, isEnabled = enabled });
         }
 
-        int Promotion(int campaignId, string name = "test")
+        static int Promotion(int campaignId, string name = "test")
         {
             return (int)admin.Post(Api + "CreatePromotion", new { PromotionId = 0, Name = name, isEnabled = true, MarketingCampaignId = campaignId });
         }
@@ -44,7 +44,7 @@ namespace TelleNo.Tests
             return part;
         }
 
-        static decimal Percent(JToken basket, decimal percent)
+        internal static decimal Percent(JToken basket, decimal percent)
         {
             return Math.Round(((decimal)basket["SubTotal"] + (decimal)basket["TaxAmount"] + (decimal)basket["ShippingAmount"]) * percent / 100, 2);
         }
@@ -131,7 +131,7 @@ namespace TelleNo.Tests
         /// A coupon promotion (10% off) and a spend-more-than-30 promotion (5% off and a free cap)
         /// in one current campaign; each basket gets only the rewards of the goal it meets.
         /// </summary>
-        int CouponAndSpendCampaign(string code)
+        internal static int CouponAndSpendCampaign(string code)
         {
             int campaign = Campaign("basket", Future);
             int coupon = Promotion(campaign), spend = Promotion(campaign);
@@ -143,7 +143,7 @@ namespace TelleNo.Tests
             return campaign;
         }
 
-        void SwitchOff(int campaign)
+        internal static void SwitchOff(int campaign)
         {
             Campaign("basket", Future, false, campaign);
         }
@@ -190,31 +190,6 @@ namespace TelleNo.Tests
                 AssertVat(basket);
                 Assert.Equal(Percent(basket, 5), (decimal)basket["Discounts"].Single()["DiscountAmount"]);
                 Assert.Equal(0m, (decimal)basket["OrderLines"].Single(l => (string)l["Sku"] == "CAP01")["PricePaid"]);
-            }
-            finally
-            {
-                SwitchOff(campaign);
-            }
-        }
-
-        [Fact]
-        public void LoginMergesTheBasketAndWorksItsRewardsOut()
-        {
-            string code = "C" + Guid.NewGuid().ToString("N");
-            int campaign = CouponAndSpendCampaign(code);
-            try
-            {
-                var shopper = Site.NewVisitor();
-                shopper.AddLine("MUG01", 2);
-                shopper.Post("api/orderwebservice/AssignCouponCode", new { couponCode = code });
-                string user = Site.NewVisitor().Register("P", "T");
-                Assert.True(shopper.SignIn(user));
-
-                var basket = shopper.Get("api/orderwebservice/GetCurrentCustomerOrder");
-                Assert.Equal(user, (string)basket["UserName"]);
-                Assert.Equal(17.00m, (decimal)basket["SubTotal"]);
-                AssertVat(basket);
-                Assert.Equal(Percent(basket, 10), (decimal)basket["Discounts"].Single()["DiscountAmount"]);
             }
             finally
             {
@@ -291,21 +266,20 @@ namespace TelleNo.Tests
             }
             string config = Path.Combine(copy, "config", "TelleNo", "elvavelCommerce.config");
             File.WriteAllText(config, File.ReadAllText(config).Replace("defaultTaxProvider=\"simpleFlatRateTaxProvider\"", "defaultTaxProvider=\"sqlBasicTaxProvider\""));
-            Site.Sql("TelleNo", "INSERT INTO elvavelTaxRate (CountryCode, CountyState, Rate) VALUES (@p0, NULL, @p1), (@p0, @p2, @p3)", "T1", 0.25m, "North", 0.5m);
+            Site.Sql("TelleNo", "INSERT INTO elvavelTaxRate (CountryCode, CountyState, Rate) VALUES (@p0, NULL, @p1), (@p0, @p2, @p3)", "T1", 0.075m, "North", 0.5m);
 
             using (Site.StartAnother(8083, "localhost", copy))
             {
                 var shopper = Site.NewVisitor("http://localhost:8083/");
-                int orderId = (int)shopper.Get("api/orderwebservice/GetCurrentCustomerOrder")["OrderID"];
-                Site.GiveAddresses(orderId, "Tax", "Payer");
-                const string moveTo = "UPDATE elvavelAddress SET Country = @p0, CountyState = @p1 WHERE AddressID = (SELECT ShippingAddressID FROM elvavelOrder WHERE OrderID = @p2)";
-                Site.Sql("TelleNo", moveTo, "T1", "North", orderId);
+                shopper.GiveAddresses("Tax", "Payer", "T1", "North");
                 var basket = shopper.AddLine("MUG01", 1, workflow: "basket");
-                Assert.Equal(0.5m, (decimal)basket["TaxAmount"]);
+                Assert.Equal(0.5m, (decimal)basket["TaxRate"]);
+                Assert.Equal(4.25m, (decimal)basket["TaxAmount"]);
 
-                Site.Sql("TelleNo", moveTo, "T1", "South", orderId);
+                // The country's rate, on the subtotal: 17.00 x 0.075.
+                shopper.GiveAddresses("Tax", "Payer", "T1", "South");
                 shopper.Post("api/orderwebservice/UpdateOrderLineQuantity", new { orderLineId = (int)basket["OrderLines"][0]["OrderLineID"], quantity = 2, executeWorkflow = "basket" });
-                Assert.Equal(0.25m, (decimal)shopper.Get("api/orderwebservice/GetCurrentCustomerOrder")["TaxAmount"]);
+                Assert.Equal(1.28m, (decimal)shopper.Get("api/orderwebservice/GetCurrentCustomerOrder")["TaxAmount"]);
             }
         }
     }

@@ -86,17 +86,6 @@ namespace TelleNo.Tests
         }
 
         /// <summary>
-        /// Gives an order a new address (in Leeds) as its billing and shipping address; no web service sets them.
-        /// </summary>
-        public static void GiveAddresses(int orderId, string firstName, string lastName)
-        {
-            object addressId = Sql("TelleNo", "INSERT INTO elvavelAddress (IsBillingDefault, IsShippingDefault, FirstName, LastName, Phone, Address1, City, CountyState, Country, ZipCode, CreatedOn) " +
-                "VALUES (0, 0, @p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8); SELECT CAST(SCOPE_IDENTITY() AS int)",
-                firstName, lastName, "0113 496 0000", "1 High St", "Leeds", "West Yorkshire", "GB", "LS1 1AA", DateTime.Now);
-            Assert.Equal(1, Convert.ToInt32(Sql("TelleNo", "UPDATE elvavelOrder SET BillingAddressID = @p0, ShippingAddressID = @p0 WHERE OrderID = @p1; SELECT @@ROWCOUNT", addressId, orderId)));
-        }
-
-        /// <summary>
         /// The e-mails the SMTP stand-in received for a recipient, oldest first, once there are at
         /// least count of them (or after 10 seconds, whatever there are).
         /// </summary>
@@ -197,6 +186,17 @@ namespace TelleNo.Tests
         public JToken AddLine(string sku, int quantity, object attributes = null, string workflow = null)
         {
             return Post("api/orderwebservice/AddOrderLine", new { jsonArguments = new { sku, quantity, attributes = attributes ?? new { }, executeWorkflow = workflow } });
+        }
+
+        /// <summary>
+        /// Gives the visitor's basket a new address as its shipping and billing address (in Leeds unless
+        /// another country and county/state are given) and answers the basket.
+        /// </summary>
+        public JToken GiveAddresses(string firstName, string lastName, string country = "GB", string countyState = "West Yorkshire")
+        {
+            var address = new { FirstName = firstName, LastName = lastName, Phone = "0113 496 0000", Address1 = "1 High St", City = "Leeds", CountyState = countyState, Country = country, ZipCode = "LS1 1AA" };
+            Post("api/orderwebservice/AddShippingAddress", address);
+            return Post("api/orderwebservice/AddBillingAddress", address);
         }
 
         /// <summary>

@@ -114,6 +114,23 @@ namespace TelleNo.Tests
         }
 
         [Fact]
+        public void FirstRelationOfASiteRunsFromProductToCategory()
+        {
+            // A second site process (its own content), whose related products are trashed with their relations.
+            using (Site.StartAnother(8082, "localhost"))
+            {
+                var editor = Site.NewVisitor("http://localhost:8082/");
+                foreach (string parent in Relations(editor).Select(r => r.Split('>')[0]).Distinct().ToList())
+                    Trash(editor, int.Parse(parent));
+                Assert.Empty(Relations(editor));
+
+                int category = NewCategory(editor, Unique("Cat"));
+                int product = NewProduct(editor, Unique("SKU"), new[] { new { CategoriesId = category, Selected = true } });
+                Assert.Equal(new[] { product + ">" + category }, Relations(editor));
+            }
+        }
+
+        [Fact]
         public void SavingAndTrashingKeepRelationsInStep()
         {
             var editor = Site.NewVisitor();

@@ -30,14 +30,14 @@ namespace TelleNo.Tests
         }
 
         [Fact]
-        public void ExampleStylesheetShowsAnOrderWithLinesNotesStatusesAndStock()
+        public void ExampleStylesheetShowsAnOrderWithLinesNotesStatusesStockAndTaxRate()
         {
             var visitor = Site.NewVisitor();
             var order = visitor.AddLine("MUG01", 2);
             int orderId = (int)order["OrderID"];
             visitor.Post("api/orderwebservice/AddNewOrderNote", new { orderID = orderId, note = "Gift wrap please", selected = false });
 
-            string html = Render("TelleNoOrder", "orderId=" + orderId + "&productId=1130");
+            string html = Render("TelleNoOrder", "orderId=" + orderId + "&productId=1130&country=GB");
             Assert.Contains("<h2>Order " + order["OrderNumber"] + " (Basket)</h2>", html);
             Assert.Contains("<td>Mug</td>", html);
             Assert.Contains("<td>MUG01</td>", html);
@@ -45,6 +45,7 @@ namespace TelleNo.Tests
             Assert.Contains("<li>Awaiting Payment</li>", html);
             Assert.Contains("<li>Cancelled</li>", html);
             Assert.Contains("Stock of product 1130: inventory record 0", html);
+            Assert.Contains("Tax rate for GB: 0.2", html);
         }
 
         [Fact]
