@@ -33,8 +33,10 @@ namespace belvoVel
                 foreach (DataRow dc in dtColumns)
                 {
                     // ItemArray[0] is the schema's column name; each column needs a writable
-                    // property of that exact name and compatible type.
-                    util.FillObjectWithProperty(ref obj, dc.ItemArray[0].ToString(), dr[dc.ItemArray[0].ToString()]);
+                    // property of that exact name and compatible type. A NULL gives the
+                    // property null, or its type's default.
+                    object value = dr[dc.ItemArray[0].ToString()];
+                    util.FillObjectWithProperty(ref obj, dc.ItemArray[0].ToString(), Convert.IsDBNull(value) ? null : value);
                 }
                 objList.Add(obj);
             }

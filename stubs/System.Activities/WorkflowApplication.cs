@@ -77,6 +77,19 @@ namespace System.Activities
         public IDictionary<string, object> Outputs { get; private set; }
     }
 
+    public class WorkflowApplicationAbortedEventArgs : EventArgs
+    {
+        internal WorkflowApplicationAbortedEventArgs(Guid instanceId, Exception reason)
+        {
+            InstanceId = instanceId;
+            Reason = reason;
+        }
+
+        public Guid InstanceId { get; private set; }
+
+        public Exception Reason { get; private set; }
+    }
+
     public sealed class WorkflowApplication
     {
         readonly Activity _workflow;
@@ -101,6 +114,9 @@ namespace System.Activities
         public Action<WorkflowApplicationCompletedEventArgs> Completed { get; set; }
 
         public Action<WorkflowApplicationIdleEventArgs> Idle { get; set; }
+
+        /// <summary>Not raised here: the store keeps instances in memory, and an activity's exception is thrown to the caller.</summary>
+        public Action<WorkflowApplicationAbortedEventArgs> Aborted { get; set; }
 
         WorkflowRun CurrentRun
         {

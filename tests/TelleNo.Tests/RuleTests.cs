@@ -52,6 +52,14 @@ namespace TelleNo.Tests
             Assert.Equal("TSHIRT", back["sku"]);
             Assert.Equal(2, back["quantity"]);
 
+            // A nested dictionary is imported as DataTypeAttributes and written and read back too.
+            var imported = new ProviderArguments();
+            imported.Import(new System.Collections.Generic.Dictionary<string, object> { { "attributes", new System.Collections.Generic.Dictionary<string, object> { { "size", "M" } } } });
+            writer = new StringWriter();
+            serializer.Serialize(writer, imported);
+            back = (ProviderArguments)serializer.Deserialize(new StringReader(writer.ToString()));
+            Assert.Equal("M", ((DataTypeAttributes)back["attributes"]).GetSafeString("size"));
+
             var attributes = new DataTypeAttributes { { "size", "M" }, { "colour", "red" } };
             var copy = new DataTypeAttributes();
             copy.Deserialize(attributes.Serialize());

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -85,7 +86,7 @@ namespace TelleNo.Tests
     {
         /// <summary>
         /// Answers each request with its method, content type, cookies and body, one a line, and sets
-        /// the cookie seen=yes.
+        /// the cookie seen=yes; the answer is gzip-compressed when the request accepts gzip.
         /// </summary>
         static string Echo(int requests, Action<string> call)
         {
@@ -104,7 +105,10 @@ namespace TelleNo.Tests
                         var context = listener.GetContext();
                         string body = new StreamReader(context.Request.InputStream).ReadToEnd();
                         context.Response.AppendCookie(new Cookie("seen", "yes", "/"));
-                        using (var writer = new StreamWriter(context.Response.OutputStream))
+                        bool gzip = (context.Request.Headers["Accept-Encoding"] ?? "").Contains("gzip");
+                        if (gzip)
+                            context.Response.AddHeader("Content-Encoding", "gzip");
+                        using (var writer = new StreamWriter(gzip ? new GZipStream(context.Response.OutputStream, CompressionMode.Compress) : context.Response.OutputStream))
                             writer.Write(context.Request.HttpMethod + "\n" + context.Request.ContentType + "\n" + context.Request.Headers["Cookie"] + "\n" + body);
                     }
                 });
@@ -164,9 +168,10 @@ namespace TelleNo.Tests
             table.Columns.Add("Count", typeof(int));
             table.Rows.Add("mug", 2);
             table.Rows.Add("cap", 5);
+            table.Rows.Add(null, null);
 
             var items = new List<Item>().FromDataReader(table.CreateDataReader()).ToList();
-            Assert.Equal(new[] { "mug:2", "cap:5" }, items.Select(i => i.Name + ":" + i.Count));
+            Assert.Equal(new[] { "mug:2", "cap:5", ":0" }, items.Select(i => i.Name + ":" + i.Count));
         }
 
         [Fact]

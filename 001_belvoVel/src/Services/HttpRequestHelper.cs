@@ -209,7 +209,7 @@ namespace belvoVel.Services
         private static HttpResponseMessage CreateHttpResponseMessage<T>(HttpRequestMessage request, T obj, bool sendAsJson, MediaTypeFormatter mediaTypeFormatter, CookieContainer cookieJar)
         {
             //check if the supplied object is of System.Net.Http.HttpContent type
-            if (typeof(HttpContent).IsAssignableFrom(obj.GetType()))
+            if (obj != null && typeof(HttpContent).IsAssignableFrom(obj.GetType()))
             {
                 return CreateHttpResponseMessage(request, (HttpContent)(object)obj, cookieJar);
             }
@@ -278,14 +278,16 @@ namespace belvoVel.Services
         {
             HttpClientHandler handler;
             HttpClient httpClient;
+            // The requests advertise gzip and deflate, so the handler decompresses the answers.
             if (cookieJar != null)
             {
-                handler = new HttpClientHandler() { CookieContainer = cookieJar, UseCookies = true };
+                handler = new HttpClientHandler() { CookieContainer = cookieJar, UseCookies = true, AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate };
                 httpClient = new HttpClient(handler);
             }
             else
             {
-                httpClient = new HttpClient();
+                handler = new HttpClientHandler() { AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate };
+                httpClient = new HttpClient(handler);
             }
 
             foreach (var accept in request.Headers.Accept)

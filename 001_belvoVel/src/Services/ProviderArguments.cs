@@ -45,7 +45,8 @@ namespace belvoVel.Services
 
                 reader.ReadStartElement("value");
                
-                object value = oSerializer.Deserialize(reader);
+                // A DataTypeAttributes value (see WriteXml) is read under its own root element.
+                object value = reader.IsStartElement("dataTypeAttributes") ? new XmlSerializer(typeof(DataTypeAttributes)).Deserialize(reader) : oSerializer.Deserialize(reader);
                 
                 reader.ReadEndElement();
 
@@ -65,8 +66,8 @@ namespace belvoVel.Services
                         
             object value;
             
-            // Keys are written in enumeration order. Each value goes through the object
-            // serializer, so its runtime type must be serializable.
+            // Keys are written in enumeration order. Each value other than DataTypeAttributes goes
+            // through the object serializer, so its runtime type must be serializable.
             foreach (string key in this.Keys)
             {
                 writer.WriteStartElement("item");
@@ -81,7 +82,12 @@ namespace belvoVel.Services
 
                 value = this[key];             
               
-                oSerializer.Serialize(writer, value);
+                // Import stores a nested dictionary as DataTypeAttributes, which the object
+                // serializer cannot write, so it is written under its own root element.
+                if (value is DataTypeAttributes)
+                    new XmlSerializer(typeof(DataTypeAttributes)).Serialize(writer, value);
+                else
+                    oSerializer.Serialize(writer, value);
 
 
                 writer.WriteEndElement();

@@ -33,6 +33,12 @@ namespace belvoVel.BusinessLogic.WorkFlow
                 _instanceUnloaded.Set();
             };
 
+            // An aborted instance (for example when persisting fails) neither idles nor completes.
+            _workflowApplication.Aborted = delegate(WorkflowApplicationAbortedEventArgs e)
+            {
+                _instanceUnloaded.Set();
+            };
+
 
         }
 

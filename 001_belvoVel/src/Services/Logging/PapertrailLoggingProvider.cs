@@ -23,6 +23,7 @@ namespace belvoVel.Services.Logging
 
         TcpClient client;
         SslStream sslStream;
+        object _lock = new object();
         
         /// <summary>
         /// Settings come from the entry named "papertrailLoggingProvider", whatever name this
@@ -47,11 +48,20 @@ namespace belvoVel.Services.Logging
         {
             string logMessage = GetLogMessage(message, currentDate, details, source, _system);
 
-            // Open, write and close all happen within one call. The client and stream are shared
-            // fields, so concurrent calls on this instance can overwrite each other's connection.
-            Open();
-            Log(logMessage);
-            Close();
+            // Open, write and close all happen within one call, one call at a time, as the client
+            // and stream are shared fields. Close runs also when the handshake or the write throws.
+            lock (_lock)
+            {
+                try
+                {
+                    Open();
+                    Log(logMessage);
+                }
+                finally
+                {
+                    Close();
+                }
+            }
         }
 
         public override bool IsActive
@@ -76,8 +86,11 @@ namespace belvoVel.Services.Logging
 
         private void Close()
         {
-            sslStream.Close();
-            client.Close();            
+            // Either is still null when the first Open failed before making it.
+            if (sslStream != null)
+                sslStream.Close();
+            if (client != null)
+                client.Close();            
         }
         
         private void Log(string message)

@@ -50,9 +50,9 @@ namespace belvoVel.Services.WorkFlows
                 ProvidersHelper.InstantiateProviders(sec.WorkFlowProviders, _providers, typeof(WorkFlowProvider));
                 _provider = (WorkFlowProvider)_providers[sec.DefaultWorkFlowProvider];
 
-                // This checks the collection, which was just assigned and is never null, so a
-                // missing default provider returns null from Provider().
-                if (_providers == null)
+                // The default name must match a configured provider; otherwise this throws
+                // rather than Provider() returning null.
+                if (_provider == null)
                     throw new InvalidOperationException(Messages.WorkFlowProviderInstantiationError);
             }
 
