@@ -111,6 +111,15 @@ namespace TelleNo.Tests
             Assert.Equal("Byron", (string)basket["BillingAddress"]["LastName"]);
             // France is zone 1: its first band, not Great Britain's 3.95.
             Assert.Equal(5.95m, (decimal)basket["ShippingAmount"]);
+
+            // A new default address is stored once and takes over from the default before it.
+            var home = new { FirstName = "Ada", LastName = "Lovelace", Address1 = "1 High St", City = "Leeds", Country = "GB", ZipCode = "LS1 1AA", IsShippingDefault = true };
+            visitor.Post(Api + "AddShippingAddress", home);
+            basket = visitor.Post(Api + "AddShippingAddress", home);
+            string addresses = "SELECT COUNT(*) FROM elvavelAddress WHERE UserName = @p0", defaults = addresses + " AND IsShippingDefault = 1";
+            Assert.Equal(4, Convert.ToInt32(Site.Sql("TelleNo", addresses, (string)basket["UserName"])));
+            Assert.Equal(1, Convert.ToInt32(Site.Sql("TelleNo", defaults, (string)basket["UserName"])));
+            Assert.Equal(1, Convert.ToInt32(Site.Sql("TelleNo", defaults + " AND AddressID = @p1", (string)basket["UserName"], (int)basket["ShippingAddressID"])));
         }
 
         [Fact]
@@ -146,6 +155,12 @@ namespace TelleNo.Tests
             var basket = visitor.Get(Api + "GetCurrentCustomerOrder");
             Assert.Equal(2, (int)basket["FulfillmentOptionID"]);
             Assert.Equal(6.95m, (decimal)basket["ShippingAmount"]);
+
+            // Without a workflow to run after it, the option is charged all the same.
+            visitor.Post(Api + "SetFulfillmentOption", new { shippingOption = new { FulfillmentOptionID = 3, Rate = 5.95m } });
+            basket = visitor.Get(Api + "GetCurrentCustomerOrder");
+            Assert.Equal(3, (int)basket["FulfillmentOptionID"]);
+            Assert.Equal(5.95m, (decimal)basket["ShippingAmount"]);
         }
 
         [Fact]

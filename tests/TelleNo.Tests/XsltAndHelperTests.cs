@@ -49,26 +49,32 @@ namespace TelleNo.Tests
         }
 
         [Fact]
-        public void StylesheetWritersCreateAndDeleteAnOrderAndAStatus()
+        public void StylesheetWritersCreateAndDeleteOrdersAndAStatusAndReadersFindAMembersOrders()
         {
             string name = "writers-" + Guid.NewGuid().ToString("N");
             string file = Path.Combine(Site.Root, "site", "xslt", name + ".xslt");
             File.WriteAllText(file, @"<xsl:stylesheet version='1.0' xmlns:xsl='http://www.w3.org/1999/XSL/Transform' xmlns:o='urn:TelleNoOrders' exclude-result-prefixes='o'>
   <xsl:template match='/'>
+    <xsl:variable name='jane' select=""'6f1c2a9e-1d2b-4c55-9d4e-2b7a0f3c8e11'"" />
     <xsl:variable name='order' select=""o:CreateOrder('XSLT-1', '2024-05-01T10:00:00', 1, 'Basket', 'xslt', 'x@example.com', 'X', 'Y', '0', 1, 3.95, 0, 0, 0, '', 0, '', -1, -1, '127.0.0.1', '', 1, '', '', '2024-05-01T10:00:00', 'xslt', '2024-05-01T10:00:00', 'xslt')/OrderId"" />
+    <xsl:variable name='second' select=""o:CreateOrder('XSLT-2', '2024-05-01T10:00:00', 1, 'Basket', 'xslt', 'x@example.com', 'X', 'Y', '0', 1, 3.95, 0, 0, 0, '', 0, '', -1, -1, '127.0.0.1', '', 1, '', '', '2024-05-01T10:00:00', 'xslt', '2024-05-01T10:00:00', 'xslt')/OrderId"" />
     <xsl:variable name='status' select=""o:AddOrderStatus(99, 'On hold', '2024-05-01T10:00:00', 'xslt', '2024-05-01T10:00:00', 'xslt')/OrderStatus"" />
-    <made><xsl:value-of select='$order/OrderNumber' />|<xsl:value-of select='$status/Name' /></made>
+    <made><xsl:value-of select='$order/OrderNumber' />|<xsl:value-of select='$second/OrderNumber' />|<xsl:value-of select='$status/Name' /></made>
     <xsl:value-of select='o:DeleteOrderStatus(number($status/OrderStatusID))' />
     <xsl:value-of select='o:DeleteOrderByGuid(string($order/OrderGUID))' />
-    <after><xsl:value-of select='o:GetOrder(number($order/OrderID))/Order/OrderStatus/Name' />|<xsl:value-of select='count(o:GetAllOrderStatus()/*/OrderStatus[Name=""On hold""])' /></after>
+    <xsl:value-of select='o:DeleteOrder(number($second/OrderID))' />
+    <after><xsl:value-of select='count(o:GetOrder(number($order/OrderID))/Order/*)' />|<xsl:value-of select='count(o:GetOrder(number($second/OrderID))/Order/*)' />|<xsl:value-of select='count(o:GetAllOrderStatus()/*/OrderStatus[Name=""On hold""])' /></after>
+    <jane><xsl:value-of select=""o:GetCurrentCustomerOrderByGuid($jane)/Order/UserName"" />|<xsl:value-of select=""count(o:GetCustomerOrdersByGuid($jane)/*/Order[UserName='jane@example.com'])"" />|<xsl:value-of select=""count(o:GetCustomerOrdersByGuid($jane, 'Basket')/*/Order[UserName!='jane@example.com'])"" /></jane>
   </xsl:template>
 </xsl:stylesheet>");
             try
             {
                 string result = Render(name, "x=1");
-                Assert.Contains("<made>XSLT-1|On hold</made>", result);
-                // Deleting an order cancels it, as OrderService does.
-                Assert.Contains("<after>Cancelled|0</after>", result);
+                Assert.Contains("<made>XSLT-1|XSLT-2|On hold</made>", result);
+                // Deleted orders are gone: reading one gives an empty Order element.
+                Assert.Contains("<after>0|0|0</after>", result);
+                // By the member's key (site/App_Data/umbraco-content.json), Jane's basket and orders, not the visitor's.
+                Assert.Contains("<jane>jane@example.com|1|0</jane>", result);
             }
             finally
             {

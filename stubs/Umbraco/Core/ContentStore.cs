@@ -37,6 +37,8 @@ namespace Umbraco.Core
     internal class MemberData
     {
         public int Id;
+        // The member's unique key, which Umbraco's membership provider also takes as a user's key.
+        public Guid Key;
         public string Username;
         public string Email;
         public string Name;
@@ -158,6 +160,7 @@ namespace Umbraco.Core
             foreach (var m in file.Members ?? new List<MemberData>())
             {
                 m.PasswordHash = m.PasswordHash ?? HashPassword(m.Password ?? "");
+                if (m.Key == Guid.Empty) m.Key = Guid.NewGuid();
                 m.Password = null;
                 m.Roles = m.Roles ?? new List<string>();
                 m.Properties = PlainValues(m.Properties);

@@ -122,9 +122,9 @@ namespace TelleNo.Controllers.api
 
             Customer customer = CustomerService.GetCustomerByUserName(email);
 
-            object customerResetToken;
+            object customerResetToken = null;
 
-            bool hasResetToken = customer.Attributes.TryGetValue("resetGuid", out customerResetToken);
+            bool hasResetToken = customer != null && customer.Attributes.TryGetValue("resetGuid", out customerResetToken);
 
             if (hasResetToken)
             {

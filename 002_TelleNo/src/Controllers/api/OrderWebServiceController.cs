@@ -194,10 +194,10 @@ namespace TelleNo.Controllers.api
             };
 
             string workflow = obj.executeWorkflow;
+            OrderService.AddShippingAmount(fulfillmentOption);
 
             if (!string.IsNullOrEmpty(workflow))
             {
-                OrderService.AddShippingAmount(fulfillmentOption);
                 ExecuteWorkflow(workflow);
             }
         }

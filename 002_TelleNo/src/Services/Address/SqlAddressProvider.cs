@@ -73,7 +73,7 @@ namespace TelleNo.Services.Address
         public override IEnumerable<TelleNo.Models.Address> GetCustomerAddresses(Guid userId)
         {
             IEnumerable<TelleNo.Models.Address> queryable;
-            var uName = SecurityService.GetCurrentUser();
+            var uName = System.Web.Security.Membership.GetUser(userId).UserName;
             queryable = this.Db.Addresses.Where((a => (a.UserName == uName)));
             return queryable;
         }
@@ -146,7 +146,7 @@ namespace TelleNo.Services.Address
                 {
                     if (address.AddressID != currentDefaultShipping.AddressID)
                     {
-                        Db.Addresses.Add(address);
+                        if (Db.Entry(address).State == EntityState.Detached) Db.Addresses.Add(address);
                         currentDefaultShipping.IsShippingDefault = false;
                         Db.SaveChanges();
                     }
@@ -154,7 +154,9 @@ namespace TelleNo.Services.Address
 
             }
 
-            Db.Addresses.Add(address);
+            // An address saved above as the new default is stored already; adding it again would
+            // insert a copy.
+            if (Db.Entry(address).State == EntityState.Detached) Db.Addresses.Add(address);
             Db.SaveChanges();
 
             return address;
@@ -186,7 +188,7 @@ namespace TelleNo.Services.Address
                 {
                     if (address.AddressID != currentDefaultShipping.AddressID)
                     {
-                        Db.Addresses.Add(address);
+                        if (Db.Entry(address).State == EntityState.Detached) Db.Addresses.Add(address);
                         currentDefaultShipping.IsShippingDefault = false;
                         Db.SaveChanges();
                     }
@@ -194,7 +196,9 @@ namespace TelleNo.Services.Address
 
             }
 
-            Db.Addresses.Add(address);
+            // An address saved above as the new default is stored already; adding it again would
+            // insert a copy.
+            if (Db.Entry(address).State == EntityState.Detached) Db.Addresses.Add(address);
             Db.SaveChanges();
 
             return address;
@@ -220,8 +224,10 @@ namespace TelleNo.Services.Address
         public override void UpdateAddress(TelleNo.Models.Address address)
         {
             var uName = SecurityService.GetCurrentUser();
-            var currentDefaultShipping = Db.Addresses.Where((a => (a.UserName == uName))).Where((a => a.IsShippingDefault == true)).FirstOrDefault();
-            var currentDefaultBilling = Db.Addresses.Where((a => (a.UserName == uName))).Where((a => a.IsBillingDefault == true)).FirstOrDefault();
+            // The address itself is left out of the defaults looked up here, so the context does not
+            // load a second copy of it under the same key before it is attached below.
+            var currentDefaultShipping = Db.Addresses.Where((a => (a.UserName == uName))).Where((a => a.IsShippingDefault == true && a.AddressID != address.AddressID)).FirstOrDefault();
+            var currentDefaultBilling = Db.Addresses.Where((a => (a.UserName == uName))).Where((a => a.IsBillingDefault == true && a.AddressID != address.AddressID)).FirstOrDefault();
 
             if (address.IsBillingDefault)
             {

@@ -414,7 +414,7 @@ namespace TelleNo.Services.Orders
         /// <param name="order"></param>
         public static void DeleteOrder(Order order)
         {
-            Provider().CancelOrder(order);
+            Provider().DeleteOrder(order);
         }
 
         /// <summary>
@@ -423,7 +423,7 @@ namespace TelleNo.Services.Orders
         /// <param name="orderId"></param>
         public static void DeleteOrder(Int32 orderId)
         {
-            Provider().CancelOrder(orderId);
+            Provider().DeleteOrder(orderId);
         }
 
         /// <summary>
@@ -432,7 +432,7 @@ namespace TelleNo.Services.Orders
         /// <param name="orderGuid"></param>
         public static void DeleteOrder(Guid orderGuid)
         {
-            Provider().CancelOrder(orderGuid);
+            Provider().DeleteOrder(orderGuid);
         }
 
         /// <summary>

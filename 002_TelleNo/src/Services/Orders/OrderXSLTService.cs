@@ -245,7 +245,7 @@ namespace TelleNo.Services.Orders
 
         public static void DeleteOrder(int orderId)
         {
-            OrderService.CancelOrder(orderId);
+            OrderService.DeleteOrder(orderId);
         }
 
         /// <summary>

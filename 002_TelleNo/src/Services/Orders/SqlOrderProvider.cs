@@ -166,7 +166,7 @@ namespace TelleNo.Services.Orders
 
         public override IEnumerable<Order> GetCustomerOrders(Guid userId)
         {
-            var uName = SecurityService.GetCurrentUser();
+            var uName = System.Web.Security.Membership.GetUser(userId).UserName;
             var orders = DbOrdersIncludes.Where(o => o.UserName == uName).ToList();
             return orders;
         }
@@ -179,7 +179,7 @@ namespace TelleNo.Services.Orders
 
         public override IEnumerable<Order> GetCustomerOrders(Guid userId, string orderStatus)
         {
-            var uName = SecurityService.GetCurrentUser();
+            var uName = System.Web.Security.Membership.GetUser(userId).UserName;
 
             var query = from o in Db.Orders
                         where o.UserName == uName
@@ -209,7 +209,7 @@ namespace TelleNo.Services.Orders
 
         public override Order GetCurrentCustomerOrder(Guid userId)
         {
-            var uName = SecurityService.GetCurrentUser();
+            var uName = System.Web.Security.Membership.GetUser(userId).UserName;
             return GetCurrentCustomerOrder(uName);
         }
 
@@ -483,6 +483,10 @@ namespace TelleNo.Services.Orders
 
                         order.OrderStatus = os;
                         order.OrderDate = DateTime.Now;
+
+                        order.Transactions.Add(transaction);
+                        order.Notes.Add(note);
+                        UpdateOrder(order);
 
                         bool orderCompletedFlag = false;
                         string trackingNumber = "";

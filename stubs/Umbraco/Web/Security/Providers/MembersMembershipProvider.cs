@@ -58,6 +58,7 @@ namespace Umbraco.Web.Security.Providers
                 var member = new MemberData
                 {
                     Id = store.NextNodeId(),
+                    Key = Guid.NewGuid(),
                     Username = username,
                     Email = email,
                     Name = username,
@@ -116,13 +117,13 @@ namespace Umbraco.Web.Security.Providers
             }
         }
 
-        /// <summary>providerUserKey is the member's id.</summary>
+        /// <summary>providerUserKey is the member's id or, as Umbraco's provider takes it, its key (a GUID).</summary>
         public override MembershipUser GetUser(object providerUserKey, bool userIsOnline)
         {
             var store = ContentStore.Current;
             lock (store.Sync)
             {
-                var member = store.Members.FirstOrDefault(m => Equals(m.Id, providerUserKey));
+                var member = store.Members.FirstOrDefault(m => Equals(m.Id, providerUserKey) || Equals(m.Key, providerUserKey));
                 return member == null ? null : ToUser(member);
             }
         }
