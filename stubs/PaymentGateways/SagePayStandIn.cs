@@ -2,8 +2,8 @@
 // registration. A well-formed registration gets Status=OK, a fresh VPSTxId, SecurityKey and a NextURL on this
 // stand-in's own payment page; anything else gets Status=INVALID with a StatusDetail. It never reports a
 // payment on its own (it sends no notifications). A test may read what was issued with
-// GET /_stand-in/transaction?VendorTxCode=X (or ?VPSTxId=X, or no query for the latest) and send its own
-// notification, signed with that SecurityKey.
+// GET /_stand-in/transaction?VendorTxCode=X (or ?VPSTxId=X, or no query for the latest), with the BasketXML it
+// was sent, and send its own notification, signed with that SecurityKey.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -17,7 +17,7 @@ namespace PaymentGateways
     {
         private class Registration
         {
-            public string VendorTxCode, VpsTxId, SecurityKey, Vendor, Amount, Currency, NotificationUrl, NextUrl;
+            public string VendorTxCode, VpsTxId, SecurityKey, Vendor, Amount, Currency, NotificationUrl, NextUrl, BasketXml;
         }
 
         private readonly string _baseUrl;
@@ -55,7 +55,8 @@ namespace PaymentGateways
                 Vendor = request.FormValue("Vendor"),
                 Amount = request.FormValue("Amount"),
                 Currency = request.FormValue("Currency"),
-                NotificationUrl = request.FormValue("NotificationURL")
+                NotificationUrl = request.FormValue("NotificationURL"),
+                BasketXml = request.FormValue("BasketXML")
             };
             reg.NextUrl = _baseUrl + "/pay/" + reg.VpsTxId.Trim('{', '}');
 
@@ -130,7 +131,8 @@ namespace PaymentGateways
                 "Amount=" + reg.Amount + "\n" +
                 "Currency=" + reg.Currency + "\n" +
                 "NotificationURL=" + reg.NotificationUrl + "\n" +
-                "NextURL=" + reg.NextUrl + "\n");
+                "NextURL=" + reg.NextUrl + "\n" +
+                "BasketXML=" + reg.BasketXml + "\n");
         }
 
         /// <summary>A registration by VendorTxCode or by VPSTxId (with or without braces); caller holds the lock.</summary>

@@ -27,6 +27,8 @@ namespace TelleNo.Tests
             var address = visitor.Post("api/postcodewebservice/GetAddressById", new { addressId = (string)list[1]["AddressID"] });
             Assert.Equal((string)list[1]["Address1"], (string)address["Address1"]);
             Assert.Equal("ZZ2 4BQ", (string)address["ZipCode"]);
+            // A second line that is a locality is not the town: the city is the post town.
+            Assert.Equal("Ashbury", (string)visitor.Post("api/postcodewebservice/GetAddressById", new { addressId = "54001" })["City"]);
             Assert.Empty(visitor.Post("api/postcodewebservice/GetAddressListFromPostcode", new { postcode = "ZZ5 5ZZ" }));
         }
 
@@ -51,6 +53,10 @@ namespace TelleNo.Tests
 
             Assert.Equal("\"In stock\"", (string)visitor.Post("api/inventorywebservice/GetInventoryStatusBySku", new { sku = "TS01", attributes = new { size = "L" } }));
             Assert.Equal("\"Out of stock\"", (string)visitor.Post("api/inventorywebservice/GetInventoryStatusBySku", new { sku = "NOSUCH", attributes = new { } }));
+            // A lookup that fails answers an error status without the exception's text.
+            var failed = visitor.Send(HttpMethod.Post, "api/inventorywebservice/GetInventoryStatusBySku", new { sku = "TS01" });
+            Assert.Equal(500, (int)failed.StatusCode);
+            Assert.Equal("", failed.Content.ReadAsStringAsync().Result);
 
             var variants = visitor.Get("api/inventorywebservice/GetInventoryDataByParentSku?parentSku=TS01");
             Assert.Equal(new[] { "S", "L" }, variants.Select(v => (string)v["Attributes"]["size"]));

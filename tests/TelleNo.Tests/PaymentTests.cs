@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Security.Cryptography;
@@ -52,7 +53,29 @@ namespace TelleNo.Tests
             var notes = paid["Transactions"].ToDictionary(t => (string)t["GatewayIdentifier"], t => (string)t["Notes"]);
             Assert.Equal("IPN Verification INVALID", notes["INV-" + order["OrderID"]]);
             Assert.Equal("IPN Verification VERIFIED", notes["OK-" + order["OrderID"]]);
-            Assert.Contains(Site.Mails(email, 1), m => m.Contains("Pat Payer") && m.Contains((string)order["OrderNumber"]));
+            // Only the paid order's notification confirms it by e-mail.
+            string mail = Assert.Single(Site.Mails(email, 1));
+            Assert.True(mail.Contains("Pat Payer") && mail.Contains((string)order["OrderNumber"]));
+
+            // A site whose culture writes decimals with a comma reads PayPal's amount all the same.
+            string copy = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "comma-site");
+            if (Directory.Exists(copy)) Directory.Delete(copy, true);
+            foreach (string file in Directory.GetFiles(Path.Combine(Site.Root, "site"), "*", SearchOption.AllDirectories))
+            {
+                string target = copy + file.Substring(Path.Combine(Site.Root, "site").Length);
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.Copy(file, target);
+            }
+            string webConfig = Path.Combine(copy, "Web.config");
+            File.WriteAllText(webConfig, File.ReadAllText(webConfig).Replace("<system.web>", "<system.web><globalization culture=\"de-DE\" />"));
+            using (Site.StartAnother(8084, "localhost", copy))
+            {
+                var shopper = Site.NewVisitor("http://localhost:8084/");
+                var comma = Basket(shopper);
+                Verify("DE-" + comma["OrderID"]);
+                Ipn(new Dictionary<string, string> { { "custom", (string)comma["OrderGUID"] }, { "payment_status", "Completed" } }, "DE-" + comma["OrderID"], (string)comma["OrderTotal"], "http://localhost:8084/");
+                Assert.Equal(3, (int)Order(shopper, comma)["OrderStatusID"]);
+            }
         }
 
         [Fact]
@@ -66,6 +89,14 @@ namespace TelleNo.Tests
             var stored = Order(visitor, order)["Transactions"].Single();
             Assert.Equal(next.Split('/').Last(), (string)stored["GatewayIdentifier"]);
             Assert.Contains("&securitykey=" + Registration(next)["SecurityKey"], (string)stored["Notes"]);
+            // The basket sent carries each unit's own tax.
+            Assert.Contains("<quantity>2</quantity><unitNetAmount>8.50</unitNetAmount><unitTaxAmount>1.70</unitTaxAmount><unitGrossAmount>10.20</unitGrossAmount><totalGrossAmount>20.40</totalGrossAmount>", Registration(next)["BasketXML"]);
+
+            // A large basket to an address without a county: amounts without thousands separators.
+            var large = Site.NewVisitor();
+            large.AddLine("MUG01", 120, workflow: "basket");
+            large.GiveAddresses("Pat", "Payer", countyState: null);
+            Assert.Contains("<totalGrossAmount>1224.00</totalGrossAmount>", Registration((string)large.Post(Api + "RegisterTransactionWithSagePay"))["BasketXML"]);
 
             // An empty basket's zero amount is refused by the gateway.
             var empty = Site.NewVisitor().GiveAddresses("Pat", "Payer");
@@ -131,11 +162,11 @@ namespace TelleNo.Tests
             Assert.Equal("OK", Post("http://localhost:8092/_stand-in/verify?txn_id=" + txnId, new Dictionary<string, string>()));
         }
 
-        static void Ipn(IDictionary<string, string> ipn, string txnId, string gross)
+        static void Ipn(IDictionary<string, string> ipn, string txnId, string gross, string site = Site.Url)
         {
             ipn["txn_id"] = txnId;
             ipn["mc_gross"] = gross;
-            Post(Site.Url + Api + "ValidatePayPalPayment", ipn);
+            Post(site + Api + "ValidatePayPalPayment", ipn);
         }
 
         /// <summary>What the SagePay stand-in issued for the registration whose NextURL is given.</summary>

@@ -3,6 +3,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
+using System.Net;
 using System.Web.Http;
 
 namespace TelleNo.Controllers.api
@@ -43,11 +44,10 @@ namespace TelleNo.Controllers.api
                 attributesDic.Import((Dictionary<string, object>)JsonConvert.DeserializeObject(attributes.ToString(), typeof(Dictionary<string, object>)));
                 return JsonConvert.SerializeObject(TelleNo.Services.Inventory.InventoryService.GetInventoryStatusBySku(sku.ToString(), attributesDic));
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                // Failures return the message text instead of an error status, so callers must
-                // tell it from serialized status JSON.
-                return ex.Message + " | " + ex.StackTrace;
+                // Failures answer an error status, without the exception's message or stack trace.
+                throw new HttpResponseException(HttpStatusCode.InternalServerError);
             }
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
@@ -58,7 +59,7 @@ namespace TelleNo.Controllers.api
                 {
                     transaction = new Models.Transaction
                     {
-                        Amount = decimal.Parse(forms["mc_gross"]),
+                        Amount = decimal.Parse(forms["mc_gross"], CultureInfo.InvariantCulture),
                         AuthorizationCode = forms["txn_id"],
                         CreatedBy = "PayPalPaymentGatewayProvider",
                         CreatedOn = DateTime.Now,
@@ -73,10 +74,13 @@ namespace TelleNo.Controllers.api
                     transaction.TransactionID = TransactionService.CreateTransaction(transaction);
                 }
 
-                PaymentGatewayService.Provider("payPalPaymentGatewayProvider").ValidatePayment(forms);
+                var validation = PaymentGatewayService.Provider("payPalPaymentGatewayProvider").ValidatePayment(forms);
 
-                var messageDict = GenerateDictionary.OrderConfirmationEmail(orderId);
-                MessagingService.sendMessage(order.Email, "OrderConfirmation", messageDict);
+                if ((bool)validation["validated"])
+                {
+                    var messageDict = GenerateDictionary.OrderConfirmationEmail(orderId);
+                    MessagingService.sendMessage(order.Email, "OrderConfirmation", messageDict);
+                }
             }
             catch (Exception e)
             {

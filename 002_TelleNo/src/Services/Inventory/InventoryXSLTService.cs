@@ -14,6 +14,10 @@ namespace TelleNo.Services.Inventory
     /// </summary>
     public class InventoryXSLTService
     {
+        // Made once: each serializer made with a root attribute builds its own assembly, never unloaded.
+        private static readonly XmlSerializer _inventorySerializer = new XmlSerializer(typeof(Models.Inventory), new XmlRootAttribute("InventoryData"));
+        private static readonly XmlSerializer _inventoryListSerializer = new XmlSerializer(typeof(List<Models.Inventory>), new XmlRootAttribute("InventoryData"));
+
         /// <summary>
         /// A method for QueryPlus XSLT to invoke.
         /// </summary>
@@ -29,7 +33,7 @@ namespace TelleNo.Services.Inventory
             {
                 // The root is renamed to InventoryData so templates have a fixed element name to
                 // match on.
-                XmlSerializer objser = new XmlSerializer(typeof(Models.Inventory), new XmlRootAttribute("InventoryData"));
+                XmlSerializer objser = _inventorySerializer;
                 objser.Serialize(wr, TelleNo.Services.Inventory.InventoryService.GetInventoryData(productID));
             }
             return nav;
@@ -43,7 +47,7 @@ namespace TelleNo.Services.Inventory
             {
                 // The list is serialised under the same InventoryData root as the single-item
                 // version, so one template can match both.
-                XmlSerializer objser = new XmlSerializer(typeof(List<Models.Inventory>), new XmlRootAttribute("InventoryData"));
+                XmlSerializer objser = _inventoryListSerializer;
                 objser.Serialize(wr, TelleNo.Services.Inventory.InventoryService.GetInventoryDataBySku(sku));
             }
             return nav;

@@ -82,12 +82,11 @@ namespace TelleNo.Services.Inventory
 
         public override bool IsInStock(int productID, DataTypeAttributes productAttributes)
         {
-            TelleNo.Models.Product product = new Models.Product();
+            TelleNo.Models.Product product = null;
             
             try
             {
-                // Any lookup exception is swallowed; product then keeps its non-null placeholder
-                // and the product is reported in stock.
+                // A lookup exception leaves product null, so the product is reported out of stock.
                 product = Services.Catalogue.CatalogueService.GetProduct(productID, productAttributes);
             }
             catch { }
@@ -97,7 +96,7 @@ namespace TelleNo.Services.Inventory
 
         public override bool IsInStockBySku(string sku, DataTypeAttributes productAttributes)
         {
-            TelleNo.Models.Product product = new Models.Product();
+            TelleNo.Models.Product product = null;
 
             try
             {
@@ -110,7 +109,7 @@ namespace TelleNo.Services.Inventory
 
         public override string GetInventoryStatus(int productID, DataTypeAttributes productAttributes)
         {
-            TelleNo.Models.Product product = new Models.Product();
+            TelleNo.Models.Product product = null;
 
             try
             {
@@ -126,7 +125,7 @@ namespace TelleNo.Services.Inventory
 
         public override string GetInventoryStatusBySku(string sku, DataTypeAttributes productAttributes)
         {
-            TelleNo.Models.Product product = new Models.Product();
+            TelleNo.Models.Product product = null;
 
             try
             {

@@ -110,7 +110,7 @@ namespace TelleNo.Services.Payment
                         LoggingService.Log("PayPal IPN verified but payment not completed", DateTime.Now, "A PayPal Instant Payment Notification payment status returned: " + requestForm["payment_status"] + "for order no. " + order.OrderNumber, "PayPalPaymentGatewayProvider.ValidatePayment");
                         throw new Exception("PayPal IPN verified but payment not completed.");
                     }
-                    if (!(decimal.Parse(requestForm["mc_gross"]) == order.OrderTotal)) {
+                    if (!(decimal.Parse(requestForm["mc_gross"], CultureInfo.InvariantCulture) == order.OrderTotal)) {
                         LoggingService.Log("There was a difference between the order total and the value verified by PayPal", DateTime.Now, "A PayPal Instant Payment Notification order total did not match for order no. " + order.OrderNumber, "PayPalPaymentGatewayProvider.ValidatePayment");
                         throw new Exception("There was a difference between the order total and the value verified by PayPal.");
                     }

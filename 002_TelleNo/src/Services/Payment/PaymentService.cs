@@ -59,10 +59,12 @@ namespace TelleNo.Services.Payment
 							System.Configuration.ConfigurationSectionGroup section = configuration.GetSectionGroup("elvavelCommerce");
 
 							ServicesSection sec = (ServicesSection)section.Sections["services"];
-							_providers = new PaymentProviderCollection();
+							PaymentProviderCollection providers = new PaymentProviderCollection();
 
 							ProvidersHelper.InstantiateProviders(sec.PaymentProviders,
-								(ProviderCollection)_providers, typeof(PaymentProvider));
+								(ProviderCollection)providers, typeof(PaymentProvider));
+
+							_providers = providers;
 						}
 					}
 				} else {

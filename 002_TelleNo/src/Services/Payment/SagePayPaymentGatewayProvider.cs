@@ -70,22 +70,22 @@ namespace TelleNo.Services.Payment
                 basketXmlItemElement.AppendChild(CreateBasketXmlItem(basketXmlDoc, "productCode", line.ProductID.ToString()));
 
                 basketXmlItemElement.AppendChild(CreateBasketXmlItem(basketXmlDoc, "quantity", line.Quantity.ToString()));
-                basketXmlItemElement.AppendChild(CreateBasketXmlItem(basketXmlDoc, "unitNetAmount", line.PricePaid.ToString("#,##0.00")));
-                basketXmlItemElement.AppendChild(CreateBasketXmlItem(basketXmlDoc, "unitTaxAmount", line.Order.TaxAmount.ToString("#,##0.00")));
+                basketXmlItemElement.AppendChild(CreateBasketXmlItem(basketXmlDoc, "unitNetAmount", line.PricePaid.ToString("0.00")));
+                basketXmlItemElement.AppendChild(CreateBasketXmlItem(basketXmlDoc, "unitTaxAmount", (line.PricePaid * line.Order.TaxRate).ToString("0.00")));
 
                 decimal unitGross = Convert.ToDecimal(basketXmlItemElement.SelectSingleNode("./unitNetAmount").InnerText) + Convert.ToDecimal(basketXmlItemElement.SelectSingleNode("./unitTaxAmount").InnerText);
-                basketXmlItemElement.AppendChild(CreateBasketXmlItem(basketXmlDoc, "unitGrossAmount", unitGross.ToString("#,##0.00")));
+                basketXmlItemElement.AppendChild(CreateBasketXmlItem(basketXmlDoc, "unitGrossAmount", unitGross.ToString("0.00")));
 
                 decimal totalUnitGross = Convert.ToDecimal(basketXmlItemElement.SelectSingleNode("./unitGrossAmount").InnerText) * Convert.ToInt32(basketXmlItemElement.SelectSingleNode("./quantity").InnerText);
-                basketXmlItemElement.AppendChild(CreateBasketXmlItem(basketXmlDoc, "totalGrossAmount", totalUnitGross.ToString("#,##0.00")));
+                basketXmlItemElement.AppendChild(CreateBasketXmlItem(basketXmlDoc, "totalGrossAmount", totalUnitGross.ToString("0.00")));
 
             }
 
             //  Add delivery line item
-            basketXmlItemNode.AppendChild(CreateBasketXmlItem(basketXmlDoc, "deliveryNetAmount", order.ShippingAmount.ToString("#,##0.00")));
+            basketXmlItemNode.AppendChild(CreateBasketXmlItem(basketXmlDoc, "deliveryNetAmount", order.ShippingAmount.ToString("0.00")));
             basketXmlItemNode.AppendChild(CreateBasketXmlItem(basketXmlDoc, "deliveryTaxAmount", "0.00"));
             decimal delivGross = Convert.ToDecimal(basketXmlItemNode.SelectSingleNode("/basket/deliveryNetAmount").InnerText) + Convert.ToDecimal(basketXmlItemNode.SelectSingleNode("/basket/deliveryTaxAmount").InnerText);
-            basketXmlItemNode.AppendChild(CreateBasketXmlItem(basketXmlDoc, "deliveryGrossAmount", delivGross.ToString("#,##0.00")));
+            basketXmlItemNode.AppendChild(CreateBasketXmlItem(basketXmlDoc, "deliveryGrossAmount", delivGross.ToString("0.00")));
 
             //  Add discount items
             XmlElement discountXmlElement = basketXmlDoc.CreateElement("discounts");
@@ -99,7 +99,7 @@ namespace TelleNo.Services.Payment
                     discountXmlItemElement = basketXmlDoc.CreateElement("discount");
                     discountXmlElement.AppendChild(discountXmlItemElement);
 
-                    discountXmlItemElement.AppendChild(CreateBasketXmlItem(basketXmlDoc, "fixed", discount.DiscountAmount.ToString("#,##0.00")));
+                    discountXmlItemElement.AppendChild(CreateBasketXmlItem(basketXmlDoc, "fixed", discount.DiscountAmount.ToString("0.00")));
                     discountXmlItemElement.AppendChild(CreateBasketXmlItem(basketXmlDoc, "description", discount.DiscountType));
                 }
             }
@@ -110,7 +110,7 @@ namespace TelleNo.Services.Payment
                     discountXmlItemElement = basketXmlDoc.CreateElement("discount");
                     discountXmlElement.AppendChild(discountXmlItemElement);
 
-                    discountXmlItemElement.AppendChild(CreateBasketXmlItem(basketXmlDoc, "fixed", order.DiscountAmount.ToString("#,##0.00")));
+                    discountXmlItemElement.AppendChild(CreateBasketXmlItem(basketXmlDoc, "fixed", order.DiscountAmount.ToString("0.00")));
                     discountXmlItemElement.AppendChild(CreateBasketXmlItem(basketXmlDoc, "description", "Discount"));
                 }
             }
@@ -165,10 +165,10 @@ namespace TelleNo.Services.Payment
             serverPayment.BillingCity = order.BillingAddress.City;
             serverPayment.BillingPostCode = order.BillingAddress.ZipCode;
             serverPayment.BillingCountry = order.BillingAddress.Country;
-            //  Set state to first two letters if state is longer than two
-            serverPayment.BillingState = (order.BillingAddress.CountyState.Length > 2) ?
+            //  Set state to first two letters if state is longer than two (none without a county/state)
+            serverPayment.BillingState = (order.BillingAddress.CountyState?.Length > 2) ?
                order.BillingAddress.CountyState.Substring(0, 2).ToUpper() :
-               order.BillingAddress.CountyState.ToUpper();
+               order.BillingAddress.CountyState?.ToUpper();
 
             //  Shipping details
             serverPayment.DeliverySurname = order.ShippingAddress.LastName;
@@ -177,9 +177,9 @@ namespace TelleNo.Services.Payment
             serverPayment.DeliveryCity = order.ShippingAddress.City;
             serverPayment.DeliveryPostCode = order.ShippingAddress.ZipCode;
             serverPayment.DeliveryCountry = order.ShippingAddress.Country;
-            serverPayment.DeliveryState = (order.ShippingAddress.CountyState.Length > 2) ?
+            serverPayment.DeliveryState = (order.ShippingAddress.CountyState?.Length > 2) ?
                 order.ShippingAddress.CountyState.Substring(0, 2).ToUpper() :
-                order.ShippingAddress.CountyState.ToUpper();
+                order.ShippingAddress.CountyState?.ToUpper();
 
             //  Create Basket XML Document
             serverPayment.BasketXml = CreateBasketXml(order);
@@ -444,14 +444,15 @@ namespace TelleNo.Services.Payment
             cipher.Mode = CipherMode.CBC;
             cipher.Padding = PaddingMode.PKCS7;
 
-            byte[] IV = Encoding.UTF8.GetBytes("");
+            //  The vendor's encryption password is both the key and the IV
+            byte[] IV = Encoding.UTF8.GetBytes(_ps.Parameters["encryptionPassword"]);
 
             byte[] plain = Encoding.UTF8.GetBytes(content);
             byte[] bCipher = null;
 
             using (MemoryStream msCipher = new MemoryStream())
             {
-                using (CryptoStream csEncrypt = new CryptoStream(msCipher, cipher.CreateEncryptor(IV, plain), CryptoStreamMode.Write))
+                using (CryptoStream csEncrypt = new CryptoStream(msCipher, cipher.CreateEncryptor(IV, IV), CryptoStreamMode.Write))
                 {
                     csEncrypt.Write(plain, 0, plain.Length);
                     csEncrypt.FlushFinalBlock();

@@ -155,11 +155,12 @@ namespace TelleNo.Services.Postcode
                     var adrs = JsonConvert.DeserializeObject<addressObject>(resultString);
                     if (adrs.address == null) return null;
                     add.Address1 = adrs.address.Line1;
-                    add.City = adrs.address.Line2;
+                    add.City = adrs.address.PostTown;
                     add.CountyState = adrs.address.County;
                     add.Country = "UK";
                     add.ZipCode = adrs.address.Postcode;
                 }
+                else return null;
             }
 
             return add;
