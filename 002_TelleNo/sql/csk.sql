@@ -1,8 +1,8 @@
 -- Run data, not part of the shop: a small Commerce Starter Kit (CSK) source database for the import job
 -- (CskImportProvider, connection string "CSK"). It has the CSK product table and the stored procedure the
 -- import calls, CSK_Store_Product_GetAll, returning the columns the import reads: sku, productName,
--- Descriptors, ourPrice, weight, height, length, width. The import parses the numbers with
--- decimal.Parse, so none of them may be NULL.
+-- Descriptors, ourPrice, weight, height, length, width. A product's dimensions may be NULL (the import
+-- then keeps the product's own values: 0 for a new product).
 --
 -- T-SQL; the SQL Server stand-in (stubs/SqlServer) runs it on a new database when started with
 -- --init CSK=002_TelleNo/sql/csk.sql. Batches are separated by GO.
@@ -15,10 +15,10 @@ CREATE TABLE [dbo].[CSK_Store_Product] (
     [Descriptors] [nvarchar](max) NULL,
     [ourPrice] [money] NOT NULL,
     [retailPrice] [money] NOT NULL,
-    [weight] [decimal](18, 2) NOT NULL,
-    [height] [decimal](18, 2) NOT NULL,
-    [length] [decimal](18, 2) NOT NULL,
-    [width] [decimal](18, 2) NOT NULL,
+    [weight] [decimal](18, 2) NULL,
+    [height] [decimal](18, 2) NULL,
+    [length] [decimal](18, 2) NULL,
+    [width] [decimal](18, 2) NULL,
     [createdOn] [datetime] NOT NULL,
     CONSTRAINT [PK_CSK_Store_Product] PRIMARY KEY ([productID])
 );

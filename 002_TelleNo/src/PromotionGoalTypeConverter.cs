@@ -5,15 +5,15 @@ using TelleNo.Models;
 namespace TelleNo
 {
     /// <summary>
-    /// Lets a goal given as a string attribute be turned into a PromotionGoal; any other source
-    /// type is passed to the base converter.
+    /// Lets a goal given as a string attribute, the goal's type name, be turned into a new
+    /// PromotionGoal of that type; any other source type is passed to the base converter.
     /// </summary>
     public class PromotionGoalTypeConverter : TypeConverter
     {
         public override object ConvertFrom(ITypeDescriptorContext context, System.Globalization.CultureInfo culture, object value)
         {
             if (value is string) 
-                return (PromotionGoal)value;
+                return (PromotionGoal)Activator.CreateInstance(Type.GetType((string)value, true));
             return base.ConvertFrom(context, culture, value);
         }
 

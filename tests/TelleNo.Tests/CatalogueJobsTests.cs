@@ -40,6 +40,11 @@ namespace TelleNo.Tests
             Assert.Equal(3.95m, Rate(visitor, "GB"));
             Assert.Equal(5.95m, Rate(visitor, "FR"));
             Assert.Equal(11.95m, Rate(visitor, "US"));
+
+            // A rate changed in the database is quoted from the next request on.
+            Site.Sql("TelleNo", "UPDATE elvavelFulfillmentOption SET Rate = @p0 WHERE FulfillmentOptionID = 1", 4.25m);
+            try { Assert.Equal(4.25m, Rate(visitor, "GB")); }
+            finally { Site.Sql("TelleNo", "UPDATE elvavelFulfillmentOption SET Rate = @p0 WHERE FulfillmentOptionID = 1", 3.95m); }
         }
 
         [Fact]
@@ -72,18 +77,22 @@ namespace TelleNo.Tests
             Site.Sql("CSK", "UPDATE CSK_Store_Product SET ourPrice = @p0 WHERE sku = @p1; " +
                 "INSERT INTO CSK_Store_Product (sku, productName, Descriptors, ourPrice, retailPrice, weight, height, length, width, createdOn) " +
                 "VALUES (@p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9, @p10, @p11)",
-                7.25m, "CSK-1002", "CSK-1004", "Jute Mat", "Door mat", 15m, 18m, 1m, 2m, 60m, 40m, new System.DateTime(2012, 3, 3));
+                7.25m, "CSK-1002", "CSK-1004", "Jute Mat", "Door mat", 15m, 18m, 1m, System.DBNull.Value, 60m, 40m, new System.DateTime(2012, 3, 3));
 
-            // Existing products are left as they are, new ones after them still come in.
+            // Existing products are left as they are, new ones after them still come in (a NULL
+            // height as 0).
             import(false);
             Assert.Equal(4, imported.Length);
+            Assert.Equal(0m, (decimal)imported.Single(p => (string)p["Sku"] == "CSK-1004")["Height"]);
             Assert.Equal(8.95m, (decimal)imported.Single(p => (string)p["Sku"] == "CSK-1002")["Price"]);
             import(true);
             Assert.Equal(4, imported.Length);
             Assert.Equal(7.25m, (decimal)imported.Single(p => (string)p["Sku"] == "CSK-1002")["Price"]);
 
-            // The provider does not import to a destination; the controller answers without content.
-            Assert.Equal(204, (int)visitor.Send(HttpMethod.Post, "api/importwebservice/ImportToDestination", new { ProviderName = "cskProvider", Destination = 1101 }).StatusCode);
+            // The provider does not import to a destination, and there is no provider of that name:
+            // the controller answers with an error.
+            Assert.Equal(500, (int)visitor.Send(HttpMethod.Post, "api/importwebservice/ImportToDestination", new { ProviderName = "cskProvider", Destination = 1101 }).StatusCode);
+            Assert.Equal(500, (int)visitor.Send(HttpMethod.Post, "api/importwebservice/Import", new { ProviderName = "csk" }).StatusCode);
         }
     }
 }

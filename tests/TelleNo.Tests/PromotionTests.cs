@@ -129,12 +129,14 @@ namespace TelleNo.Tests
 
         /// <summary>
         /// A coupon promotion (10% off) and a spend-more-than-30 promotion (5% off and a free cap)
-        /// in one current campaign; each basket gets only the rewards of the goal it meets.
+        /// in one current campaign, after a promotion for another code; each basket gets only the
+        /// rewards of the goal it meets.
         /// </summary>
         internal static int CouponAndSpendCampaign(string code)
         {
             int campaign = Campaign("basket", Future);
-            int coupon = Promotion(campaign), spend = Promotion(campaign);
+            int other = Promotion(campaign), coupon = Promotion(campaign), spend = Promotion(campaign);
+            admin.Post(Api + "CreateGoal", Part("CouponCode", other, new { PromotionGoalID = 0, Code = code + "X" }));
             admin.Post(Api + "CreateGoal", Part("CouponCode", coupon, new { PromotionGoalID = 0, Code = code }));
             admin.Post(Api + "CreateReward", Part("PercentOffOrder", coupon, new { PromotionRewardID = 0, DiscountPercent = 10 }));
             admin.Post(Api + "CreateGoal", Part("SpendMoreThan", spend, new { PromotionGoalID = 0, Amount = 30 }));
@@ -227,6 +229,7 @@ namespace TelleNo.Tests
             Assert.True(threeOfFive.IsAchieved(Fakes.Order(Line(5, 4))));
             Assert.False(threeOfFive.IsAchieved(Fakes.Order(Line(5, 2), Line(6, 5))));
             Assert.False(new BuyXofProduct { ProductId = 5 }.IsAchieved(Fakes.Order(Line(5, 2))));
+            Assert.True(threeOfFive.IsAchieved(Fakes.Order(Line(5, 2), Line(6, 1), Line(5, 1))));
         }
 
         [Fact]

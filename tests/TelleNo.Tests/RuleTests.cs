@@ -61,7 +61,7 @@ namespace TelleNo.Tests
         }
 
         [Fact]
-        public void CouponCodeGoalMatchesExactlyAndClearsAWrongCode()
+        public void CouponCodeGoalMatchesExactlyAndKeepsAWrongCode()
         {
             var goal = new CouponCode { Code = "SAVE10" };
             var order = Fakes.Order(Fakes.Line("A", 1, 10m));
@@ -69,7 +69,7 @@ namespace TelleNo.Tests
             Assert.True(goal.IsAchieved(order));
             order.CouponCode = "save10";
             Assert.False(goal.IsAchieved(order));
-            Assert.Null(order.CouponCode);
+            Assert.Equal("save10", order.CouponCode);
         }
 
         [Fact]

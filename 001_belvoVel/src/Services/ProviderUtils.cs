@@ -19,8 +19,7 @@ namespace belvoVel.Services
         
         public static ConnectionStringSettingsCollection GetConnectionStrings()
         {
-            // This path has no "~" and maps from the site root, unlike the section path above.
-            var configFile = new ExeConfigurationFileMap { ExeConfigFilename = HttpContext.Current.Server.MapPath("/config/TelleNo/elvavelCommerce.config") };
+            var configFile = new ExeConfigurationFileMap { ExeConfigFilename = HttpContext.Current.Server.MapPath("~/config/TelleNo/elvavelCommerce.config") };
             System.Configuration.Configuration config = ConfigurationManager.OpenMappedExeConfiguration(configFile, ConfigurationUserLevel.None);            
             return config.ConnectionStrings.ConnectionStrings;
 

@@ -4,8 +4,8 @@ using System.Xml.Serialization;
 namespace TelleNo.DataTypes
 {
     /// <summary>
-    /// Abstract base holding the shared ID and audit stamps, which XmlSerializer writes as
-    /// attributes of the record's element.
+    /// Abstract base holding the shared ID and audit stamps; XmlSerializer writes the stamps as
+    /// attributes of the record's element and the ID, of any type, as a typed child element.
     /// </summary>
     public abstract class DataType
     {
@@ -16,7 +16,7 @@ namespace TelleNo.DataTypes
         /// </summary>
         private object _id;
 
-        [XmlAttribute("ID")]
+        [XmlElement("ID")]
         public object ID
         {
             get { return _id; }

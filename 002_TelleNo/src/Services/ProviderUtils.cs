@@ -46,9 +46,7 @@ namespace TelleNo.Services
         public static ConnectionStringSettingsCollection GetConnectionStrings()
         {
             ExeConfigurationFileMap fileMap = new ExeConfigurationFileMap();
-            // The path has no "~", so it maps from the site root, not from the application root as
-            // the other methods do.
-            fileMap.ExeConfigFilename = HttpContext.Current.Server.MapPath("/config/TelleNo/elvavelCommerce.config");
+            fileMap.ExeConfigFilename = HttpContext.Current.Server.MapPath("~/config/TelleNo/elvavelCommerce.config");
 
             System.Configuration.Configuration eConfig = ConfigurationManager.OpenMappedExeConfiguration(fileMap, ConfigurationUserLevel.None);
 

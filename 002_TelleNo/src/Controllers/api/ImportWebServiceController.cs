@@ -1,6 +1,7 @@
 using TelleNo.Services.Import;
 using Newtonsoft.Json.Linq;
 using System;
+using System.Net;
 using System.Net.Http;
 using System.Web.Configuration;
 using System.Web.Http;
@@ -19,7 +20,8 @@ namespace TelleNo.Controllers.api {
                 }
 
                 ImportService.Provider(importProvider).Import(overwrite);
-            } catch (Exception) {
+            } catch (Exception ex) {
+                throw new HttpResponseException(Request.CreateErrorResponse(HttpStatusCode.InternalServerError, ex.Message));
             }
         }
 
@@ -35,7 +37,8 @@ namespace TelleNo.Controllers.api {
                 }
 
                 ImportService.Provider(importProvider).Import(destination, overwrite);
-            } catch (Exception) {
+            } catch (Exception ex) {
+                throw new HttpResponseException(Request.CreateErrorResponse(HttpStatusCode.InternalServerError, ex.Message));
             }
         }
     }

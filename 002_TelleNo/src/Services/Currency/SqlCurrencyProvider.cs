@@ -106,11 +106,12 @@ namespace TelleNo.Services.Currency
 
         public override TelleNo.Models.Currency GetCurrencyByIso(string isoCode)
         {
-            // Single throws when no row or more than one row has this ISO code, so the null check
-            // below is never reached with a null result.
-            TelleNo.Models.Currency currency = Queryable.Single<TelleNo.Models.Currency>((IQueryable<TelleNo.Models.Currency>)this.Db.Currencies, (Expression<Func<TelleNo.Models.Currency, bool>>)(c => c.IsoCode == isoCode));
-            this.Db.Entry<TelleNo.Models.Currency>(currency).State = EntityState.Unchanged;
-            if (currency == null)
+            // SingleOrDefault gives null when no row has this ISO code (and throws when more than
+            // one has); an unknown code then falls back to the default currency.
+            TelleNo.Models.Currency currency = Queryable.SingleOrDefault<TelleNo.Models.Currency>((IQueryable<TelleNo.Models.Currency>)this.Db.Currencies, (Expression<Func<TelleNo.Models.Currency, bool>>)(c => c.IsoCode == isoCode));
+            if (currency != null)
+                this.Db.Entry<TelleNo.Models.Currency>(currency).State = EntityState.Unchanged;
+            if (currency == null && isoCode != this.DefaultCurrency)
                 currency = this.GetCurrencyByIso(this.DefaultCurrency);
             return currency;
         }

@@ -6,6 +6,7 @@ namespace TelleNo.Services.Fulfillment
     using System.Collections.Specialized;
     using System.Data.Entity;
     using System.Linq;
+    using System.Web;
 
     using TelleNo.Config;
     using TelleNo.Models;
@@ -14,13 +15,11 @@ namespace TelleNo.Services.Fulfillment
     using ProviderUtils = TelleNo.Services.ProviderUtils;
 
     /// <summary>
-    /// Shipping rates are stored in the database as weight bands and order-value bands. One context
-    /// instance is held for the provider's lifetime and shared by all its calls.
+    /// Shipping rates are stored in the database as weight bands and order-value bands. Each HTTP
+    /// request gets its own context, shared by the calls made in that request.
     /// </summary>
     internal class BandedFulfillmentProvider : FulfillmentProvider
     {
-        private dbContext _context;
-
         /// <summary>
         /// See description for FulfillmentProvider.IsActive
         /// </summary>
@@ -28,9 +27,17 @@ namespace TelleNo.Services.Fulfillment
         public override bool IsActive { get { return ok; } set { ok = value; } }
 
         /// <summary>
-        /// Gets db Context
+        /// Gets db Context: one per request, cached in HttpContext.Items under "cxtFulfillment"
         /// </summary>
-        private dbContext Db { get { return _context; } }
+        private dbContext Db
+        {
+            get
+            {
+                if (!HttpContext.Current.Items.Contains("cxtFulfillment"))
+                    HttpContext.Current.Items.Add("cxtFulfillment", new dbContext());
+                return (dbContext)HttpContext.Current.Items["cxtFulfillment"];
+            }
+        }
 
         /// <summary>
         /// Initializes shipping options provider
@@ -51,8 +58,6 @@ namespace TelleNo.Services.Fulfillment
             }
 
             base.Initialize(name, config);
-            // Keeps an existing context if Initialize runs again.
-            _context = _context ?? new dbContext();
         }
 
         /// <summary>
@@ -86,21 +91,21 @@ namespace TelleNo.Services.Fulfillment
                     return Db.FulfillmentOptions.Where(o =>
                         o.LowerBandLimit <= package.Weight &&
                         o.UpperBandLimit > package.Weight &&
-                        (string)o.Attributes["zone"] == package.ToCountryCode &&
+                        o.Zone.ToString() == package.ToCountryCode &&
                         o.IsGroundOnly == true);
 
                 case FulfillmentType.Air:
                     return Db.FulfillmentOptions.Where(o =>
                         o.LowerBandLimit <= package.Weight &&
                         o.UpperBandLimit > package.Weight &&
-                        (string)o.Attributes["zone"] == package.ToCountryCode &&
+                        o.Zone.ToString() == package.ToCountryCode &&
                         o.IsAirOnly == true);
 
                 case FulfillmentType.Download:
                     return Db.FulfillmentOptions.Where(o =>
                         o.LowerBandLimit <= package.Weight &&
                         o.UpperBandLimit > package.Weight &&
-                        (string)o.Attributes["zone"] == package.ToCountryCode &&
+                        o.Zone.ToString() == package.ToCountryCode &&
                         o.IsDownloadOnly == true);
 
                 // Any other restriction type yields an empty list, not null.
@@ -117,9 +122,8 @@ namespace TelleNo.Services.Fulfillment
         {
             // set timestamps
             option.ModifiedOn = System.DateTime.Now;
-            // CreatedOn is reset on every call, including the Modified path taken when the ID is
-            // non-zero.
-            option.CreatedOn = System.DateTime.Now;
+            // CreatedOn is set only for a new option; an existing one keeps its own.
+            if (option.FulfillmentOptionID == 0) option.CreatedOn = System.DateTime.Now;
             // An ID of 0 means the option is not saved yet, so it is inserted. Any other ID
             // overwrites the existing row.
             Db.Entry(option).State = option.FulfillmentOptionID == 0 ?

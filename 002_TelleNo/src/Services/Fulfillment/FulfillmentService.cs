@@ -166,8 +166,8 @@ namespace TelleNo.Services.Fulfillment
                 PackageInfoID       = 1,
                 Weight              = order.ItemsWeight,
                 Value               = order.OrderTotal - order.ShippingAmount,
-                ToCountryCode       = FulfillmentService.GetShippingZone(order.ShippingAddress.Country).ToString(),
-                ToZip               = order.ShippingAddress.ZipCode
+                ToCountryCode       = FulfillmentService.GetShippingZone(GetCountry(order)).ToString(),
+                ToZip               = order.ShippingAddress == null ? null : order.ShippingAddress.ZipCode
             };
 
             // First() throws when the order has no lines, so an empty basket cannot be quoted

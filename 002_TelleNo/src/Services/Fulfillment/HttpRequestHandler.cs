@@ -23,9 +23,8 @@ namespace TelleNo.Services.Fulfillment
 
         public string POST(string XmlPostData)
         {
-            // ASCII encoding turns every non-ASCII character into '?', so the posted body differs
-            // from the input whenever it has such characters.
-            System.Text.ASCIIEncoding encoding = new System.Text.ASCIIEncoding();
+            // UTF-8 (XML's default encoding, no byte order mark) keeps every character of the input.
+            System.Text.UTF8Encoding encoding = new System.Text.UTF8Encoding();
             byte[] data = encoding.GetBytes(XmlPostData);
             System.Net.HttpWebRequest request = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(new Uri(Url));
 
@@ -33,9 +32,9 @@ namespace TelleNo.Services.Fulfillment
             request.KeepAlive = false;
             request.UserAgent = "ConfigCommerce";
             request.ContentType = "application/x-www-form-urlencoded";
-            // ContentLength is taken from the string length; this equals the byte count only
-            // because ASCII gives one byte per character.
-            request.ContentLength = XmlPostData.Length;
+            // ContentLength is the byte count, which is more than the string length when a
+            // character takes several bytes.
+            request.ContentLength = data.Length;
 
             System.IO.Stream newStream = request.GetRequestStream();
 

@@ -93,16 +93,15 @@ namespace TelleNo.Services.Import
                             product.CreatedOn = DateTime.Now;
                             product.Currency = Services.Currency.CurrencyService.GetDefaultCurrency();
                             product.Description = reader["Descriptors"].ToString();
-                            // decimal.Parse follows the current culture and throws on DBNull,
-                            // because a DBNull converts to an empty string; one bad row stops the
-                            // whole import.
-                            product.Height = decimal.Parse(reader["height"].ToString());
-                            product.Length = decimal.Parse(reader["length"].ToString());
+                            // decimal.Parse follows the current culture; a NULL (DBNull) column
+                            // leaves the product's value as it is (0 on a new product).
+                            product.Height = reader["height"] == DBNull.Value ? product.Height : decimal.Parse(reader["height"].ToString());
+                            product.Length = reader["length"] == DBNull.Value ? product.Length : decimal.Parse(reader["length"].ToString());
                             product.Name = reader["productName"].ToString();
-                            product.Price = decimal.Parse(reader["ourPrice"].ToString());
+                            product.Price = reader["ourPrice"] == DBNull.Value ? product.Price : decimal.Parse(reader["ourPrice"].ToString());
                             product.Sku = reader["sku"].ToString();
-                            product.Weight = decimal.Parse(reader["weight"].ToString());
-                            product.Width = decimal.Parse(reader["width"].ToString());
+                            product.Weight = reader["weight"] == DBNull.Value ? product.Weight : decimal.Parse(reader["weight"].ToString());
+                            product.Width = reader["width"] == DBNull.Value ? product.Width : decimal.Parse(reader["width"].ToString());
                         }
                         else if (overwiteExisting)
                         {
@@ -111,13 +110,13 @@ namespace TelleNo.Services.Import
                             product.CreatedOn = DateTime.Now;
                             product.Currency = Services.Currency.CurrencyService.GetDefaultCurrency();
                             product.Description = reader["Descriptors"].ToString();
-                            product.Height = decimal.Parse(reader["height"].ToString());
-                            product.Length = decimal.Parse(reader["length"].ToString());
+                            product.Height = reader["height"] == DBNull.Value ? product.Height : decimal.Parse(reader["height"].ToString());
+                            product.Length = reader["length"] == DBNull.Value ? product.Length : decimal.Parse(reader["length"].ToString());
                             product.Name = reader["productName"].ToString();
-                            product.Price = decimal.Parse(reader["ourPrice"].ToString());
+                            product.Price = reader["ourPrice"] == DBNull.Value ? product.Price : decimal.Parse(reader["ourPrice"].ToString());
                             product.Sku = reader["sku"].ToString();
-                            product.Weight = decimal.Parse(reader["weight"].ToString());
-                            product.Width = decimal.Parse(reader["width"].ToString());
+                            product.Weight = reader["weight"] == DBNull.Value ? product.Weight : decimal.Parse(reader["weight"].ToString());
+                            product.Width = reader["width"] == DBNull.Value ? product.Width : decimal.Parse(reader["width"].ToString());
                         }
                         else
                         {

@@ -62,13 +62,14 @@ namespace TelleNo.Services.Import
                             // Get a reference to the <startkit><services> section
                             ServicesSection section = ProviderUtils.GetServiceSection();
 
-                            // Assigned before it is filled, so during loading another thread can
-                            // pass the outer null check and see a collection that is still empty.
-                            _providers = new ImportProviderCollection();
+                            // Filled before it is assigned, so another thread that passes the outer
+                            // null check never sees a collection that is still empty.
+                            ImportProviderCollection providers = new ImportProviderCollection();
                             
                             //ProvidersHelper class provided by MS to help with loading 
                             //Provider model configuration sections.
-                            ProvidersHelper.InstantiateProviders(section.ImportProviders, _providers, typeof(ImportProvider));
+                            ProvidersHelper.InstantiateProviders(section.ImportProviders, providers, typeof(ImportProvider));
+                            _providers = providers;
                         }
                     }
                 }

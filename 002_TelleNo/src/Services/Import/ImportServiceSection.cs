@@ -16,9 +16,9 @@ namespace TelleNo.Services.Import
         }
 
         /// <summary>
-        /// Has no default value and must not be empty when set.
+        /// Defaults to "CskImportProvider" and must not be empty.
         /// </summary>
-        [ConfigurationProperty("defaultProvider")]
+        [ConfigurationProperty("defaultProvider", DefaultValue = "CskImportProvider")]
         [StringValidator(MinLength = 1)]
         public string DefaultProvider
         {

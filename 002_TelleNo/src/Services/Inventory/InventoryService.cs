@@ -73,7 +73,7 @@ namespace TelleNo.Services.Inventory
                             ExeConfigurationFileMap map = new ExeConfigurationFileMap();
                             // Needs an active HttpContext; this throws when called outside a web
                             // request, for example from a background thread.
-                            map.ExeConfigFilename = HttpContext.Current.Server.MapPath("/config/TelleNo/elvavelCommerce.config");
+                            map.ExeConfigFilename = HttpContext.Current.Server.MapPath("~/config/TelleNo/elvavelCommerce.config");
                             System.Configuration.Configuration config = ConfigurationManager.OpenMappedExeConfiguration(map, ConfigurationUserLevel.None);
 
                             // Get a reference to the <startkit><services> section

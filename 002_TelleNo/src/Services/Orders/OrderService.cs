@@ -86,9 +86,9 @@ namespace TelleNo.Services.Orders
                             //Read the configuration specific information for the current Provider
                             ExeConfigurationFileMap context = new ExeConfigurationFileMap();
                             // This needs a live HttpContext, so the first load must happen during
-                            // a web request. The leading slash makes the path relative to the site
+                            // a web request. The "~" makes the path relative to the application
                             // root rather than to the current request's folder.
-                            context.ExeConfigFilename = System.Web.HttpContext.Current.Server.MapPath("/config/TelleNo/elvavelCommerce.config");
+                            context.ExeConfigFilename = System.Web.HttpContext.Current.Server.MapPath("~/config/TelleNo/elvavelCommerce.config");
                             var configFile = System.Configuration.ConfigurationManager.OpenMappedExeConfiguration(context, System.Configuration.ConfigurationUserLevel.None);
                             // The settings file must hold a section group with this exact name. If
                             // it is missing, the call returns null and the next line fails before

@@ -53,7 +53,7 @@ namespace TelleNo.Services.Payment
 					lock (_lock) {
 						if (_providers == null) {
 							System.Configuration.ExeConfigurationFileMap fileMap = new System.Configuration.ExeConfigurationFileMap();
-							fileMap.ExeConfigFilename = HttpContext.Current.Server.MapPath("/config/TelleNo/elvavelCommerce.config");
+							fileMap.ExeConfigFilename = HttpContext.Current.Server.MapPath("~/config/TelleNo/elvavelCommerce.config");
 							System.Configuration.Configuration configuration = System.Configuration.ConfigurationManager.OpenMappedExeConfiguration(fileMap, System.Configuration.ConfigurationUserLevel.None);
 
 							System.Configuration.ConfigurationSectionGroup section = configuration.GetSectionGroup("elvavelCommerce");

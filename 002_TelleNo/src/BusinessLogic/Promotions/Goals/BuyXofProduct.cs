@@ -1,7 +1,7 @@
 namespace TelleNo.BusinessLogic.Promotions.Goals
 {
     /// <summary>
-    /// Achieved when the order's line for ProductId has at least Quantity items.
+    /// Achieved when the order's lines for ProductId have at least Quantity items together.
     /// </summary>
     public class BuyXofProduct : Models.PromotionGoal
     {
@@ -48,12 +48,12 @@ namespace TelleNo.BusinessLogic.Promotions.Goals
                 {
                     if(line.ProductID == ProductId)
                     {
-                        quantity = line.Quantity;
+                        quantity += line.Quantity;
                     }
                 }
 
                 // With no matching line, quantity stays 0; e.g. Quantity 3 passes with a line of 4
-                // and fails with a line of 2.
+                // or lines of 2 and 1, and fails with a line of 2.
                 return quantity >= requiredQuantity;
 
             } else

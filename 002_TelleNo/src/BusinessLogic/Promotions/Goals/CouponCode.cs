@@ -43,9 +43,7 @@ namespace TelleNo.BusinessLogic.Promotions.Goals
             }
             else
             {
-                // A code that does not match is cleared from the order, so later checks on the
-                // same order see no coupon.
-                order.CouponCode = null;
+                // A code that does not match stays on the order for the other promotions' goals.
                 return false;
             }
         }
