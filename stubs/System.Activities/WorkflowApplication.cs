@@ -79,15 +79,6 @@ namespace System.Activities
 
     public class WorkflowApplicationAbortedEventArgs : EventArgs
     {
-        internal WorkflowApplicationAbortedEventArgs(Guid instanceId, Exception reason)
-        {
-            InstanceId = instanceId;
-            Reason = reason;
-        }
-
-        public Guid InstanceId { get; private set; }
-
-        public Exception Reason { get; private set; }
     }
 
     public sealed class WorkflowApplication

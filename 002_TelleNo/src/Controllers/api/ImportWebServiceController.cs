@@ -20,8 +20,9 @@ namespace TelleNo.Controllers.api {
                 }
 
                 ImportService.Provider(importProvider).Import(overwrite);
-            } catch (Exception ex) {
-                throw new HttpResponseException(Request.CreateErrorResponse(HttpStatusCode.InternalServerError, ex.Message));
+            } catch (Exception) {
+                // A failed import answers an error status, without the exception's text.
+                throw new HttpResponseException(HttpStatusCode.InternalServerError);
             }
         }
 
@@ -37,8 +38,9 @@ namespace TelleNo.Controllers.api {
                 }
 
                 ImportService.Provider(importProvider).Import(destination, overwrite);
-            } catch (Exception ex) {
-                throw new HttpResponseException(Request.CreateErrorResponse(HttpStatusCode.InternalServerError, ex.Message));
+            } catch (Exception) {
+                // A failed import answers an error status, without the exception's text.
+                throw new HttpResponseException(HttpStatusCode.InternalServerError);
             }
         }
     }
