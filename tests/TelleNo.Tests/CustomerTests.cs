@@ -48,6 +48,11 @@ namespace TelleNo.Tests
             Assert.Equal("Anne", (string)customer["FirstName"]);
             Assert.Equal("Leigh", (string)customer["LastName"]);
             Assert.Equal("0456", (string)customer["Telephone"]);
+
+            // A member's stored mobile number is read with the rest of the profile.
+            var jane = Site.NewVisitor();
+            Assert.True(jane.SignIn("jane@example.com", "Password1!"));
+            Assert.Equal("07700 900123", (string)jane.Get("api/customerwebservice/Get")["Mobile"]);
         }
 
         [Fact]
@@ -147,7 +152,10 @@ namespace TelleNo.Tests
             // A member whose user name is not their e-mail address, signed in by the registration.
             var visitor = Site.NewVisitor();
             string userName = "bob" + Guid.NewGuid().ToString("N").Substring(0, 12), email = userName + "@example.com";
-            visitor.Post("api/customerwebservice/AddCustomer", new { firstname = "Bob", lastname = "Ray", username = userName, password = Site.Password, email, telephone = "0123" });
+            var registration = new { firstname = "Bob", lastname = "Ray", username = userName, password = Site.Password, email, telephone = "0123" };
+            Assert.NotEqual(0, (int)visitor.Post("api/customerwebservice/AddCustomer", registration));
+            // A user name already taken registers no one, and the answer says so.
+            Assert.Equal(0, (int)visitor.Post("api/customerwebservice/AddCustomer", registration));
             visitor.AddLine("MUG01", 2, workflow: "basket");
             var before = Basket(visitor);
 

@@ -48,6 +48,21 @@ namespace TelleNo.Tests
             Assert.Contains("Unable to find Customer", daily);
             string line = WaitFor(AppData("run/papertrail/lines.log"), "Customer not found" + email).Split('\n').Single(l => l.Contains(email));
             Assert.EndsWith(" TelleNo CustomerWebServiceController: Unable to find Customer Details : Customer not found" + email + " : END LOG", line);
+
+            // Entries logged at the same moment all reach the daily file (two bursts of 25 requests).
+            System.Net.ServicePointManager.FindServicePoint(new Uri(Site.Url)).ConnectionLimit = 25;
+            ThreadPool.SetMinThreads(50, 50);
+            string[] emails = Enumerable.Range(0, 50).Select(i => "nobody-" + Guid.NewGuid().ToString("N") + "@example.com").ToArray();
+            for (int burst = 0; burst < emails.Length; burst += 25)
+            {
+                var gate = new ManualResetEventSlim();
+                var threads = emails.Skip(burst).Take(25).Select(e => new Thread(() => { var visitor = Site.NewVisitor(); gate.Wait(); visitor.Send(System.Net.Http.HttpMethod.Post, "api/customerwebservice/GenerateResetToken", new { email = e }); })).ToList();
+                threads.ForEach(t => t.Start());
+                gate.Set();
+                threads.ForEach(t => t.Join());
+            }
+            daily = WaitFor(AppData("Logs/TelleNo/" + DateTime.Now.ToString("dd-MM-yy") + ".txt"), "Customer not found" + emails.Last());
+            Assert.All(emails, e => Assert.Contains("Customer not found" + e, daily));
         }
     }
 }

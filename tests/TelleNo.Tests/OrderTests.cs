@@ -174,6 +174,21 @@ namespace TelleNo.Tests
             Assert.Contains(Order(visitor, orderId)["Notes"], n => (string)n["Note"] == "Packed with care");
             // The payment confirmation first, then the note.
             Assert.Contains("<p>Dear Ada Lovelace,</p><p>Packed with care</p>", Site.Mails(email, 2)[1]);
+
+            // With its template trashed (a second site process, its own content), a note mails
+            // nothing rather than the template of the mail before it.
+            using (Site.StartAnother(8082, "localhost"))
+            {
+                var shop = Site.NewVisitor("http://localhost:8082/");
+                string other = shop.Register("Ann", "Lee");
+                shop.AddLine("MUG01", 1);
+                int basket = (int)shop.GiveAddresses("Ann", "Lee")["OrderID"];
+                shop.Post("api/customerwebservice/GenerateResetToken", new { email = other });
+                Assert.True(shop.Send(HttpMethod.Delete, "umbraco/backoffice/UmbracoApi/Content/DeleteById?id=1203").IsSuccessStatusCode);
+                shop.Post(Api + "AddNewOrderNote", new { orderID = basket, note = "Packed with care", selected = true });
+                shop.Post("api/customerwebservice/GenerateResetToken", new { email = other });
+                Assert.All(Site.Mails(other, 2), m => Assert.Contains("resetguid=3D", m));
+            }
         }
 
         [Fact]

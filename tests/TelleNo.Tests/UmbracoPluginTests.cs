@@ -27,11 +27,11 @@ namespace TelleNo.Tests
                 properties = new { elvavelIsCategory = true, name, description = name + " things", elvavelProductSelector = products ?? "" } });
         }
 
-        static int NewProduct(Visitor editor, string sku, object categories = null, int parentId = MainCatalogue)
+        static int NewProduct(Visitor editor, string sku, object categories = null, int parentId = MainCatalogue, string image = "1301")
         {
             return Save(editor, new { parentId, name = sku, contentTypeAlias = "elvavelProduct",
-                properties = new { elvavelIsProduct = true, name = sku, sku, price = "5.00", currency = "GBP", description = "d", content = "c",
-                    weight = "1", width = "1", height = "1", length = "1", image = "1301", elvavelCategorySelector = categories ?? "" } });
+                properties = new { elvavelIsProduct = true, name = sku, sku, price = "5.00", currency = "GBP", description = "Mugs & cups", content = "c",
+                    weight = "1", width = "1", height = "1", length = "1", image, elvavelCategorySelector = categories ?? "" } });
         }
 
         static string[] Relations(Visitor visitor)
@@ -55,13 +55,16 @@ namespace TelleNo.Tests
             var editor = Site.NewVisitor();
             string name = Unique("Cat"), sku = Unique("SKU");
             int category = NewCategory(editor, name);
+            int bare = NewProduct(editor, Unique("SKU"), image: "");
             int product = NewProduct(editor, sku, new[] { new { CategoriesId = category, Selected = true } });
 
             var found = editor.Get("umbraco/api/catalogue/GetProductById?productId=" + product);
             Assert.Equal(sku, (string)found["Sku"]);
             Assert.Equal(5.00m, (decimal)found["Price"]);
             Assert.Equal("/media/1301/mug.jpg", (string)found["ImagePath"]);
-            Assert.Contains(editor.Get("umbraco/api/catalogue/GetAllProducts"), p => (string)p["Sku"] == sku);
+            Assert.Null((string)editor.Get("umbraco/api/catalogue/GetProductById?productId=" + bare)["ImagePath"]);
+            // Text is listed as it was typed.
+            Assert.Contains(editor.Get("umbraco/api/catalogue/GetAllProducts"), p => (string)p["Sku"] == sku && (string)p["Description"] == "Mugs & cups");
             Assert.Contains(editor.Get("umbraco/api/catalogue/GetAllCategories"), c => (int)c["CategoryID"] == category && (string)c["Name"] == name);
             Assert.Contains(product + ">" + category, Relations(editor));
             Assert.Equal(name, (string)editor.Get("umbraco/api/catalogue/GetCategoryNameById?contentId=" + product));

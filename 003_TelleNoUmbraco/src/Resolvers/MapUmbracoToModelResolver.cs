@@ -39,9 +39,10 @@ namespace TelleNo.Umbraco.Resolvers
                 }
                 else if ((_prop.PropertyType.IsValueType || _prop.PropertyType.ToString() == "System.String") && content.GetPropertyValue(_prop.Name) != null)
                 {
-                    // The value is HTML-encoded before conversion, so a string like "a&b" lands on
-                    // the model as "a&amp;b"; this needs a current HTTP context.
-                    string htmlDecode = System.Web.HttpContext.Current.Server.HtmlEncode(content.GetPropertyValue(_prop.Name).ToString());
+                    // The value is HTML-decoded before conversion, so a stored "a&amp;b" lands on
+                    // the model as "a&b" and plain text such as "a&b" stays as it is; this needs a
+                    // current HTTP context.
+                    string htmlDecode = System.Web.HttpContext.Current.Server.HtmlDecode(content.GetPropertyValue(_prop.Name).ToString());
 
                     // Sets the value from umbraco content into the model.  
                     _prop.SetValue(model, Convert.ChangeType(htmlDecode, _prop.PropertyType), null);

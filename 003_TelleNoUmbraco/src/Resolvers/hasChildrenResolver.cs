@@ -1,17 +1,18 @@
+using System;
 using System.Linq;
 using Umbraco.Core.Models;
 
 namespace TelleNo.Umbraco.Resolvers
 {
     /// <summary>
-    /// Both overloads write to static fields before reading them back, so concurrent calls share
-    /// state; the result returned is only the child count compared with zero.
+    /// Both overloads write to static fields before reading them back; the fields are per thread,
+    /// so concurrent calls do not share state. The result is the child count compared with zero.
     /// </summary>
     public class hasChildrenResolver
     {
-        private static bool _hasChildren = false;
-        private static IPublishedContent _publishedContent;
-        private static IContent _content;
+        [ThreadStatic] private static bool _hasChildren = false;
+        [ThreadStatic] private static IPublishedContent _publishedContent;
+        [ThreadStatic] private static IContent _content;
 
         public static bool hasChildren(IPublishedContent publishedContent)
         {

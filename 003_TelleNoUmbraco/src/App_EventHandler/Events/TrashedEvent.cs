@@ -50,9 +50,9 @@ namespace TelleNo.Umbraco.App_EventHandler.Events
         {
             var srv = ApplicationContext.Current.Services.RelationService;
             var type = (RelationType)srv.GetRelationTypeByAlias(elvavelCataloguesData.elvavelCommerceRelationTypeAlias);
-            // Deletes every relation that has the trashed category as its child. An empty result
-            // deletes nothing.
-            var relations = srv.GetByChildId(content.Entity.Id);
+            // Deletes every relation of this type that has the trashed category as its child. An
+            // empty result deletes nothing.
+            var relations = srv.GetAllRelationsByRelationType(type).Where(c => c.ChildId == content.Entity.Id).ToList();
 
             if (relations.Count() != 0)
             {

@@ -31,7 +31,9 @@ namespace TelleNo.Umbraco.Services.Catalogue
     internal class UmbracoCatalogueProvider : CatalogueProvider
     {
         private IRelationService _rel = ApplicationContext.Current.Services.RelationService;
-        private UmbracoHelper _umbracoHelper = new UmbracoHelper(UmbracoContext.Current);
+        // Made on each use: the service keeps one provider for the site's life, and the helper
+        // must work with the current request's context.
+        private UmbracoHelper _umbracoHelper { get { return new UmbracoHelper(UmbracoContext.Current); } }
         private ContentService _contentService = new ContentService();
 
         //required for the legacy TreeNode code
@@ -302,7 +304,8 @@ namespace TelleNo.Umbraco.Services.Catalogue
 
         #region Helper Methods
         /// <summary>
-        /// Only the first id in the comma-separated image list is used. The rest are ignored.
+        /// Only the first id in the comma-separated image list is used. The rest are ignored. Null
+        /// when the field is empty or names no media item.
         /// </summary>
         private IPublishedContent GetFirstImage(string[] images)
         {
@@ -416,7 +419,7 @@ namespace TelleNo.Umbraco.Services.Catalogue
 
         public override IEnumerable<Models.Catalogue> GetAllCatalogues()
         {
-            List<Node> catList = GetNodes(root, "");
+            List<Node> catList = GetNodes(root, elvavelCataloguesData.elvavelCatalogueContentTypeAlias);
             List<Models.Catalogue> catalogues = new List<Models.Catalogue>();
             
             foreach (Node catNode in catList)
@@ -616,7 +619,7 @@ namespace TelleNo.Umbraco.Services.Catalogue
                 Height = Decimal.Parse(content.GetProperty("height").Value.ToString()),
                 Length = Decimal.Parse(content.GetProperty("length").Value.ToString()),
                 Attributes = GetAttributes(content.Properties),
-                ImagePath = GetFirstImage(content.GetProperty("image").Value.ToString().Split(',')).Url,
+                ImagePath = GetFirstImage(content.GetProperty("image").Value.ToString().Split(','))?.Url,
                 ProductURL = content.Url,
                 CreatedOn = content.CreateDate,
                 CreatedBy = content.CreatorName,
@@ -663,7 +666,7 @@ namespace TelleNo.Umbraco.Services.Catalogue
                 product.Height = Decimal.Parse(parentNode.GetProperty("height").Value.ToString());
                 product.Length = Decimal.Parse(parentNode.GetProperty("length").Value.ToString());
                 product.Attributes = GetAttributes(childNode.Properties);
-                product.ImagePath = GetFirstImage(parentNode.GetProperty("image").Value.ToString().Split(',')).Url;
+                product.ImagePath = GetFirstImage(parentNode.GetProperty("image").Value.ToString().Split(','))?.Url;
                 product.ProductURL = parentNode.Url;
                 product.CreatedOn = childNode.CreateDate;
                 product.CreatedBy = childNode.CreatorName;
@@ -691,7 +694,7 @@ namespace TelleNo.Umbraco.Services.Catalogue
                     product.Height = Decimal.Parse(parentNode.GetProperty("height").Value.ToString());
                     product.Length = Decimal.Parse(parentNode.GetProperty("length").Value.ToString());
                     product.Attributes = GetAttributes(parentNode.Properties);
-                    product.ImagePath = GetFirstImage(parentNode.GetProperty("image").Value.ToString().Split(',')).Url;
+                    product.ImagePath = GetFirstImage(parentNode.GetProperty("image").Value.ToString().Split(','))?.Url;
                     product.ProductURL = parentNode.Url;
                     product.CreatedOn = parentNode.CreateDate;
                     product.CreatedBy = parentNode.CreatorName;
@@ -857,8 +860,9 @@ namespace TelleNo.Umbraco.Services.Catalogue
 
             var products = new List<Product>();
 
-            // Only direct children are treated as variants. Deeper descendants are not listed.
-            if (parentNode.Children.Any())
+            // Only direct children are treated as variants. Deeper descendants are not listed. An
+            // unknown stock code gives an empty list.
+            if (parentNode != null && parentNode.Children.Any())
             {
                 foreach (var childNode in parentNode.Children)
                 {
@@ -875,7 +879,7 @@ namespace TelleNo.Umbraco.Services.Catalogue
                         Width = Decimal.Parse(parentNode.GetProperty("width").Value.ToString()),
                         Height = Decimal.Parse(parentNode.GetProperty("height").Value.ToString()),
                         Length = Decimal.Parse(parentNode.GetProperty("length").Value.ToString()),
-                        ImagePath = GetFirstImage(parentNode.GetProperty("image").Value.ToString().Split(',')).Url,
+                        ImagePath = GetFirstImage(parentNode.GetProperty("image").Value.ToString().Split(','))?.Url,
                         ProductURL = parentNode.Url,
                         CreatedOn = childNode.CreateDate,
                         CreatedBy = childNode.CreatorName,

@@ -19,8 +19,8 @@ namespace TelleNo.Umbraco.Services.Customer
         #region elvavelCommerce.Services.Customer.CustomerProvider Implementation
 
         /// <summary>
-        /// Registers a site member and then adds the Customer role and profile properties; the
-        /// return value is always 0, whatever the outcome.
+        /// Registers a site member and then adds the Customer role and profile properties; returns
+        /// the new member's id, or 0 when the member was not created.
         /// </summary>
         public override int AddCustomer(TelleNo.Models.Customer customer, string password)
         {
@@ -36,8 +36,8 @@ namespace TelleNo.Umbraco.Services.Customer
             // "Ann Lee".
             _model.Name = customer.FirstName + " " + customer.LastName;
 
-            // On any status other than Success, the role and properties are skipped and no error
-            // is reported to the caller.
+            // On any status other than Success, the role and properties are skipped and 0 is
+            // returned.
             MembershipUser _usr = _member.RegisterMember(_model, out _status, true);
 
             //  Assign Role and add custom Properties
@@ -57,6 +57,7 @@ namespace TelleNo.Umbraco.Services.Customer
                 // Saving after the property writes persists them; without it the values set above
                 // would be lost.
                 _ms.Save(_entity);
+                return _entity.Id;
             }
            
             return 0;
@@ -82,6 +83,7 @@ namespace TelleNo.Umbraco.Services.Customer
             // Missing member properties default to empty strings rather than null, so callers
             // always get non-null text for these fields.
             string _telephone = "";
+            string _mobile = "";
             string _firstname = "";
             string _lastname = "";
             string _resetguid = "";
@@ -96,6 +98,9 @@ namespace TelleNo.Umbraco.Services.Customer
 
             if (_mbr.GetValue("telephone") != null)
             { _telephone = _mbr.GetValue("telephone").ToString(); }
+
+            if (_mbr.GetValue("mobile") != null)
+            { _mobile = _mbr.GetValue("mobile").ToString(); }
 
             if(_mbr.GetValue("firstname") != null)
             { _firstname = _mbr.GetValue("firstname").ToString(); }
@@ -115,6 +120,7 @@ namespace TelleNo.Umbraco.Services.Customer
             { dt.Add("resetGuid", _resetguid); }
 
             cust.Telephone = _telephone;
+            cust.Mobile = _mobile;
             cust.FirstName = _firstname;
             cust.LastName = _lastname;
             cust.Email = _mbr.Email;

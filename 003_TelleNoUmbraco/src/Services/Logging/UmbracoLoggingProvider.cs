@@ -18,7 +18,9 @@ namespace TelleNo.Umbraco.Services.Logging
     internal class UmbracoLoggingProvider : LoggingProvider
     {
         private  static IRelationService _rel = global::Umbraco.Core.ApplicationContext.Current.Services.RelationService;
-        private static UmbracoHelper _umbracoHelper = new UmbracoHelper(UmbracoContext.Current);
+        private static UmbracoHelper _umbracoHelper { get { return new UmbracoHelper(UmbracoContext.Current); } }
+        // Requests share the daily file, so one writes to it at a time.
+        private static readonly object _fileLock = new object();
 
         #region elvavelCommerce.Logging.LogProvider Default Constructor
 
@@ -94,6 +96,7 @@ namespace TelleNo.Umbraco.Services.Logging
 
             StreamWriter _sw = null;
 
+            lock (_fileLock)
             try
             {
                 path = Path.Combine(path, _applicationName);

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Dynamic;
 using System.Linq;
 using System.Net.Mail;
+using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using belvoVel.Config;
 using belvoVel.Services;
@@ -24,7 +25,8 @@ namespace TelleNo.Umbraco.Services.Messaging
     {
         #region Umbraco UmbracoHelper
 
-        private static UmbracoHelper _umbracoHelper = new UmbracoHelper(UmbracoContext.Current);
+        // Made on each use, so template searches work with the current request's context.
+        private static UmbracoHelper _umbracoHelper { get { return new UmbracoHelper(UmbracoContext.Current); } }
 
         #endregion
 
@@ -169,17 +171,19 @@ namespace TelleNo.Umbraco.Services.Messaging
         /// <summary>
         /// Looks up the template whose name, lowercased and with spaces removed, equals emailtype,
         /// so "Order Confirmation" matches "orderconfirmation"; with several matches, the last one
-        /// wins.
+        /// wins. One mail is made at a time, as the template fields are shared by every caller.
         /// </summary>
+        [MethodImpl(MethodImplOptions.Synchronized)]
         public override string sendMessage(string recipient, string emailtype, Dictionary<string, string> dictionary)
         {
-            // If no template root is found, emails is null and the loop below throws outside the
-            // try block.
+            // With no template root or no matching template, the template fields stay empty, so no
+            // mail is sent and the error text below is returned.
             var emails = _umbracoHelper.TypedSearch(elvavelSettingsData.emailTemplateAlias, true).FirstOrDefault();
 
-            // The template fields are instance fields, so with no match the values from an earlier
-            // call are reused.
-            foreach (var email in emails.Children)
+            // The template fields are instance fields, so they are cleared first; values from an
+            // earlier call are never reused.
+            _htmlMessage = _txtMessage = _subject = _htmlheader = _htmlfooter = _bcc = _cc = _emailFromString = null;
+            foreach (var email in emails == null ? Enumerable.Empty<IPublishedContent>() : emails.Children)
             {
                 if ((email.Name.Replace(" ",null).ToLower() == emailtype.ToLower()))
                 {
