@@ -53,6 +53,9 @@ namespace TelleNo.Tests
             var jane = Site.NewVisitor();
             Assert.True(jane.SignIn("jane@example.com", "Password1!"));
             Assert.Equal("07700 900123", (string)jane.Get("api/customerwebservice/Get")["Mobile"]);
+            // and kept when the profile is updated.
+            jane.Post("api/customerwebservice/UpdateCustomer", new { firstname = "Jane", lastname = "Doe", email = "jane@example.com", telephone = "01234 567890" });
+            Assert.Equal("07700 900123", (string)jane.Get("api/customerwebservice/Get")["Mobile"]);
         }
 
         [Fact]

@@ -49,7 +49,7 @@ namespace TelleNo.Tests
             string line = WaitFor(AppData("run/papertrail/lines.log"), "Customer not found" + email).Split('\n').Single(l => l.Contains(email));
             Assert.EndsWith(" TelleNo CustomerWebServiceController: Unable to find Customer Details : Customer not found" + email + " : END LOG", line);
 
-            // Entries logged at the same moment all reach the daily file (two bursts of 25 requests).
+            // Entries logged at the same moment all reach the daily file (two bursts of 25 requests),
             System.Net.ServicePointManager.FindServicePoint(new Uri(Site.Url)).ConnectionLimit = 25;
             ThreadPool.SetMinThreads(50, 50);
             string[] emails = Enumerable.Range(0, 50).Select(i => "nobody-" + Guid.NewGuid().ToString("N") + "@example.com").ToArray();
@@ -63,6 +63,8 @@ namespace TelleNo.Tests
             }
             daily = WaitFor(AppData("Logs/TelleNo/" + DateTime.Now.ToString("dd-MM-yy") + ".txt"), "Customer not found" + emails.Last());
             Assert.All(emails, e => Assert.Contains("Customer not found" + e, daily));
+            // and each reaches Papertrail too.
+            Assert.All(emails, e => WaitFor(AppData("run/papertrail/lines.log"), "Customer not found" + e));
         }
     }
 }

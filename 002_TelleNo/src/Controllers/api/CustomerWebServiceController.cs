@@ -58,6 +58,8 @@ namespace TelleNo.Controllers.api
                 UserName = user.UserName,
                 Email = email,
                 Telephone = phone,
+                // The update writes every field; the form has no mobile, so the stored one is kept.
+                Mobile = CustomerService.GetCustomerByUserName(user.UserName).Mobile,
             };
             CustomerService.UpdateCustomer(customer);
         }

@@ -14,7 +14,6 @@ namespace Umbraco.Core.Services
         IEnumerable<IRelation> GetAllRelationsByRelationType(RelationType relationType);
         IEnumerable<IRelationType> GetAllRelationTypes();
         /// <summary>Relations of any type whose child is this node.</summary>
-        IEnumerable<IRelation> GetByChildId(int id);
         void Save(IRelation relation);
         void Save(IRelationType relationType);
         void Delete(IRelation relation);
@@ -43,13 +42,6 @@ namespace Umbraco.Core.Services
             var store = ContentStore.Current;
             lock (store.Sync)
                 return store.RelationTypes.Cast<IRelationType>().ToList();
-        }
-
-        public IEnumerable<IRelation> GetByChildId(int id)
-        {
-            var store = ContentStore.Current;
-            lock (store.Sync)
-                return store.Relations.Where(r => r.ChildId == id).Cast<IRelation>().ToList();
         }
 
         /// <summary>A new relation (Id 0) is added and gets its id; a stored one is kept as it is.</summary>
