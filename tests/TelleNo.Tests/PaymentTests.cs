@@ -58,16 +58,8 @@ namespace TelleNo.Tests
             Assert.True(mail.Contains("Pat Payer") && mail.Contains((string)order["OrderNumber"]));
 
             // A site whose culture writes decimals with a comma reads PayPal's amount all the same.
-            string copy = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "comma-site");
-            if (Directory.Exists(copy)) Directory.Delete(copy, true);
-            foreach (string file in Directory.GetFiles(Path.Combine(Site.Root, "site"), "*", SearchOption.AllDirectories))
-            {
-                string target = copy + file.Substring(Path.Combine(Site.Root, "site").Length);
-                Directory.CreateDirectory(Path.GetDirectoryName(target));
-                File.Copy(file, target);
-            }
-            string webConfig = Path.Combine(copy, "Web.config");
-            File.WriteAllText(webConfig, File.ReadAllText(webConfig).Replace("<system.web>", "<system.web><globalization culture=\"de-DE\" />"));
+            string copy = Site.CopyOfSite(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "comma-site"), "Web.config",
+                config => config.Replace("<system.web>", "<system.web><globalization culture=\"de-DE\" />"));
             using (Site.StartAnother(8084, "localhost", copy))
             {
                 var shopper = Site.NewVisitor("http://localhost:8084/");

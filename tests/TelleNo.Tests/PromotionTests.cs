@@ -259,16 +259,8 @@ namespace TelleNo.Tests
         public void SqlBasicTaxRateComesByCountyStateThenCountry()
         {
             // A copy of the site whose default tax provider is the database-backed one.
-            string copy = Path.Combine(Path.GetTempPath(), "telleno-sqltax-site");
-            if (Directory.Exists(copy)) Directory.Delete(copy, true);
-            foreach (string file in Directory.GetFiles(Path.Combine(Site.Root, "site"), "*", SearchOption.AllDirectories))
-            {
-                string target = copy + file.Substring(Path.Combine(Site.Root, "site").Length);
-                Directory.CreateDirectory(Path.GetDirectoryName(target));
-                File.Copy(file, target);
-            }
-            string config = Path.Combine(copy, "config", "TelleNo", "elvavelCommerce.config");
-            File.WriteAllText(config, File.ReadAllText(config).Replace("defaultTaxProvider=\"simpleFlatRateTaxProvider\"", "defaultTaxProvider=\"sqlBasicTaxProvider\""));
+            string copy = Site.CopyOfSite(Path.Combine(Path.GetTempPath(), "telleno-sqltax-site"), Path.Combine("config", "TelleNo", "elvavelCommerce.config"),
+                config => config.Replace("defaultTaxProvider=\"simpleFlatRateTaxProvider\"", "defaultTaxProvider=\"sqlBasicTaxProvider\""));
             Site.Sql("TelleNo", "INSERT INTO elvavelTaxRate (CountryCode, CountyState, Rate) VALUES (@p0, NULL, @p1), (@p0, @p2, @p3)", "T1", 0.075m, "North", 0.5m);
 
             using (Site.StartAnother(8083, "localhost", copy))

@@ -100,6 +100,24 @@ namespace TelleNo.Tests
         }
 
         /// <summary>
+        /// A copy of the site folder under the given folder, with one of its files (a path inside the
+        /// site) changed by edit; answers the copy's folder, for StartAnother.
+        /// </summary>
+        public static string CopyOfSite(string copy, string file, Func<string, string> edit)
+        {
+            if (Directory.Exists(copy)) Directory.Delete(copy, true);
+            foreach (string original in Directory.GetFiles(Path.Combine(Root, "site"), "*", SearchOption.AllDirectories))
+            {
+                string target = copy + original.Substring(Path.Combine(Root, "site").Length);
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.Copy(original, target);
+            }
+            string path = Path.Combine(copy, file);
+            File.WriteAllText(path, edit(File.ReadAllText(path)));
+            return copy;
+        }
+
+        /// <summary>
         /// A second site process over the same folder (or another site folder), listening on another
         /// port for the given host name; disposing it stops it.
         /// </summary>

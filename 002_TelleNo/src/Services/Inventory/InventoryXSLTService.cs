@@ -33,8 +33,7 @@ namespace TelleNo.Services.Inventory
             {
                 // The root is renamed to InventoryData so templates have a fixed element name to
                 // match on.
-                XmlSerializer objser = _inventorySerializer;
-                objser.Serialize(wr, TelleNo.Services.Inventory.InventoryService.GetInventoryData(productID));
+                _inventorySerializer.Serialize(wr, TelleNo.Services.Inventory.InventoryService.GetInventoryData(productID));
             }
             return nav;
         }
@@ -47,8 +46,7 @@ namespace TelleNo.Services.Inventory
             {
                 // The list is serialised under the same InventoryData root as the single-item
                 // version, so one template can match both.
-                XmlSerializer objser = _inventoryListSerializer;
-                objser.Serialize(wr, TelleNo.Services.Inventory.InventoryService.GetInventoryDataBySku(sku));
+                _inventoryListSerializer.Serialize(wr, TelleNo.Services.Inventory.InventoryService.GetInventoryDataBySku(sku));
             }
             return nav;
         }
