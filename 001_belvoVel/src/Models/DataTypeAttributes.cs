@@ -71,8 +71,7 @@ namespace belvoVel.Models
                 writer.WriteEndElement();
                 writer.WriteStartElement("value");
 
-                object value = this[key];
-                valser.Serialize(writer, value);
+                valser.Serialize(writer, this[key]);
 
                 writer.WriteEndElement();
                 writer.WriteEndElement();

@@ -13,7 +13,7 @@ namespace belvoVel.Services
 
         public static HttpResponseMessage Get(string serviceEndPoint, string route)
         {
-            return Get(serviceEndPoint, route, (CookieContainer)null);
+            return Get(serviceEndPoint, route, null);
         }
 
 
@@ -52,7 +52,7 @@ namespace belvoVel.Services
 
         public static HttpResponseMessage Post<T>(string serviceEndPoint, string route, T obj)
         {
-            return Post<T>(serviceEndPoint, route, obj, false, (CookieContainer)null);
+            return Post<T>(serviceEndPoint, route, obj, false, null);
         }
 
         public static HttpResponseMessage Post<T>(string serviceEndPoint, string route, T obj, CookieContainer cookieJar)
@@ -97,7 +97,7 @@ namespace belvoVel.Services
 
         public static HttpResponseMessage Put<T>(string serviceEndPoint, string route, T obj)
         {
-            return Put<T>(serviceEndPoint, route, obj, (CookieContainer)null);
+            return Put<T>(serviceEndPoint, route, obj, null);
         }
 
         public static HttpResponseMessage Put<T>(string serviceEndPoint, string route, T obj, CookieContainer cookieJar)
@@ -145,7 +145,7 @@ namespace belvoVel.Services
 
         public static HttpResponseMessage Delete(string serviceEndPoint, string route)
         {
-            return Delete(serviceEndPoint, route, (CookieContainer)null);
+            return Delete(serviceEndPoint, route, null);
         }
 
         public static HttpResponseMessage Delete(string serviceEndPoint, string route, CookieContainer cookieJar)

@@ -96,8 +96,8 @@ namespace belvoVel.Services.Logging
         private void Log(string message)
         {
             // Each entry is terminated with CRLF as one line.
-            byte[] messsage = Encoding.UTF8.GetBytes(message + "\r\n");
-            sslStream.Write(messsage);
+            byte[] bytes = Encoding.UTF8.GetBytes(message + "\r\n");
+            sslStream.Write(bytes);
             sslStream.Flush();
         }
 

@@ -51,25 +51,25 @@ namespace belvoVel.Services.WorkFlows
 
         public override object Execute(string workFlow) 
         {
-            Activity message = GetWorkFlowActivity(workFlow);
-            return WorkflowInvoker.Invoke(message);
+            Activity activity = GetWorkFlowActivity(workFlow);
+            return WorkflowInvoker.Invoke(activity);
         }
 
         public override object Execute(string workFlow, ProviderArguments arguments)
         {
-            Activity message = GetWorkFlowActivity(workFlow);
+            Activity activity = GetWorkFlowActivity(workFlow);
 
             // Copies the arguments into a plain dictionary. Each key must match an input argument
             // of the workflow.
             Dictionary<string, object> args = arguments.ToDictionary(p => p.Key, p => p.Value);
                            
-            return WorkflowInvoker.Invoke(message, args);
+            return WorkflowInvoker.Invoke(activity, args);
         }
 
         public override Guid BeginExecute(string workFlow)
         {
-            Activity message = GetWorkFlowActivity(workFlow);
-            WizardHost host = new WizardHost(connectionString(), message);
+            Activity activity = GetWorkFlowActivity(workFlow);
+            WizardHost host = new WizardHost(connectionString(), activity);
             Guid returnValue = host.StartWizard();
             // The host is unloaded after every call, so every step must reload it by its instance
             // id.
@@ -80,8 +80,8 @@ namespace belvoVel.Services.WorkFlows
 
         public override object ReloadWorkflow(string workFlow, Guid workflowInstanceID)
         {
-            Activity message = GetWorkFlowActivity(workFlow);
-            WizardHost host = new WizardHost(connectionString(), message);
+            Activity activity = GetWorkFlowActivity(workFlow);
+            WizardHost host = new WizardHost(connectionString(), activity);
             object returnValue = host.ResumeWizard(workflowInstanceID);
             host.Unload();
 
@@ -90,8 +90,8 @@ namespace belvoVel.Services.WorkFlows
 
         public override object ContinueWorkflow(string workFlow, Guid workflowInstanceID, object Input)
         {
-            Activity message = GetWorkFlowActivity(workFlow);
-            WizardHost host = new WizardHost(connectionString(), message);
+            Activity activity = GetWorkFlowActivity(workFlow);
+            WizardHost host = new WizardHost(connectionString(), activity);
             host.ResumeWizard(workflowInstanceID);
             // Input is cast to string, so a non-string value throws here.
             object returnValue = host.RunWorkflow((string)Input);

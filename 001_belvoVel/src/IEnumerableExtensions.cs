@@ -10,12 +10,12 @@ namespace belvoVel
     {
         public void FillObjectWithProperty(ref object objectTo, string propertyName, object propertyValue)
         {
-            Type tmype = objectTo.GetType();
-            tmype.GetProperty(propertyName).SetValue(objectTo, propertyValue);
+            Type type = objectTo.GetType();
+            type.GetProperty(propertyName).SetValue(objectTo, propertyValue);
 
         }
     }
-    public static class IENumerableExtensions
+    public static class IEnumerableExtensions
     {
         public static IEnumerable<T> FromDataReader<T>(this IEnumerable<T> list, DbDataReader dr)
         {
@@ -41,10 +41,10 @@ namespace belvoVel
                 objList.Add(obj);
             }
             List<T> resultList = new List<T>();
-            foreach (object dc in objList)
+            foreach (object item in objList)
             {
                 // Convert.ChangeType returns the object unchanged when it already is a T.
-                resultList.Add((T)Convert.ChangeType(dc, typeof(T)));
+                resultList.Add((T)Convert.ChangeType(item, typeof(T)));
             }
             return resultList;
         }
