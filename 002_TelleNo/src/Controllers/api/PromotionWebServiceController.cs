@@ -1,47 +1,174 @@
-using System;
+#region
+
+using System.Collections.Generic;
+using System.Net.Http;
 using System.Web.Http;
 using TelleNo.Models;
+using TelleNo.Services.Promotion;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+#endregion
 
 namespace TelleNo.Controllers.api
 {
     public partial class PromotionWebServiceController : ApiController
     {
-        /// <summary>
-        /// Picks a goal builder from the data's Type text; the match is exact and case-sensitive,
-        /// so "couponcode" falls to the default branch.
-        /// </summary>
-        private PromotionGoal MapPromotionGoal(dynamic obj)
+        #region Marketing Campaign
+        [HttpPost]
+        public int CreateMarketingCampaign(MarketingCampaign marketingCampaign)
         {
-            // A missing Type member or a null Type throws at run time here, before any branch
-            // runs.
-            string typeDescriptor = obj.Type.ToString();
-
-            switch (typeDescriptor)
-            {
-                case "CouponCode":
-                    return CreateCouponCode(obj);
-                case "SpendMoreThan":
-                    return CreateSpendMoreThan(obj);
-                default:
-                    // Unknown kinds are converted directly; data that cannot convert to
-                    // PromotionGoal throws at run time.
-                    return obj;
-            }
+            return PromotionService.CreateMarketingCampaign(marketingCampaign);
         }
 
-        private PromotionReward MapPromotionReward(dynamic obj)
+        [HttpGet]
+        public IEnumerable<MarketingCampaign> GetAllMarketingCampaigns()
         {
-            string typeDescriptor = obj.Type.ToString();
-
-            switch (typeDescriptor)
-            {
-                case "PercentOffOrder":
-                    return CreatePercentOffOrder(obj);
-                case "FreeProduct":
-                    return CreateFreeProduct(obj);
-                default:
-                    return obj;
-            }
+            return PromotionService.GetAllMarketingCampaigns();
         }
+
+        [HttpGet]
+        public IEnumerable<MarketingCampaign> GetAllCurrentMarketingCampaigns()
+        {
+            return PromotionService.GetCurrentMarketingCampaigns();
+        }
+
+        [HttpGet]
+        public MarketingCampaign GetMarketingCampaignById(int marketingCampaignId)
+        {
+            return PromotionService.GetMarketingCampaignById(marketingCampaignId);
+        }
+
+        [HttpPost]
+        public void UpdateMarketingCampaign(MarketingCampaign marketingCampaign)
+        {
+            PromotionService.UpdateMarketingCampaign(marketingCampaign);
+        }
+
+        [HttpPost]
+        public void DeleteMarketingCampaign(MarketingCampaign marketingCampaign)
+        {
+            PromotionService.DeleteMarketingCampaign(marketingCampaign);
+        }
+        #endregion
+
+        #region Promotions
+        [HttpPost]
+        public int CreatePromotion(Promotion promotion)
+        {
+            return PromotionService.CreatePromotion(promotion);
+        }
+
+        [HttpPost]
+        public void UpdatePromotion(Promotion promotion)
+        {
+            PromotionService.UpdatePromotion(promotion);
+        }
+
+        [HttpPost]
+        public void DeletePromotion(Promotion promotion)
+        {
+            PromotionService.DeletePromotion(promotion);
+        }
+
+        [HttpGet]
+        public IEnumerable<Promotion> GetAllPromotionsByMarketingCampaignId(int marketingCampaignId)
+        {
+            return PromotionService.GetAllPromotionsByMarketingCampaignId(marketingCampaignId);
+        }
+        #endregion
+
+        #region Goals
+        [HttpGet]
+        public IEnumerable<PromotionGoal> GetAllGoals()
+        {
+            return PromotionService.GetAllGoals();
+        }
+
+        [HttpGet]
+        public IEnumerable<PromotionGoal> GetAllGoalsByPromotionId(int promotionId)
+        {
+            return PromotionService.GetAllGoalsByPromotionId(promotionId);
+        }
+
+        [HttpGet]
+        public PromotionGoal GetGoalById(int goalId)
+        {
+            return PromotionService.GetGoalById(goalId);
+        }
+
+        [HttpPost]
+        public void UpdatePromotionGoal(JObject json)
+        {
+            var obj = JsonConvert.DeserializeObject<dynamic>(json.ToString());
+
+            PromotionGoal promotionGoal = MapPromotionGoal(obj);
+
+            PromotionService.UpdatePromotionGoal(promotionGoal);
+        }
+        
+        [HttpPost]
+        public void DeletePromotionGoal(JObject json)
+        {
+            var obj = JsonConvert.DeserializeObject<dynamic>(json.ToString());
+
+            PromotionGoal promotionGoal = MapPromotionGoal(obj);
+
+            PromotionService.DeletePromotionGoal(promotionGoal);
+        }
+
+        [HttpPost]
+        public int CreateGoal(JObject json)
+        {
+            var obj = JsonConvert.DeserializeObject<dynamic>(json.ToString());
+
+            PromotionGoal goal = MapPromotionGoal(obj);
+            return PromotionService.CreateGoal(goal);
+        }
+        #endregion
+
+        #region Rewards
+        [HttpPost]
+        public int CreateReward(JObject json)
+        {
+            var obj = JsonConvert.DeserializeObject<dynamic>(json.ToString());
+
+            PromotionReward reward = MapPromotionReward(obj);
+
+            return PromotionService.CreateReward(reward);
+        }
+
+        [HttpGet]
+        public IEnumerable<PromotionReward> GetAllRewardsByPromotionId(int promotionId)
+        {
+            return PromotionService.GetAllRewardsByPromotionId(promotionId);
+        }
+
+        [HttpGet]
+        public PromotionReward GetRewardById(int rewardId)
+        {
+            return PromotionService.GetRewardById(rewardId);            
+        }
+
+        [HttpPost]
+        public void UpdatePromotionReward(JObject json)
+        {
+            dynamic obj = JsonConvert.DeserializeObject<dynamic>(json.ToString());
+
+            PromotionReward reward = MapPromotionReward(obj);
+
+            PromotionService.UpdatePromotionReward(reward);
+        }
+
+        [HttpPost]
+        public void DeletePromotionReward(JObject json)
+        {
+            var obj = JsonConvert.DeserializeObject<dynamic>(json.ToString());
+
+            PromotionReward reward = MapPromotionReward(obj);
+
+            PromotionService.DeletePromotionReward(reward);
+        }
+        #endregion
     }
 }
