@@ -29,7 +29,7 @@ namespace TelleNo.Models
 
         //-------------------------------------------------------
 
-        private IEnumerable<decimal> _GetDiscountAmounts()
+        private IEnumerable<decimal> GetDiscountAmounts()
         {
             // Returns an empty list when Discounts is null or empty, so the Sum in DiscountAmount
             // yields 0 rather than throwing.
@@ -240,7 +240,7 @@ namespace TelleNo.Models
             get
             {
                 // Only order-level Discounts are summed; per-line discounts are not included here.
-                string _discount = _GetDiscountAmounts().Sum().ToString();
+                string _discount = GetDiscountAmounts().Sum().ToString();
                 return Util.ReturnCurrency(ref _discount);
             }
             set { }
@@ -277,7 +277,7 @@ namespace TelleNo.Models
         /// </summary>
         public decimal CalculateSubTotal()
         {
-            decimal _subTotal = 0;
+            decimal subTotal = 0;
 
             if (this.OrderLines != null)
             {
@@ -286,15 +286,15 @@ namespace TelleNo.Models
                 {
                     // LineTotal is already rounded per line, so the subtotal is a sum of rounded
                     // amounts.
-                    _subTotal += item.LineTotal;
+                    subTotal += item.LineTotal;
                 }
             }
             else
             {
-                _subTotal = 0;
+                subTotal = 0;
             }
 
-            return _subTotal;
+            return subTotal;
 
 
         }

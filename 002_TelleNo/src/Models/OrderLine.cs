@@ -45,7 +45,7 @@ namespace TelleNo.Models
                 // qty * price paid per unit, no tax, no discounts
                 decimal value = Convert.ToDecimal(this.Quantity) * this.PricePaid;
                 // round the value back to a valid currency (e.g. if discounts result in weird fractional amounts)
-                return Convert.ToDecimal(System.Math.Round(value, this.currencyDecimals));
+                return System.Math.Round(value, this.currencyDecimals);
             }
 
         }
@@ -53,7 +53,7 @@ namespace TelleNo.Models
         public decimal LineWeight {
             get {
                 // Quantity times unit weight; LineWeight is not rounded.
-                return Convert.ToDecimal(this.Quantity * this.Weight);
+                return this.Quantity * this.Weight;
             }
         }
 

@@ -23,7 +23,7 @@ namespace TelleNo.Models
         {
             // _price keeps the value as set; only reads are rounded. Math.Round defaults to
             // banker's rounding, so 2.345 reads as 2.34 and 2.355 as 2.36.
-            get { return Convert.ToDecimal(Math.Round(_price, currencyDecimals)); }
+            get { return Math.Round(_price, currencyDecimals); }
             set { _price = value; }
         }
         public string Description { get; set; }

@@ -21,10 +21,8 @@ namespace TelleNo.BusinessLogic.Messaging
         /// </summary>
         public static Dictionary<string, string> OrderShipped(Guid orderGuid)
         {
-            var dict = new Dictionary<string, string>();
-
             var order = OrderService.GetOrder(orderGuid);
-            dict = OrderConfirmationEmail(orderGuid);
+            var dict = OrderConfirmationEmail(orderGuid);
             dict.Add("ordershippedfirstname", order.ShippingAddress.FirstName);
             dict.Add("ordershippedlastname", order.ShippingAddress.LastName);
 

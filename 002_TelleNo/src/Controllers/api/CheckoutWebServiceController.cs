@@ -24,8 +24,7 @@ namespace TelleNo.Controllers.api
 
             // Reached whether or not a workflow was just begun, so calling StartCheckout again
             // returns the current step of the existing workflow instead of restarting it.
-            var currentPosition = (string)WorkFlowService.GetWorkflowPosition("Checkout", currentOrder.CheckoutStatus.Value);
-            return currentPosition;
+            return (string)WorkFlowService.GetWorkflowPosition("Checkout", currentOrder.CheckoutStatus.Value);
         }
 
         [HttpPost]

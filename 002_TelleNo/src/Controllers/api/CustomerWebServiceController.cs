@@ -36,8 +36,7 @@ namespace TelleNo.Controllers.api
             };
 
 
-            int id = CustomerService.AddCustomer(customer, password);
-            return id;
+            return CustomerService.AddCustomer(customer, password);
         }
 
         [HttpPost]
@@ -69,9 +68,7 @@ namespace TelleNo.Controllers.api
         {
            
             MembershipUser user = Membership.GetUser();
-                Customer currentUser = CustomerService.GetCustomerByUserName(user.UserName);
-
-            return currentUser;
+            return CustomerService.GetCustomerByUserName(user.UserName);
         }
 
         [HttpPost]
@@ -95,8 +92,8 @@ namespace TelleNo.Controllers.api
                 Dictionary<string, string> props=new Dictionary<string,string>();
                 props.Add("firstname",customer.FirstName);
                 props.Add("lastname",customer.LastName);
-                var urlContext = HttpContext.Current.Request;
-                string absoluteUriString = urlContext.Url.GetLeftPart(UriPartial.Authority);
+                var request = HttpContext.Current.Request;
+                string absoluteUriString = request.Url.GetLeftPart(UriPartial.Authority);
                 String verifyUrl = absoluteUriString + "/forgottenpassword" + "?email="+HttpUtility.UrlEncode(email) +"&"+"resetguid=" + HttpUtility.UrlEncode(resetToken);
                 props.Add("resetlink",verifyUrl);
 

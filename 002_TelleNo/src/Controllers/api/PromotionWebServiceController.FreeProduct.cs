@@ -20,7 +20,7 @@ namespace TelleNo.Controllers.api
             // Only the four creation and modification fields are optional; a null member leaves
             // that property null instead of throwing, except CreatedOn, which takes the time of
             // the call.
-            var freeProduct = new FreeProduct
+            return new FreeProduct
             {
                 PromotionRewardID = int.Parse(obj.PromotionRewardID.ToString()),
                 ProductID = int.Parse(obj.ProductID.ToString()),
@@ -35,8 +35,6 @@ namespace TelleNo.Controllers.api
                 ModifiedBy = obj.ModifiedBy == null ? null : obj.ModifiedBy.ToString(),
                 ModifiedOn = obj.ModifiedOn == null ? null : Convert.ToDateTime(obj.ModifiedOn.ToString())
             };
-
-            return freeProduct;
         }
     }
 }

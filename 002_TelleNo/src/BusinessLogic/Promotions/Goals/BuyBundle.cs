@@ -36,26 +36,26 @@ namespace TelleNo.BusinessLogic.Promotions.Goals
             // A null or empty Bundle never matches.
             if (!string.IsNullOrEmpty(Bundle))
             {
-                var lines = new List<int>();
+                var bundleProductIds = new List<int>();
 
-                foreach (var bundle in Bundle.Split(','))
+                foreach (var productId in Bundle.Split(','))
                 {
                     // int.Parse throws FormatException on an empty or non-numeric entry such as
                     // "3,,4", but allows spaces around a number.
-                    lines.Add(int.Parse(bundle));    
+                    bundleProductIds.Add(int.Parse(productId));    
                 }
 
                 foreach (var l in order.OrderLines)
                 {
-                    if (lines.Contains(Convert.ToInt32(l.ProductID)))
+                    if (bundleProductIds.Contains(l.ProductID))
                     {
                         // Remove drops one occurrence per order line, so "5,5" with a single line
                         // of product 5 leaves one entry and the goal fails.
-                        lines.Remove(Convert.ToInt32(l.ProductID));
+                        bundleProductIds.Remove(l.ProductID);
                     }
                 }
                 // An empty list means every bundle entry was matched.
-                found = lines.Count == 0;
+                found = bundleProductIds.Count == 0;
             }
 
             return found;

@@ -23,7 +23,7 @@ namespace TelleNo.BusinessLogic.Promotions.Rewards
                 {
                     // Every matching line gets its own discount, so two lines of one product are
                     // both discounted.
-                    if (Convert.ToInt32(line.ProductID) == Convert.ToInt32(Attributes["DiscountProductID"]))
+                    if (line.ProductID == Convert.ToInt32(Attributes["DiscountProductID"]))
                     {
                         var discount = new Models.Discount();
                         discount.OrderID = order.OrderID;

@@ -21,7 +21,7 @@ namespace TelleNo.BusinessLogic.Promotions.Rewards
                 foreach (var line in order.OrderLines)
                 {
                     // Every matching line is discounted separately.
-                    if (Convert.ToInt32(line.ProductID) == Convert.ToInt32(Attributes["DiscountProductID"]))
+                    if (line.ProductID == Convert.ToInt32(Attributes["DiscountProductID"]))
                     {
                         var discount = new Models.Discount();
                         discount.OrderID = order.OrderID;
