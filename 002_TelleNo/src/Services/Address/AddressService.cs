@@ -91,16 +91,16 @@ namespace TelleNo.Services.Address
                             ConfigurationSectionGroup csGroup = configuration.GetSectionGroup("elvavelCommerce");
                             // The file must hold a elvavelCommerce section group with a services
                             // section; GetSectionGroup returns null when the group is absent.
-                            TelleNo.Config.ServicesSection ssfscGroup = (TelleNo.Config.ServicesSection)csGroup.Sections["services"];
+                            TelleNo.Config.ServicesSection servicesSection = (TelleNo.Config.ServicesSection)csGroup.Sections["services"];
 
                             // Load registered providers and point "_provider" to the default provider
                             _providers = new AddressProviderCollection();
                             // Creates and initialises every listed provider; each listed type must
                             // derive from AddressProvider.
-                            ProvidersHelper.InstantiateProviders(ssfscGroup.AddressProviders, _providers, typeof(AddressProvider));
+                            ProvidersHelper.InstantiateProviders(servicesSection.AddressProviders, _providers, typeof(AddressProvider));
                             // A default name with no matching provider yields null, which the
                             // check below turns into an error.
-                            _provider = (AddressProvider)_providers[ssfscGroup.DefaultAddressProvider];
+                            _provider = (AddressProvider)_providers[servicesSection.DefaultAddressProvider];
 
                             if (_provider == null)
                             {

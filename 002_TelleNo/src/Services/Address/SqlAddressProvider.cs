@@ -49,56 +49,41 @@ namespace TelleNo.Services.Address
 
         public override TelleNo.Models.Address GetAddress(int addressId)
         {
-            TelleNo.Models.Address address = this.Db.Addresses.Find(new object[1]
-            {
-                (object) addressId
-            });
-            return address;
+            return this.Db.Addresses.Find(addressId);
         }
 
         public override IEnumerable<TelleNo.Models.Address> GetAllAddresses()
         {
-            IEnumerable<TelleNo.Models.Address> queryable = this.Db.Addresses;
-            return queryable;
+            return this.Db.Addresses;
         }
 
         public override IEnumerable<TelleNo.Models.Address> GetCurrentCustomerAddresses()
         {
-            IEnumerable<TelleNo.Models.Address> queryable;
             var uName = SecurityService.GetCurrentUser();
-            queryable = this.Db.Addresses.Where((a => (a.UserName == uName)));
-            return queryable;
+            return this.Db.Addresses.Where((a => (a.UserName == uName)));
         }
 
         public override IEnumerable<TelleNo.Models.Address> GetCustomerAddresses(Guid userId)
         {
-            IEnumerable<TelleNo.Models.Address> queryable;
             var uName = System.Web.Security.Membership.GetUser(userId).UserName;
-            queryable = this.Db.Addresses.Where((a => (a.UserName == uName)));
-            return queryable;
+            return this.Db.Addresses.Where((a => (a.UserName == uName)));
         }
 
         public override IEnumerable<TelleNo.Models.Address> GetCustomerAddresses(string userName)
         {
-            IEnumerable<TelleNo.Models.Address> queryable;
-            queryable = this.Db.Addresses.Where((a => (a.UserName == userName)));
-            return queryable;
+            return this.Db.Addresses.Where((a => (a.UserName == userName)));
         }
 
         public override TelleNo.Models.Address GetCurrentCustomerDefaultBillingAddress()
         {
-            TelleNo.Models.Address queryable;
             var uName = SecurityService.GetCurrentUser();
-            queryable = this.Db.Addresses.Where((a => (a.UserName == uName))).Where((a => a.IsBillingDefault == true)).FirstOrDefault();
-            return queryable;
+            return this.Db.Addresses.Where((a => (a.UserName == uName))).Where((a => a.IsBillingDefault == true)).FirstOrDefault();
         }
 
         public override TelleNo.Models.Address GetCurrentCustomerDefaultShippingAddress()
         {
-            TelleNo.Models.Address queryable;
             var uName = SecurityService.GetCurrentUser();
-            queryable = this.Db.Addresses.Where((a => (a.UserName == uName))).Where((a => a.IsShippingDefault == true)).FirstOrDefault();
-            return queryable;
+            return this.Db.Addresses.Where((a => (a.UserName == uName))).Where((a => a.IsShippingDefault == true)).FirstOrDefault();
         }
 
         public override TelleNo.Models.Address CreateAddress(bool isBillingDefault, bool isShippingDefault, string userName, string firstName, string lastName, string phone, 
@@ -206,17 +191,14 @@ namespace TelleNo.Services.Address
 
         public override void DeleteAddress(TelleNo.Models.Address address)
         {
-            TelleNo.Models.Address address1 = this.Db.Addresses.Find(new object[1] { (object)address.AddressID });
-            this.Db.Addresses.Remove(address1);
+            TelleNo.Models.Address storedAddress = this.Db.Addresses.Find(address.AddressID);
+            this.Db.Addresses.Remove(storedAddress);
             this.Db.SaveChanges();
         }
 
         public override void DeleteAddress(int addressId)
         {
-            TelleNo.Models.Address address = this.Db.Addresses.Find(new object[1]
-            {
-                (object) addressId
-            });
+            TelleNo.Models.Address address = this.Db.Addresses.Find(addressId);
             this.Db.Addresses.Remove(address);
             this.Db.SaveChanges();
         }

@@ -88,13 +88,12 @@ namespace TelleNo.Services.Currency
         {
             // Returns the DbSet itself, so the query runs each time the result is enumerated,
             // against the request's context.
-            IEnumerable<TelleNo.Models.Currency> currencies = (IEnumerable<TelleNo.Models.Currency>)this.Db.Currencies;
-            return currencies;
+            return this.Db.Currencies;
         }
 
         public override TelleNo.Models.Currency GetCurrency(int currencyID)
         {
-            TelleNo.Models.Currency currency = this.Db.Currencies.Find((object)currencyID);
+            TelleNo.Models.Currency currency = this.Db.Currencies.Find(currencyID);
             if (currency != null)
                 this.Db.Entry<TelleNo.Models.Currency>(currency).State = EntityState.Unchanged;
             // An unknown id falls back to the configured default currency rather than returning
@@ -108,7 +107,7 @@ namespace TelleNo.Services.Currency
         {
             // SingleOrDefault gives null when no row has this ISO code (and throws when more than
             // one has); an unknown code then falls back to the default currency.
-            TelleNo.Models.Currency currency = Queryable.SingleOrDefault<TelleNo.Models.Currency>((IQueryable<TelleNo.Models.Currency>)this.Db.Currencies, (Expression<Func<TelleNo.Models.Currency, bool>>)(c => c.IsoCode == isoCode));
+            TelleNo.Models.Currency currency = Queryable.SingleOrDefault<TelleNo.Models.Currency>(this.Db.Currencies, c => c.IsoCode == isoCode);
             if (currency != null)
                 this.Db.Entry<TelleNo.Models.Currency>(currency).State = EntityState.Unchanged;
             if (currency == null && isoCode != this.DefaultCurrency)
@@ -121,8 +120,7 @@ namespace TelleNo.Services.Currency
         /// </summary>
         public override TelleNo.Models.Currency GetDefaultCurrency()
         {
-            TelleNo.Models.Currency currencyByIso = this.GetCurrencyByIso(this.DefaultCurrency);
-            return currencyByIso;
+            return this.GetCurrencyByIso(this.DefaultCurrency);
         }
 
         /// <summary>
@@ -130,7 +128,7 @@ namespace TelleNo.Services.Currency
         /// </summary>
         public override void UpdateCurrency(int currencyID, string name, string isoCode, string symbol, string htmlSymbol, decimal exchangeRate)
         {
-            TelleNo.Models.Currency entity = this.Db.Currencies.Find((object)currencyID);
+            TelleNo.Models.Currency entity = this.Db.Currencies.Find(currencyID);
             entity.Name = name;
             entity.IsoCode = isoCode;
             entity.Symbol = symbol;
@@ -158,7 +156,7 @@ namespace TelleNo.Services.Currency
         public override void DeleteCurrency(int currencyID)
         {
             // Passing a null entity from an unknown id makes Remove throw.
-            TelleNo.Models.Currency entity = this.Db.Currencies.Find((object)currencyID);
+            TelleNo.Models.Currency entity = this.Db.Currencies.Find(currencyID);
             this.Db.Currencies.Remove(entity);
             this.Db.SaveChanges();
         }

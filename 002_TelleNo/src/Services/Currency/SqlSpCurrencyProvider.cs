@@ -163,7 +163,7 @@ namespace TelleNo.Services.Currency
             // A DBNull modifiedOn makes Convert.ToDateTime throw, so ModifiedOn keeps its default.
             try
             {
-                currency.ModifiedOn = new DateTime?(Convert.ToDateTime(rdr["modifiedOn"]));
+                currency.ModifiedOn = Convert.ToDateTime(rdr["modifiedOn"]);
             }
             catch (Exception e)
             {
@@ -192,7 +192,7 @@ namespace TelleNo.Services.Currency
                 SqlCommand sqlCommand = new SqlCommand("cfgGetAllCurrencies", connection);
                 sqlCommand.CommandType = CommandType.StoredProcedure;
                 SqlDataReader rdr = sqlCommand.ExecuteReader();
-                list = this.LoadList((IDataReader)rdr);
+                list = this.LoadList(rdr);
                 rdr.Close();
                 connection.Close();
             }
@@ -200,7 +200,7 @@ namespace TelleNo.Services.Currency
             {
                 connection.Dispose();
             }
-            return (IEnumerable<TelleNo.Models.Currency>)list;
+            return list;
         }
 
         /// <summary>
@@ -216,12 +216,12 @@ namespace TelleNo.Services.Currency
                 SqlCommand sqlCommand = new SqlCommand("cfgGetCurrency_ById", connection);
                 sqlCommand.CommandType = CommandType.StoredProcedure;
                 sqlCommand.Parameters.Add("@currencyID", SqlDbType.Int);
-                sqlCommand.Parameters["@currencyID"].Value = (object)currencyID;
+                sqlCommand.Parameters["@currencyID"].Value = currencyID;
                 SqlDataReader rdr = sqlCommand.ExecuteReader();
                 // With no row, reading a column throws, and Load reports that as a missing
                 // currencyId.
                 rdr.Read();
-                currency = this.Load((IDataReader)rdr);
+                currency = this.Load(rdr);
                 rdr.Close();
                 connection.Close();
             }
@@ -246,10 +246,10 @@ namespace TelleNo.Services.Currency
                 sqlCommand.CommandType = CommandType.StoredProcedure;
                 // No size is set, so the size is inferred from the value.
                 sqlCommand.Parameters.Add("@isoCode", SqlDbType.NVarChar);
-                sqlCommand.Parameters["@isoCode"].Value = (object)isoCode;
+                sqlCommand.Parameters["@isoCode"].Value = isoCode;
                 SqlDataReader rdr = sqlCommand.ExecuteReader();
                 rdr.Read();
-                currency = this.Load((IDataReader)rdr);
+                currency = this.Load(rdr);
                 rdr.Close();
                 connection.Close();
             }
@@ -265,8 +265,7 @@ namespace TelleNo.Services.Currency
         /// </summary>
         public override TelleNo.Models.Currency GetDefaultCurrency()
         {
-            TelleNo.Models.Currency currencyByIso = this.GetCurrencyByIso(this.DefaultCurrency);
-            return currencyByIso;
+            return this.GetCurrencyByIso(this.DefaultCurrency);
         }
 
         public override void UpdateCurrency(int currencyID, string name, string isoCode, string symbol, string htmlSymbol, decimal exchangeRate)
@@ -278,18 +277,18 @@ namespace TelleNo.Services.Currency
                 SqlCommand sqlCommand = new SqlCommand("cfgUpdateCurrency", sqlConnection);
                 sqlCommand.CommandType = CommandType.StoredProcedure;
                 sqlCommand.Parameters.Add("@currencyID", SqlDbType.Int);
-                sqlCommand.Parameters["@currencyID"].Value = (object)currencyID;
+                sqlCommand.Parameters["@currencyID"].Value = currencyID;
                 sqlCommand.Parameters.Add("@name", SqlDbType.NVarChar);
-                sqlCommand.Parameters["@name"].Value = (object)name;
+                sqlCommand.Parameters["@name"].Value = name;
                 sqlCommand.Parameters.Add("@isoCode", SqlDbType.NVarChar);
-                sqlCommand.Parameters["@isoCode"].Value = (object)isoCode;
+                sqlCommand.Parameters["@isoCode"].Value = isoCode;
                 sqlCommand.Parameters.Add("@symbol", SqlDbType.NVarChar);
                 sqlCommand.Parameters["@symbol"].Value = symbol;
                 sqlCommand.Parameters.Add("@htmlSymbol", SqlDbType.NVarChar);
-                sqlCommand.Parameters["@htmlSymbol"].Value = (object)htmlSymbol;
+                sqlCommand.Parameters["@htmlSymbol"].Value = htmlSymbol;
                 // No precision or scale is set on the decimal parameter.
                 sqlCommand.Parameters.Add("@exchangeRate", SqlDbType.Decimal);
-                sqlCommand.Parameters["@exchangeRate"].Value = (object)exchangeRate;
+                sqlCommand.Parameters["@exchangeRate"].Value = exchangeRate;
                 sqlCommand.ExecuteNonQuery();
                 sqlConnection.Close();
             }
@@ -306,31 +305,31 @@ namespace TelleNo.Services.Currency
         public override int AddCurrency(string name, string isoCode, string symbol, string htmlSymbol, decimal exchangeRate)
         {
             SqlConnection connection = new SqlConnection(this.connectionString());
-            int num = -1;
+            int currencyId = -1;
             try
             {
                 connection.Open();
                 SqlCommand sqlCommand = new SqlCommand("cfgAddCurrency", connection);
                 sqlCommand.CommandType = CommandType.StoredProcedure;
                 sqlCommand.Parameters.Add("@name", SqlDbType.NVarChar);
-                sqlCommand.Parameters["@name"].Value = (object)name;
+                sqlCommand.Parameters["@name"].Value = name;
                 sqlCommand.Parameters.Add("@isoCode", SqlDbType.NVarChar);
-                sqlCommand.Parameters["@isoCode"].Value = (object)isoCode;
+                sqlCommand.Parameters["@isoCode"].Value = isoCode;
                 sqlCommand.Parameters.Add("@symbol", SqlDbType.NVarChar);
-                sqlCommand.Parameters["@symbol"].Value = (object)symbol;
+                sqlCommand.Parameters["@symbol"].Value = symbol;
                 sqlCommand.Parameters.Add("@htmlSymbol", SqlDbType.NVarChar);
-                sqlCommand.Parameters["@htmlSymbol"].Value = (object)htmlSymbol;
+                sqlCommand.Parameters["@htmlSymbol"].Value = htmlSymbol;
                 sqlCommand.Parameters.Add("@exchangeRate", SqlDbType.Decimal);
-                sqlCommand.Parameters["@exchangeRate"].Value = (object)exchangeRate;
+                sqlCommand.Parameters["@exchangeRate"].Value = exchangeRate;
                 // Convert.ToInt32 of a null scalar gives 0.
-                num = Convert.ToInt32(sqlCommand.ExecuteScalar());
+                currencyId = Convert.ToInt32(sqlCommand.ExecuteScalar());
                 connection.Close();
             }
             finally
             {
                 connection.Dispose();
             }
-            return num;
+            return currencyId;
         }
 
         public override void DeleteCurrency(int currencyID)
@@ -342,7 +341,7 @@ namespace TelleNo.Services.Currency
                 SqlCommand sqlCommand = new SqlCommand("cfgDeleteCurrency", sqlConnection);
                 sqlCommand.CommandType = CommandType.StoredProcedure;
                 sqlCommand.Parameters.Add("@currencyID", SqlDbType.Int);
-                sqlCommand.Parameters["@currencyID"].Value = (object)currencyID;
+                sqlCommand.Parameters["@currencyID"].Value = currencyID;
                 sqlCommand.ExecuteNonQuery();
                 sqlConnection.Close();
             }

@@ -55,13 +55,13 @@ namespace TelleNo.Services.Customer
 							// Reads a separate config file mapped through the current request, so
 							// the first call has to come from within a request.
 							fileMap.ExeConfigFilename = HttpContext.Current.Server.MapPath("~/config/TelleNo/elvavelCommerce.config");
-							var webConfig = ConfigurationManager.OpenMappedExeConfiguration(fileMap, ConfigurationUserLevel.None);
-							ConfigurationSectionGroup sectionGroup = webConfig.GetSectionGroup("elvavelCommerce");
+							var configuration = ConfigurationManager.OpenMappedExeConfiguration(fileMap, ConfigurationUserLevel.None);
+							ConfigurationSectionGroup sectionGroup = configuration.GetSectionGroup("elvavelCommerce");
 							ServicesSection serviceSection = (ServicesSection)sectionGroup.Sections["services"];
 							// Assigned before _provider, so Providers() can return a partly built
 							// collection if loading throws.
 							CustomerService._providers = new CustomerProviderCollection();
-							ProvidersHelper.InstantiateProviders(serviceSection.CustomerProviders, (System.Configuration.Provider.ProviderCollection)CustomerService._providers, typeof(CustomerProvider));
+							ProvidersHelper.InstantiateProviders(serviceSection.CustomerProviders, CustomerService._providers, typeof(CustomerProvider));
 							// The default provider name must match a configured provider,
 							// otherwise loading throws and _provider stays null so the next call
 							// retries.

@@ -100,18 +100,18 @@ namespace TelleNo.Services.Customer
         /// </summary>
         public override TelleNo.Models.Customer GetCustomerById(int customerId)
         {
-            return Queryable.FirstOrDefault<TelleNo.Models.Customer>((IQueryable<TelleNo.Models.Customer>)this.Db.Customers, (Expression<Func<TelleNo.Models.Customer, bool>>)(user => user.CustomerId == customerId));
+            return Queryable.FirstOrDefault<TelleNo.Models.Customer>(this.Db.Customers, user => user.CustomerId == customerId);
         }
 
         public override TelleNo.Models.Customer GetCustomerByUserName(string userName)
         {
-            return Queryable.FirstOrDefault<TelleNo.Models.Customer>((IQueryable<TelleNo.Models.Customer>)this.Db.Customers, (Expression<Func<TelleNo.Models.Customer, bool>>)(user => user.UserName == userName));
+            return Queryable.FirstOrDefault<TelleNo.Models.Customer>(this.Db.Customers, user => user.UserName == userName);
         }
 
         public override System.Collections.Generic.List<TelleNo.Models.Customer> GetCustomers()
         {
             // Loads every customer into memory.
-            return Enumerable.ToList<TelleNo.Models.Customer>((IEnumerable<TelleNo.Models.Customer>)this.Db.Customers);
+            return Enumerable.ToList<TelleNo.Models.Customer>(this.Db.Customers);
         }
 
         public class dbContext : DbContext

@@ -23,8 +23,8 @@ namespace TelleNo.Services.Fulfillment
         /// <summary>
         /// See description for FulfillmentProvider.IsActive
         /// </summary>
-        private bool ok;
-        public override bool IsActive { get { return ok; } set { ok = value; } }
+        private bool _isActive;
+        public override bool IsActive { get { return _isActive; } set { _isActive = value; } }
 
         /// <summary>
         /// Gets db Context: one per request, cached in HttpContext.Items under "cxtFulfillment"
@@ -81,11 +81,11 @@ namespace TelleNo.Services.Fulfillment
         /// Unlike the overload above, this one does not filter by order value. A null restriction
         /// throws NullReferenceException.
         /// </summary>
-        public override IEnumerable<FulfillmentOption> GetShippingOptions(PackageInfo package, FulfillmentRestriction rest)
+        public override IEnumerable<FulfillmentOption> GetShippingOptions(PackageInfo package, FulfillmentRestriction restriction)
         {
             var options = new List<FulfillmentOption>();
 
-            switch (rest.TypeRestriction)
+            switch (restriction.TypeRestriction)
             {
                 case FulfillmentType.Ground:
                     return Db.FulfillmentOptions.Where(o =>
@@ -143,12 +143,12 @@ namespace TelleNo.Services.Fulfillment
         public override void UpdateShippingOption(int optionId, decimal rate, int postalZoneId, ProviderArguments providerArgs)
         {
             // Single throws if no option has this ID.
-            var options = Db.FulfillmentOptions.Single(o => o.FulfillmentOptionID == optionId);
-            options.Rate = rate;
-            options.ModifiedOn = System.DateTime.Now;
+            var option = Db.FulfillmentOptions.Single(o => o.FulfillmentOptionID == optionId);
+            option.Rate = rate;
+            option.ModifiedOn = System.DateTime.Now;
             // The entity was loaded from the database, so its ID is non-zero and this always marks
             // it Modified.
-            Db.Entry(options).State = options.FulfillmentOptionID == 0 ?
+            Db.Entry(option).State = option.FulfillmentOptionID == 0 ?
                 System.Data.Entity.EntityState.Added : System.Data.Entity.EntityState.Modified;
 
             // save
@@ -163,8 +163,8 @@ namespace TelleNo.Services.Fulfillment
         {
             // Single throws when the ID is unknown, so deleting a missing option fails instead of
             // doing nothing.
-            var options = Db.FulfillmentOptions.Single(o => o.FulfillmentOptionID == optionId);
-            Db.FulfillmentOptions.Remove(options);
+            var option = Db.FulfillmentOptions.Single(o => o.FulfillmentOptionID == optionId);
+            Db.FulfillmentOptions.Remove(option);
             Db.SaveChanges();
         }
 

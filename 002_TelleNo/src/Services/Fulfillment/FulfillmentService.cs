@@ -178,11 +178,11 @@ namespace TelleNo.Services.Fulfillment
             decimal totalHeight = order.OrderLines.Sum(line => line.Height);
             // This sum of line weights is what ends up in package.Weight, replacing the
             // ItemsWeight set above.
-            decimal totalLength = order.OrderLines.Sum(line => line.LineWeight);
+            decimal totalWeight = order.OrderLines.Sum(line => line.LineWeight);
 
             package.Width = maxWidth;
             package.Height = totalHeight;
-            package.Weight = totalLength;
+            package.Weight = totalWeight;
 
             return GetOptions(package);
         }
@@ -211,7 +211,7 @@ namespace TelleNo.Services.Fulfillment
             return allOptions;
         }
 
-        public static IEnumerable<FulfillmentOption> GetOptions(PackageInfo package, FulfillmentRestriction restrictions)
+        public static IEnumerable<FulfillmentOption> GetOptions(PackageInfo package, FulfillmentRestriction restriction)
         {
             LoadProviders();
 
@@ -219,7 +219,7 @@ namespace TelleNo.Services.Fulfillment
 
             foreach (FulfillmentProvider provider in _providers)
             {
-                allOptions.AddRange(provider.GetShippingOptions(package, restrictions));
+                allOptions.AddRange(provider.GetShippingOptions(package, restriction));
             }
 
             return allOptions;

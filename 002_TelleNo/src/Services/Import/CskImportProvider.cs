@@ -61,9 +61,9 @@ namespace TelleNo.Services.Import
 
         /// <summary>
         /// Products whose SKU is missing are created; existing ones are changed only when
-        /// overwiteExisting is true and are otherwise left as they are.
+        /// overwriteExisting is true and are otherwise left as they are.
         /// </summary>
-        public override void Import(bool overwiteExisting = false)
+        public override void Import(bool overwriteExisting = false)
         {
             SqlDataReader reader = null;
             SqlConnection conn = null;
@@ -103,7 +103,7 @@ namespace TelleNo.Services.Import
                             product.Weight = reader["weight"] == DBNull.Value ? product.Weight : decimal.Parse(reader["weight"].ToString());
                             product.Width = reader["width"] == DBNull.Value ? product.Width : decimal.Parse(reader["width"].ToString());
                         }
-                        else if (overwiteExisting)
+                        else if (overwriteExisting)
                         {
                             product.Content = "";
                             product.CreatedBy = "CskImport";
@@ -141,13 +141,13 @@ namespace TelleNo.Services.Import
             }
         }
 
-        public override void Import(int destinationId, bool overwiteExisting = false)
+        public override void Import(int destinationId, bool overwriteExisting = false)
         {
             // This provider can only import with its default destination.
             throw new NotSupportedException();
         }
 
-        public override void Import(int destinationId, string sourceFilter, bool overwiteExisting = false)
+        public override void Import(int destinationId, string sourceFilter, bool overwriteExisting = false)
         {
             throw new NotSupportedException();
         }

@@ -25,13 +25,13 @@ namespace TelleNo.Services.Import
         /// Import product information using the default destination.
         /// The specifics of the import dependent on the import provider.
         /// </summary>
-        public abstract void Import(bool overwiteExisting = false);
+        public abstract void Import(bool overwriteExisting = false);
 
         /// <summary>
         /// Import product information using a specific destination.
         /// The specifics of the import dependent on the import provider.
         /// </summary>
-        public abstract void Import(int destinationId, bool overwiteExisting = false);
+        public abstract void Import(int destinationId, bool overwriteExisting = false);
 
         /// <summary>
         /// Import product information from the source using a specific destination
@@ -40,7 +40,7 @@ namespace TelleNo.Services.Import
         /// importing only one category.
         /// The specifics of the import dependent on the import provider.
         /// </summary>
-        public abstract void Import(int destinationId, string sourceFilter, bool overwiteExisting = false);
+        public abstract void Import(int destinationId, string sourceFilter, bool overwriteExisting = false);
         
         #endregion
 

@@ -19,7 +19,7 @@ namespace TelleNo.Services.Inventory
         private static readonly XmlSerializer _inventoryListSerializer = new XmlSerializer(typeof(List<Models.Inventory>), new XmlRootAttribute("InventoryData"));
 
         /// <summary>
-        /// A method for QueryPlus XSLT to invoke.
+        /// A method for Umbraco XSLT to invoke.
         /// </summary>
         /// <param name="productID">The unique key of the product to retrieve</param>
         /// <returns>An XML representation of the inventory information</returns>

@@ -84,12 +84,12 @@ namespace TelleNo.Services.Orders
                         if (_provider == null)
                         {
                             //Read the configuration specific information for the current Provider
-                            ExeConfigurationFileMap context = new ExeConfigurationFileMap();
+                            ExeConfigurationFileMap fileMap = new ExeConfigurationFileMap();
                             // This needs a live HttpContext, so the first load must happen during
                             // a web request. The "~" makes the path relative to the application
                             // root rather than to the current request's folder.
-                            context.ExeConfigFilename = System.Web.HttpContext.Current.Server.MapPath("~/config/TelleNo/elvavelCommerce.config");
-                            var configFile = System.Configuration.ConfigurationManager.OpenMappedExeConfiguration(context, System.Configuration.ConfigurationUserLevel.None);
+                            fileMap.ExeConfigFilename = System.Web.HttpContext.Current.Server.MapPath("~/config/TelleNo/elvavelCommerce.config");
+                            var configFile = System.Configuration.ConfigurationManager.OpenMappedExeConfiguration(fileMap, System.Configuration.ConfigurationUserLevel.None);
                             // The settings file must hold a section group with this exact name. If
                             // it is missing, the call returns null and the next line fails before
                             // any provider exists.
@@ -97,7 +97,7 @@ namespace TelleNo.Services.Orders
                             // The section must be declared with a type that casts to
                             // ServicesSection. Any other type throws an InvalidCastException here,
                             // and nothing is cached.
-                            ServicesSection spQ = (ServicesSection)sectionGroup.Sections["services"];
+                            ServicesSection servicesSection = (ServicesSection)sectionGroup.Sections["services"];
 
                             // The collection is assigned before the default provider. Because the
                             // fast path tests only the default provider, any caller that gets past
@@ -105,11 +105,11 @@ namespace TelleNo.Services.Orders
                             _providers = new OrderProviderCollection();
                             
                             //Instantiate the providers.
-                            System.Web.Configuration.ProvidersHelper.InstantiateProviders(spQ.OrderProviders, _providers, typeof(OrderProvider));
+                            System.Web.Configuration.ProvidersHelper.InstantiateProviders(servicesSection.OrderProviders, _providers, typeof(OrderProvider));
                             // The default provider name must match one of the configured
                             // providers. The collection indexer returns null for an unknown name,
                             // and that null is caught just below.
-                            _provider = (OrderProvider)_providers[spQ.DefaultOrderProvider];
+                            _provider = (OrderProvider)_providers[servicesSection.DefaultOrderProvider];
 
                             if (_provider == null)
                             {

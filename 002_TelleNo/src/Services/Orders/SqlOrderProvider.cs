@@ -134,47 +134,40 @@ namespace TelleNo.Services.Orders
         {
             // Find returns null when no order has this ID, and it checks tracked entities before
             // querying.
-            var order = Db.Orders.Find(orderId);
-            return order;
+            return Db.Orders.Find(orderId);
         }
 
         public override Order GetOrder(Guid orderGuid)
         {
             // Single throws when no order or more than one order has this GUID.
-            var order = Db.Orders.Single(o => o.OrderGUID == orderGuid);
-            return order;
+            return Db.Orders.Single(o => o.OrderGUID == orderGuid);
         }
 
         public override IEnumerable<Order> GetAllOrders()
         {
-            var orders = DbOrdersIncludes.ToList();
-            return orders;
+            return DbOrdersIncludes.ToList();
         }
 
         public override IEnumerable<Order> GetAllOrders(string orderStatus)
         {
-            var orders = DbOrdersIncludes.Where(o => o.OrderStatus.Name.Equals(orderStatus, StringComparison.OrdinalIgnoreCase)).ToList();
-            return orders;
+            return DbOrdersIncludes.Where(o => o.OrderStatus.Name.Equals(orderStatus, StringComparison.OrdinalIgnoreCase)).ToList();
         }
 
         public override IEnumerable<Order> GetCurrentCustomerOrders()
         {
             string uName = SecurityService.GetCurrentUser();
-            var orders = DbOrdersIncludes.Where(o => o.UserName == uName).ToList(); 
-            return orders;  
+            return DbOrdersIncludes.Where(o => o.UserName == uName).ToList();
         }
 
         public override IEnumerable<Order> GetCustomerOrders(Guid userId)
         {
             var uName = System.Web.Security.Membership.GetUser(userId).UserName;
-            var orders = DbOrdersIncludes.Where(o => o.UserName == uName).ToList();
-            return orders;
+            return DbOrdersIncludes.Where(o => o.UserName == uName).ToList();
         }
 
         public override IEnumerable<Order> GetCustomerOrders(string userName)
         {
-            var orders = DbOrdersIncludes.Where(o => o.UserName == userName).ToList();
-            return orders;
+            return DbOrdersIncludes.Where(o => o.UserName == userName).ToList();
         }
 
         public override IEnumerable<Order> GetCustomerOrders(Guid userId, string orderStatus)
@@ -717,14 +710,12 @@ namespace TelleNo.Services.Orders
 
         public override OrderStatus GetOrderStatus(int orderStatusID)
         {
-            var os = Db.OrderStatuses.Find(orderStatusID);
-            return os;
+            return Db.OrderStatuses.Find(orderStatusID);
         }
 
         public override IEnumerable<OrderStatus> GetAllOrderStatus()
         {
-            IEnumerable<OrderStatus> os = Db.OrderStatuses;
-            return os;
+            return Db.OrderStatuses;
         }
 
         public override OrderStatus AddOrderStatus(int sortOrder, string name, DateTime createdOn, string createdBy, DateTime modifiedOn, string modifiedBy)

@@ -97,8 +97,8 @@ namespace TelleNo.Services.Payment
                 byte[] resData = req.UploadValues(payPalUrl, "POST", values);
                 // Convert the returned response data to a string
                 strResponse = System.Text.Encoding.UTF8.GetString(resData);
-            } catch (Exception ex333) {
-                LoggingService.Log("IPN verification error at 'Send a message to PayPal requesting a validation response'", System.DateTime.Now, "OrderNumber: " + order.OrderNumber + "Stack: " + ex333.ToString(), "PayPalPaymentGatewayProvider.ValidatePayment");
+            } catch (Exception ex) {
+                LoggingService.Log("IPN verification error at 'Send a message to PayPal requesting a validation response'", System.DateTime.Now, "OrderNumber: " + order.OrderNumber + "Stack: " + ex.ToString(), "PayPalPaymentGatewayProvider.ValidatePayment");
                 return new Dictionary<string, object> { { "validated", false } };
             }
 
@@ -158,8 +158,8 @@ namespace TelleNo.Services.Payment
                 }
 
             return new Dictionary<string, object> { { "validated", true } };
-            } catch (Exception ex111) {
-                LoggingService.Log("Error occured during execution of ValidatePayment method", DateTime.Now, "OrderNumber: " + order.OrderNumber + "Stack: " + ex111.ToString(), "PayPalPaymentGatewayProvider.ValidatePayment");
+            } catch (Exception ex) {
+                LoggingService.Log("Error occured during execution of ValidatePayment method", DateTime.Now, "OrderNumber: " + order.OrderNumber + "Stack: " + ex.ToString(), "PayPalPaymentGatewayProvider.ValidatePayment");
             }
 
             return new Dictionary<string, object> { { "validated", false } };

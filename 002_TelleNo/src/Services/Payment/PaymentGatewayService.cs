@@ -42,7 +42,7 @@ namespace TelleNo.Services.Payment
                         PaymentGatewayProviderCollection providers = new PaymentGatewayProviderCollection();
 
                         ProvidersHelper.InstantiateProviders(section.PaymentGatewayProviders,
-                            (ProviderCollection)providers, typeof(PaymentGatewayProvider));
+                            providers, typeof(PaymentGatewayProvider));
 
                         _providers = providers;
 

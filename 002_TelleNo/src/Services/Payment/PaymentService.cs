@@ -56,13 +56,13 @@ namespace TelleNo.Services.Payment
 							fileMap.ExeConfigFilename = HttpContext.Current.Server.MapPath("~/config/TelleNo/elvavelCommerce.config");
 							System.Configuration.Configuration configuration = System.Configuration.ConfigurationManager.OpenMappedExeConfiguration(fileMap, System.Configuration.ConfigurationUserLevel.None);
 
-							System.Configuration.ConfigurationSectionGroup section = configuration.GetSectionGroup("elvavelCommerce");
+							System.Configuration.ConfigurationSectionGroup sectionGroup = configuration.GetSectionGroup("elvavelCommerce");
 
-							ServicesSection sec = (ServicesSection)section.Sections["services"];
+							ServicesSection sec = (ServicesSection)sectionGroup.Sections["services"];
 							PaymentProviderCollection providers = new PaymentProviderCollection();
 
 							ProvidersHelper.InstantiateProviders(sec.PaymentProviders,
-								(ProviderCollection)providers, typeof(PaymentProvider));
+								providers, typeof(PaymentProvider));
 
 							_providers = providers;
 						}
@@ -80,9 +80,7 @@ namespace TelleNo.Services.Payment
 		/// <returns>A new Transaction instance.</returns>
 		public static Models.Transaction RunCharge( Order order )
 		{
-		    Models.Transaction tr = new Models.Transaction();
-
-			return tr;
+			return new Models.Transaction();
 		}
 
 		/// <summary>
@@ -127,9 +125,7 @@ namespace TelleNo.Services.Payment
                 throw new Exception("This order has no existing transactions; please be sure the transactions are loaded" +
                     " for this order. Cannot refund");
 
-            string result = string.Empty;
-            
-            return result;
+            return string.Empty;
         }
 
 		#endregion

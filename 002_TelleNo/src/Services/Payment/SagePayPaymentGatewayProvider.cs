@@ -115,7 +115,7 @@ namespace TelleNo.Services.Payment
                 }
             }
 
-            return basketXmlDoc.InnerXml.ToString();
+            return basketXmlDoc.InnerXml;
         }
 
         private void SaveTransactionData(SagePay.IntegrationKit.Messages.IServerPaymentResult paymentTransaction, Order order, string transactionCode)
@@ -263,9 +263,9 @@ namespace TelleNo.Services.Payment
                     {
                         belvoVel.Services.Logging.LoggingService.Log("Transaction not found - Logged at 'Status == OK'", DateTime.Now, "Transaction not found with Sagepay transactionId: " + requestForm["VPSTxId"], "SagePayPaymentGatewayProvider.ValidatePayment");
 
-                        var dictionary2 = new Dictionary<string, object>();
-                        dictionary2.Add("message", GetInvalidForm("Transaction not found"));
-                        return dictionary2;
+                        var notFoundResponse = new Dictionary<string, object>();
+                        notFoundResponse.Add("message", GetInvalidForm("Transaction not found"));
+                        return notFoundResponse;
                     }
 
                     //  Fetch just the securitykey from the transaction.notes
@@ -320,9 +320,9 @@ namespace TelleNo.Services.Payment
                     {
                         belvoVel.Services.Logging.LoggingService.Log("Security Key does not match saved key - Logged at 'Status == OK'", DateTime.Now, "OrderNumber: " + order.OrderNumber, "SagePayPaymentGatewayProvider.ValidatePayment");
 
-                        var dictionary2 = new Dictionary<string, object>();
-                        dictionary2.Add("message", GetInvalidForm("Security Key does not match saved key"));
-                        return dictionary2;
+                        var mismatchResponse = new Dictionary<string, object>();
+                        mismatchResponse.Add("message", GetInvalidForm("Security Key does not match saved key"));
+                        return mismatchResponse;
                     }
 
                     //  Update order transaction if everything matches
@@ -381,9 +381,9 @@ namespace TelleNo.Services.Payment
                     {
                         belvoVel.Services.Logging.LoggingService.Log("Transaction not found - Logged at Status does not equal OK", DateTime.Now, "Transaction not found with Sagepay transactionId: " + requestForm["VPSTxId"], "SagePayPaymentGatewayProvider.ValidatePayment");
 
-                        var dictionary2 = new Dictionary<string, object>();
-                        dictionary2.Add("message", GetInvalidForm("Transaction not found"));
-                        return dictionary2;
+                        var notFoundResponse = new Dictionary<string, object>();
+                        notFoundResponse.Add("message", GetInvalidForm("Transaction not found"));
+                        return notFoundResponse;
                     }
 
                     var order = Services.Orders.OrderService.GetOrder(transaction.OrderID);
@@ -420,14 +420,14 @@ namespace TelleNo.Services.Payment
             {
                 belvoVel.Services.Logging.LoggingService.Log("Error occured during execution of ValidatePayment method", DateTime.Now, "Stack: " + ex.ToString(), "SagePayPaymentGatewayProvider.ValidatePayment");
 
-                var dictionary3 = new Dictionary<string, object>();
-                dictionary3.Add("message", GetInvalidForm("Exception occured: " + ex.Message));
-                return dictionary3;
+                var errorResponse = new Dictionary<string, object>();
+                errorResponse.Add("message", GetInvalidForm("Exception occured: " + ex.Message));
+                return errorResponse;
             }
 
-            var dictionary32 = new Dictionary<string, object>();
-            dictionary32.Add("message", GetInvalidForm("Invalid returned from Sagepay"));
-            return dictionary32;
+            var invalidResponse = new Dictionary<string, object>();
+            invalidResponse.Add("message", GetInvalidForm("Invalid returned from Sagepay"));
+            return invalidResponse;
         }
 
         /// <summary>

@@ -37,9 +37,7 @@ namespace TelleNo.Services.Payment
         /// <param name="order"></param>
         public override Models.Transaction Charge(Models.Order order)
         {
-            Models.Transaction t = new Models.Transaction();
-
-            return t;
+            return new Models.Transaction();
         }
 
         /// <summary>

@@ -132,7 +132,7 @@ namespace TelleNo.Services.Postcode
 
         public override Address GetAddressById(string addressId)
         {
-            var add = new Address();
+            var address = new Address();
 
             var u = url;
             u += "byid/json";
@@ -154,16 +154,16 @@ namespace TelleNo.Services.Postcode
                     var resultString = response.Content.ReadAsStringAsync().Result;
                     var adrs = JsonConvert.DeserializeObject<addressObject>(resultString);
                     if (adrs.address == null) return null;
-                    add.Address1 = adrs.address.Line1;
-                    add.City = adrs.address.PostTown;
-                    add.CountyState = adrs.address.County;
-                    add.Country = "UK";
-                    add.ZipCode = adrs.address.Postcode;
+                    address.Address1 = adrs.address.Line1;
+                    address.City = adrs.address.PostTown;
+                    address.CountyState = adrs.address.County;
+                    address.Country = "UK";
+                    address.ZipCode = adrs.address.Postcode;
                 }
                 else return null;
             }
 
-            return add;
+            return address;
         }
 
         #region data_structures

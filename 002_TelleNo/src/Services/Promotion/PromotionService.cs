@@ -114,7 +114,7 @@ namespace TelleNo.Services.Promotion
 			{
 				if (pp.IsActive)
 				{
-					pp.ApplyRewards(order, (ProviderArguments) arguments);
+					pp.ApplyRewards(order, arguments);
 				}
 			}
 			return order;

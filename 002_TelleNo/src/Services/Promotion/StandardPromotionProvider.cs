@@ -81,8 +81,8 @@ namespace TelleNo.Services.Promotion
 		/// </summary>
 		public StandardPromotionProvider()
 		{
-			ServicesSection fs = ProviderUtils.GetServiceSection();
-			_ps = fs.PromotionProviders["standardPromotionProvider"];
+			ServicesSection servicesSection = ProviderUtils.GetServiceSection();
+			_ps = servicesSection.PromotionProviders["standardPromotionProvider"];
 			// Convert.ToBoolean returns false for a missing (null) parameter and throws for any
 			// text other than "true" or "false".
 			_IsActive = Convert.ToBoolean(_ps.Parameters["isActive"]);
@@ -143,18 +143,14 @@ namespace TelleNo.Services.Promotion
         {
             string GoalCLRType = _promoSec.Goals[goal.GoalName].Type;
             Type t = Type.GetType(GoalCLRType);
-            object obj = Activator.CreateInstance(t);
-            PromotionGoal retVal = (PromotionGoal)obj;
-            return retVal;
+            return (PromotionGoal)Activator.CreateInstance(t);
         }
 
         private PromotionReward CreateRewardInstanceFromConfig(PromotionReward reward)
         {
             string RewardCLRType = _promoSec.Rewards[reward.RewardName].Type;
             Type t = Type.GetType(RewardCLRType);
-            object obj = Activator.CreateInstance(t);
-            PromotionReward retVal = (PromotionReward)obj;
-            return retVal;
+            return (PromotionReward)Activator.CreateInstance(t);
         }
 
 

@@ -58,10 +58,10 @@ namespace TelleNo.Services.Tax
 			{
 				if (_vatRate == -1)
 				{
-					ServicesSection fs = ProviderUtils.GetServiceSection() as ServicesSection;
+					ServicesSection servicesSection = ProviderUtils.GetServiceSection();
 					// A missing vatRate parameter converts to 0; a non-numeric value throws
 					// FormatException.
-					_vatRate = Convert.ToDecimal(fs.TaxProviders[this.Name].Parameters["vatRate"]);
+					_vatRate = Convert.ToDecimal(servicesSection.TaxProviders[this.Name].Parameters["vatRate"]);
                 }
 				return _vatRate;
 			}

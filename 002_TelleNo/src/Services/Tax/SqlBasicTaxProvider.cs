@@ -32,10 +32,10 @@ namespace TelleNo.Services.Tax
 		/// </summary>
 		private string connectionString()
 		{
-			ServicesSection fs = ProviderUtils.GetServiceSection() as ServicesSection;
+			ServicesSection servicesSection = ProviderUtils.GetServiceSection();
             ConnectionStringSettingsCollection conStrs = ProviderUtils.GetConnectionStrings();
 
-			string cnStrName = fs.TaxProviders[this.Name].Parameters["connectionStringName"];
+			string cnStrName = servicesSection.TaxProviders[this.Name].Parameters["connectionStringName"];
 
 			return conStrs[cnStrName].ConnectionString;
 		}

@@ -73,18 +73,18 @@ namespace TelleNo.Services.Tax
                     {
                         if (_provider == null)
                         {
-                            var settings = new System.Configuration.ExeConfigurationFileMap();
+                            var fileMap = new System.Configuration.ExeConfigurationFileMap();
                             // Depends on HttpContext.Current, so the first load must happen inside
                             // an HTTP request. Outside a request this line throws.
-                            settings.ExeConfigFilename = System.Web.HttpContext.Current.Server.MapPath("~/config/TelleNo/elvavelCommerce.config");
-                            var configuration = System.Configuration.ConfigurationManager.OpenMappedExeConfiguration(settings, ConfigurationUserLevel.None);
+                            fileMap.ExeConfigFilename = System.Web.HttpContext.Current.Server.MapPath("~/config/TelleNo/elvavelCommerce.config");
+                            var configuration = System.Configuration.ConfigurationManager.OpenMappedExeConfiguration(fileMap, ConfigurationUserLevel.None);
                             var group = configuration.GetSectionGroup("elvavelCommerce");
                             var eCommerceSection = (Config.ServicesSection) group.Sections["services"];
 
                             // Load registered providers and point _provider to the default provider
                             _providers = new TaxProviderCollection();
 
-                            System.Web.Configuration.ProvidersHelper.InstantiateProviders((ProviderSettingsCollection) eCommerceSection.TaxProviders, (ProviderCollection)_providers, typeof(TaxProvider));
+                            System.Web.Configuration.ProvidersHelper.InstantiateProviders(eCommerceSection.TaxProviders, _providers, typeof(TaxProvider));
                             // The provider collection indexer returns null for a name that is not
                             // registered. A misspelled default provider name therefore shows up as
                             // null here, not as an exception.

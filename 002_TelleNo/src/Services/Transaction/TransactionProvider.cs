@@ -222,7 +222,7 @@ namespace TelleNo.Services.Transaction
         {
             LoadProviders();
 
-            return (TransactionProvider)_providers[providerName];
+            return _providers[providerName];
         }
 
         internal static TransactionProviderCollection Providers()
@@ -253,7 +253,7 @@ namespace TelleNo.Services.Transaction
                             // Load registered providers and point _provider to the default provider
                             _providers = new TransactionProviderCollection();
 
-                            System.Web.Configuration.ProvidersHelper.InstantiateProviders((ProviderSettingsCollection)eCommerceSection.TransactionProviders, (ProviderCollection)_providers, typeof(TransactionProvider));
+                            System.Web.Configuration.ProvidersHelper.InstantiateProviders(eCommerceSection.TransactionProviders, _providers, typeof(TransactionProvider));
                             // A null result means the default provider name matched no registered
                             // entry.
                             _provider = _providers[eCommerceSection.DefaultTransactionProvider];
