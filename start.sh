@@ -51,7 +51,7 @@ bash stubs/Papertrail/make-cert.sh "$certs" >"$run/logs/make-cert.log" 2>&1
 
 net48() { echo "stubs/$1/bin/Debug/net48/$1.exe"; }
 launch sqlserver dotnet stubs/SqlServer/bin/Debug/net10.0/SqlServer.dll --port $SQL_PORT --data "$run/db" \
-    --init TelleNo=002_TelleNo/sql/TelleNo.sql --init CSK=002_TelleNo/sql/csk.sql
+    --init TelleNo=TelleNo/sql/TelleNo.sql --init CSK=TelleNo/sql/csk.sql
 launch smtp mono "$(net48 Smtp)" --port $SMTP_PORT --data "$run/mail"
 launch papertrail mono "$(net48 Papertrail)" --port $PAPERTRAIL_PORT --cert "$certs/server.pfx" --out "$run/papertrail/lines.log"
 launch postcodes4u mono "$(net48 Postcodes4u)" --port $POSTCODE_PORT

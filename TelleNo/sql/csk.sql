@@ -5,7 +5,7 @@
 -- then keeps the product's own values: 0 for a new product).
 --
 -- T-SQL; the SQL Server stand-in (stubs/SqlServer) runs it on a new database when started with
--- --init CSK=002_TelleNo/sql/csk.sql. Batches are separated by GO.
+-- --init CSK=TelleNo/sql/csk.sql. Batches are separated by GO.
 
 CREATE TABLE [dbo].[CSK_Store_Product] (
     [productID] [int] NOT NULL IDENTITY(1, 1),

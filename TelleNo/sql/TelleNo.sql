@@ -11,7 +11,7 @@
 -- off for these contexts (site/Web.config), so EF creates and checks nothing itself.
 --
 -- T-SQL for SQL Server 2012 or later; the SQL Server stand-in (stubs/SqlServer) runs it on a new
--- database when started with --init TelleNo=002_TelleNo/sql/TelleNo.sql. Batches are separated by GO.
+-- database when started with --init TelleNo=TelleNo/sql/TelleNo.sql. Batches are separated by GO.
 
 -- ---- tables (EF6 CreateDatabaseScript) ----
 
