@@ -46,7 +46,7 @@ namespace TelleNo.Umbraco.Admin.UI
                     Name = elvavelCatalogueContent.Name,
                     Icon = "icon-shopping-basket-alt-2 large",
                     RoutePath = null,
-                    hasChildren = Boolean.Parse("true")
+                    hasChildren = true
                 };
             }
             else
@@ -85,7 +85,7 @@ namespace TelleNo.Umbraco.Admin.UI
                             Name = node.Name,
                             Icon = "icon-folder",
                             RoutePath = null,
-                            hasChildren = Boolean.Parse("true")
+                            hasChildren = true
 
                         });
 
@@ -99,7 +99,7 @@ namespace TelleNo.Umbraco.Admin.UI
                             Name = node.Name,
                             Icon = "icon-untitled color-blue",
                             RoutePath = null,
-                            hasChildren = Boolean.Parse("true")
+                            hasChildren = true
                         }); ;
                     }
                     
@@ -116,7 +116,7 @@ namespace TelleNo.Umbraco.Admin.UI
                                 Name = node.Name,
                                 Icon = "icon-circle-dotted color-blue",
                                 RoutePath = null,
-                                hasChildren = Boolean.Parse("false")
+                                hasChildren = false
                             });
                         }
 

@@ -28,21 +28,19 @@ namespace TelleNo.Umbraco.Admin.UI
         {
             RootNodeKey rootNodeKey = new RootNodeKey();
             
-            ElvavelTreeNode node= new ElvavelTreeNode()
+            return new ElvavelTreeNode()
             {
                 Id = rootNodeKey.GetKey(1),
                 Name = "Orders",
                 Icon = "icon-untitled",
                 RoutePath = @"elvavelCommerce/elvavelTools/landing/orders",
-                hasChildren = Boolean.Parse("true")
+                hasChildren = true
             };
-
-            return node;
         }
 
         public override List<ElvavelTreeNode> GetChildNodes()
         {
-            var childNodes = new List<ElvavelTreeNode>()
+            return new List<ElvavelTreeNode>()
             {
                 new ElvavelTreeNode()
                 {
@@ -51,7 +49,7 @@ namespace TelleNo.Umbraco.Admin.UI
                     Id = 2,
                     Name = "Orders Awaiting Dispatch",
                     RoutePath = @"elvavelCommerce/elvavelTools/landing/orders-awaitingDispatch",
-                    hasChildren = Boolean.Parse("false"),
+                    hasChildren = false,
                     Icon = "icon-record"
                 },
 
@@ -60,7 +58,7 @@ namespace TelleNo.Umbraco.Admin.UI
                     Id = 3,
                     Name = "Shipped Orders",
                     RoutePath = @"elvavelCommerce/elvavelTools/landing/orders-shippedOrders",
-                    hasChildren = Boolean.Parse("false"),
+                    hasChildren = false,
                     Icon = "icon-record"
                 },
                 new ElvavelTreeNode()
@@ -68,7 +66,7 @@ namespace TelleNo.Umbraco.Admin.UI
                     Id = 4,
                     Name = "Cancelled Orders",
                     RoutePath = @"elvavelCommerce/elvavelTools/landing/orders-cancelledOrders",
-                    hasChildren = Boolean.Parse("false"),
+                    hasChildren = false,
                     Icon = "icon-record"
                 },
                  new ElvavelTreeNode()
@@ -76,12 +74,10 @@ namespace TelleNo.Umbraco.Admin.UI
                     Id = 5,
                     Name = "Print",
                     RoutePath = @"elvavelCommerce/elvavelTools/landing/orders-invoicePrintPage",
-                    hasChildren = Boolean.Parse("false"),
+                    hasChildren = false,
                     Icon = "icon-record"
                 }
             };
-
-            return childNodes;
         }
     }
 }

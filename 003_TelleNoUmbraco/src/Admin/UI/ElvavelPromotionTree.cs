@@ -30,21 +30,19 @@ namespace TelleNo.Umbraco.Admin.UI
         {
             RootNodeKey rootNodeKey = new RootNodeKey();
 
-            ElvavelTreeNode node = new ElvavelTreeNode()
+            return new ElvavelTreeNode()
             {
                 Id = rootNodeKey.GetKey(2),
                 Name = "Marketing",
                 Icon = "icon-slideshow",
                 RoutePath = @"elvavelCommerce/elvavelTools/landing/promotion",
-                hasChildren = Boolean.Parse("true")
+                hasChildren = true
             };
-
-            return node;
         }
 
         public override List<ElvavelTreeNode> GetChildNodes()
         {
-            var childNodes = new List<ElvavelTreeNode>()
+            return new List<ElvavelTreeNode>()
             {
                 new ElvavelTreeNode()
                 {
@@ -53,7 +51,7 @@ namespace TelleNo.Umbraco.Admin.UI
                     Id = 2,
                     Name = "Active Campaigns",
                     RoutePath = @"elvavelCommerce/elvavelTools/landing/promotion-activeCampaigns",
-                    hasChildren = Boolean.Parse("false"),
+                    hasChildren = false,
                     Icon = "icon-record"
                 },
 
@@ -62,13 +60,11 @@ namespace TelleNo.Umbraco.Admin.UI
                     Id = 3,
                     Name = "Expired Campaigns",
                     RoutePath = @"elvavelCommerce/elvavelTools/landing/promotion-expiredCampaigns",
-                    hasChildren = Boolean.Parse("false"),
+                    hasChildren = false,
                     Icon = "icon-record"
                 },
 
             };
-
-            return childNodes;
         }
     }
 }

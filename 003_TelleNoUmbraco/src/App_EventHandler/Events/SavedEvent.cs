@@ -17,10 +17,10 @@ namespace TelleNo.Umbraco.App_EventHandler.Events
     {
         public SavedEvent()
         {
-            ContentService.Saved += this.MethodSelector;
+            ContentService.Saved += this.ContentService_Saved;
         }
 
-        private void MethodSelector(IContentService c, SaveEventArgs<IContent> e)
+        private void ContentService_Saved(IContentService c, SaveEventArgs<IContent> e)
         {
             // Only single-item saves sync relations; bulk saves are passed over.
             if (e.SavedEntities.Count() == 1)
@@ -85,13 +85,13 @@ namespace TelleNo.Umbraco.App_EventHandler.Events
             }
         }
 
-        private void CreateNewProductCategoryRelation(List<ProductSelector> umbracoProductList, int parentContentId, RelationType relType, IRelationService rel)
+        private void CreateNewProductCategoryRelation(List<ProductSelector> umbracoProductList, int categoryId, RelationType relType, IRelationService rel)
         {
             foreach (ProductSelector umb in umbracoProductList)
             {
 
                 // Relations always run product as parent to category as child.
-                if (umb.Selected) rel.Save(new Relation(umb.ProductId, parentContentId, relType));
+                if (umb.Selected) rel.Save(new Relation(umb.ProductId, categoryId, relType));
 
             }
 
@@ -100,12 +100,12 @@ namespace TelleNo.Umbraco.App_EventHandler.Events
             HttpRuntime.Cache.Insert("elvavelProductCategoryUmbracoRelations", rel.GetAllRelationsByRelationType(relType).ToList());
         }
 
-        private void CreateNewCategoryProductRelation(List<CategorySelector> umbracoCategoryList, int contentId, RelationType relType, IRelationService rel)
+        private void CreateNewCategoryProductRelation(List<CategorySelector> umbracoCategoryList, int productId, RelationType relType, IRelationService rel)
         {
             foreach (CategorySelector umb in umbracoCategoryList)
             {
                 // Relations always run product as parent to category as child.
-                if (umb.Selected) rel.Save(new Relation(contentId, umb.CategoriesId, relType));
+                if (umb.Selected) rel.Save(new Relation(productId, umb.CategoriesId, relType));
             }
 
             HttpRuntime.Cache.Insert("elvavelProductCategoryUmbracoRelations", rel.GetAllRelationsByRelationType(relType).ToList());

@@ -16,14 +16,14 @@ namespace TelleNo.Umbraco.App_EventHandler.Events
     {
         public TrashedEvent()
         {
-            ContentService.Trashed += HasPropertyElvavelIsProduct;
+            ContentService.Trashed += ContentService_Trashed;
         }
 
         /// <summary>
         /// Fires when items move to the recycle bin. An item that has both properties goes through
         /// both deletions.
         /// </summary>
-        void HasPropertyElvavelIsProduct(IContentService c, MoveEventArgs<IContent> e)
+        void ContentService_Trashed(IContentService c, MoveEventArgs<IContent> e)
         {
             foreach (var moveEventInfo in e.MoveInfoCollection)
             {

@@ -9,14 +9,14 @@ namespace TelleNo.Umbraco.App_EventHandler.Events
     {
         public TreeEvent()
         {
-            TreeControllerBase.TreeNodesRendering += TreeControllerBase_RootNodeRendering;
+            TreeControllerBase.TreeNodesRendering += TreeControllerBase_TreeNodesRendering;
         }
 
         /// <summary>
         /// Runs on every tree render. Nodes are hidden by exact, case-sensitive name match, so a
         /// renamed node shows again.
         /// </summary>
-        void TreeControllerBase_RootNodeRendering(TreeControllerBase sender, TreeNodesRenderingEventArgs e)
+        void TreeControllerBase_TreeNodesRendering(TreeControllerBase sender, TreeNodesRenderingEventArgs e)
         {
             // "elvavelTools" is the tree alias declared on elvavelTreeController.
             if (sender.TreeAlias == "elvavelTools")

@@ -113,15 +113,15 @@ namespace TelleNo.Umbraco.Controllers.Trees
             var treeNodes = new TreeNodeCollection();
 
             //Gets all root elrevio trees
-            var elvavel = GetElvavelTrees();
+            var elvavelTrees = GetElvavelTrees();
 
             //Creates all elrevio root trees
             if (id == (-1).ToInvariantString())
             {
                 
-                if (elvavel != null && elvavel.Count() != 0)
+                if (elvavelTrees != null && elvavelTrees.Count() != 0)
                 {
-                    foreach (var tree in elvavel)
+                    foreach (var tree in elvavelTrees)
                     {
                         //Sets parent id - Number set as above elrevio catalogue
                         tree.Value.ParentId = int.Parse(id);
@@ -134,21 +134,20 @@ namespace TelleNo.Umbraco.Controllers.Trees
             else
             {
        
-                KeyValuePair<int, ElvavelTreeController> currentElvavelTree= elvavel.FirstOrDefault(d => d.Key == int.Parse(id));
+                KeyValuePair<int, ElvavelTreeController> currentElvavelTree= elvavelTrees.FirstOrDefault(d => d.Key == int.Parse(id));
 
                 // On a dictionary, FirstOrDefault returns a default pair with a null Value when no
                 // key matches.
                 if (currentElvavelTree.Value != null)
                 {
-                    var ft = currentElvavelTree.Value;
+                    var tree = currentElvavelTree.Value;
                     
                     //Renders all elrevio initialization tree
-                    var treeCollection = MapToChildTreeNodeCollection(ft.GetChildNodes(), ft.ParentId.ToString(), queryStrings);
+                    var treeCollection = MapToChildTreeNodeCollection(tree.GetChildNodes(), tree.ParentId.ToString(), queryStrings);
 
-                    foreach (TreeNode treeCollect in treeCollection)
+                    foreach (TreeNode treeNode in treeCollection)
                     {
-                        TreeNode at = treeCollect;
-                        treeNodes.Add(at);
+                        treeNodes.Add(treeNode);
                     }
                 }
                 else
@@ -156,22 +155,21 @@ namespace TelleNo.Umbraco.Controllers.Trees
 
                     // Catalogue content below the registered trees is resolved through a fresh
                     // catalogue tree.
-                    var ft = new ElvavelCatalogueTree();
+                    var catalogueTree = new ElvavelCatalogueTree();
 
-                    if (ft != null)
+                    if (catalogueTree != null)
                     {  
                         //Central catalogue for elrevio trees
-                        ft.ParentId = int.Parse(id);
+                        catalogueTree.ParentId = int.Parse(id);
 
                         //Renders any umbraco catalogue for elrevio
-                        var elvavelChildTree = MapToChildUmbracoTreeNodeCollection(ft.GetChildNodes(), ft.ParentId.ToString(), queryStrings);
+                        var elvavelChildTree = MapToChildUmbracoTreeNodeCollection(catalogueTree.GetChildNodes(), catalogueTree.ParentId.ToString(), queryStrings);
 
                         if (elvavelChildTree != null && elvavelChildTree.Count != 0)
                         {
                             foreach (TreeNode elvavelChildTreeNode in elvavelChildTree)
                             {
-                                TreeNode at = elvavelChildTreeNode;
-                                treeNodes.Add(at);
+                                treeNodes.Add(elvavelChildTreeNode);
                             }
 
                         }

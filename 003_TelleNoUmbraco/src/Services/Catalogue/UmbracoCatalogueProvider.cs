@@ -176,11 +176,11 @@ namespace TelleNo.Umbraco.Services.Catalogue
                 
                 if (node.Children != null && node.Children.Count() > 0)
                 {
-                    var retsultNode = GetNode(childNode, propertyName, propertyValue);
+                    var resultNode = GetNode(childNode, propertyName, propertyValue);
 
-                    if (retsultNode != null)
+                    if (resultNode != null)
                     {
-                        return retsultNode;
+                        return resultNode;
                     }
                 }
             }
@@ -210,11 +210,11 @@ namespace TelleNo.Umbraco.Services.Catalogue
 
                 if (node.Children != null && node.Children.Count() > 0)
                 {
-                    var retsultNode = GetNode(childNode, properties);
+                    var resultNode = GetNode(childNode, properties);
 
-                    if (retsultNode != null)
+                    if (resultNode != null)
                     {
-                        return retsultNode;
+                        return resultNode;
                     }
                 }
             }
@@ -281,7 +281,7 @@ namespace TelleNo.Umbraco.Services.Catalogue
             {
                 // Matches on the node id anywhere below the starting node, depth-first. Null is
                 // returned when no node matches.
-                if (n.Id == Convert.ToInt32(nodeId))
+                if (n.Id == nodeId)
                 {
                     return n;
                 }
@@ -309,8 +309,7 @@ namespace TelleNo.Umbraco.Services.Catalogue
         /// </summary>
         private IPublishedContent GetFirstImage(string[] images)
         {
-            var firstImage = _umbracoHelper.TypedMedia(images[0]);
-            return firstImage;
+            return _umbracoHelper.TypedMedia(images[0]);
         }
 
         private IRelationType GetflxProductCategoryRelationType(IRelationService rel)
@@ -439,7 +438,7 @@ namespace TelleNo.Umbraco.Services.Catalogue
 
         public override IEnumerable<Models.Category> GetAllCategories()
         {
-            var mediaItem = _umbracoHelper.TypedContent(GetUmbracoRootContentId());
+            var umbracoRoot = _umbracoHelper.TypedContent(GetUmbracoRootContentId());
 
             var categories = (List<Models.Category>)HttpRuntime.Cache["AllCategories"];
 
@@ -453,7 +452,7 @@ namespace TelleNo.Umbraco.Services.Catalogue
             {
                 categories = new List<Category>();
                 //Get all content that contains (in this case) categories, then adapt it.
-                var contentList = GetContent(mediaItem, elvavelCataloguesData.elvavelIsCategory, new List<IPublishedContent>());
+                var contentList = GetContent(umbracoRoot, elvavelCataloguesData.elvavelIsCategory, new List<IPublishedContent>());
 
                 foreach(var content in contentList)
                 {
@@ -503,8 +502,7 @@ namespace TelleNo.Umbraco.Services.Catalogue
                 foreach (var content in contentList)
                 {
                     // The resolver maps the content's properties onto a new Product.
-                    var producttest = new MapUmbracoToModelResolver<Product>(new Product() ,content);
-                    products.Add(producttest.GetModel);
+                    products.Add(new MapUmbracoToModelResolver<Product>(new Product() ,content).GetModel);
                     
                 }
 
@@ -606,7 +604,7 @@ namespace TelleNo.Umbraco.Services.Catalogue
             if (content == null)
                 return null;
 
-            var product = new Models.Product()
+            return new Models.Product()
             {
                 ProductID = content.Id,
                 Sku = (string)content.GetPropertyValue("sku"),
@@ -626,8 +624,6 @@ namespace TelleNo.Umbraco.Services.Catalogue
                 ModifiedOn = content.UpdateDate,
                 ModifiedBy = content.WriterName
             };
-
-            return product;
         }
 
         public override Product GetProductBySku(string parentSku, DataTypeAttributes attributes)
@@ -838,9 +834,7 @@ namespace TelleNo.Umbraco.Services.Catalogue
             //Get the sku of the product
              var productNode = GetNode(elvavelCommerceRoot, "sku", sku);
 
-             var categories = new List<Category>();
-
-             return categories;
+             return new List<Category>();
         }
         #endregion CatalogueProvider Methods
 

@@ -24,8 +24,8 @@ namespace TelleNo.Umbraco.Services.Customer
         /// </summary>
         public override int AddCustomer(TelleNo.Models.Customer customer, string password)
         {
-            MembershipHelper _member = new MembershipHelper(UmbracoContext.Current);
-            RegisterModel _model = _member.CreateRegistrationModel();
+            MembershipHelper _membershipHelper = new MembershipHelper(UmbracoContext.Current);
+            RegisterModel _model = _membershipHelper.CreateRegistrationModel();
             MembershipCreateStatus _status;
 
             _model.Username = customer.UserName;
@@ -38,7 +38,7 @@ namespace TelleNo.Umbraco.Services.Customer
 
             // On any status other than Success, the role and properties are skipped and 0 is
             // returned.
-            MembershipUser _usr = _member.RegisterMember(_model, out _status, true);
+            MembershipUser _usr = _membershipHelper.RegisterMember(_model, out _status, true);
 
             //  Assign Role and add custom Properties
             if (_status == MembershipCreateStatus.Success)
