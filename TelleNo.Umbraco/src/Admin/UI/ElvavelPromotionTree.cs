@@ -1,6 +1,5 @@
 using TelleNo.Umbraco.Admin.Interfaces;
 using TelleNo.Umbraco.Admin.Models;
-using System;
 using System.Collections.Generic;
 using Umbraco.Core;
 using Umbraco.Web;

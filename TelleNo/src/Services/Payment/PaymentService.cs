@@ -1,7 +1,6 @@
 using System;
 using TelleNo.Config;
 using System.Configuration;
-using System.Configuration.Provider;
 using System.Text.RegularExpressions;
 using TelleNo.Models;
 using System.Web;
